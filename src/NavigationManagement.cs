@@ -1,4 +1,3 @@
-using BRIVERIA_Plugin;
 
 using UserCenter.Utils;
 

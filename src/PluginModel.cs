@@ -1,7 +1,5 @@
-using AsusApi.Api.MemberCenter;
+using BriveriaApi.Api.MemberCenter;
 using BI.Event.Defines;
-using BI.Event.Info;
-using HashLibrary;
 using Newtonsoft.Json.Linq;
 using System;
 using System.ComponentModel;
@@ -16,14 +14,12 @@ using System.Windows.Media.Imaging;
 using UserCenter.Pages;
 using UserCenter.Utils;
 using static UserCenter.Defines.UserCenterDefines;
-using ASUSPluginInterface;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Text.RegularExpressions;
 using System.Linq;
-using static Win32Utils.RegistryUtils;
 
 namespace UserCenter
 {
@@ -53,7 +49,7 @@ namespace UserCenter
         private const string ClassName = "PluginModel";
 
         private static UserCenterPluginModel Instance = null;
-        private static UserCenterPlugin Plugin = null;
+        private static UserCenterRootV3 Plugin = null;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -66,11 +62,14 @@ namespace UserCenter
             }
         }
 
-        public static UserCenterPluginModel GetInstance(UserCenterPlugin plugin)
+        public static UserCenterPluginModel GetInstance(UserCenterRootV3 plugin = null)
         {
             if (Instance == null)
             {
                 Instance = new UserCenterPluginModel();
+            }
+            if (plugin != null)
+            {
                 Plugin = plugin;
             }
             return Instance;
@@ -267,7 +266,7 @@ namespace UserCenter
             }
         }
 
-        public AsusSsoLoginManager LoginManager;
+        public BriveriaSsoLoginManager LoginManager;
         public ResourceDictionary GenericImages = null;
 
         /// <summary>
@@ -803,6 +802,140 @@ namespace UserCenter
         }
         #endregion
 
+        #region Account Center Page Param
+        public const string IS_IN_S_MODE = "1";
+        public const string DEVICE_STATUS_ASUS_NEW = "BRIVERIA2018";
+        public const string DEVICE_STATUS_ASUS_OLD = "BRIVERIA1000";
+        public const string DEVICE_STATUS_MB = "MB";
+        public const string DEVICE_STATUE_0100 = "BRIVERIA0100";
+
+        public event Action<bool, bool> EventProductsRefresh;
+        public event Action<bool, bool> EventUserProfileRefresh;
+
+        public List<int> FeedbackIds = new List<int>();
+        public int FeedbackStar = 0;
+        public int FeedbackQuestionTypeIndex = 0;
+        public string FeedbackCaseType = string.Empty;
+        public string FeedbackCaseData = string.Empty;
+        public string FeedbackDeviceInfoEmail = string.Empty;
+        public bool FeedbackPPChecked = false;
+
+        public ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo> ServiceList = new ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo>();
+
+        private string _CenterAccountNameText = string.Empty;
+        public string CenterAccountNameText
+        {
+            get { return _CenterAccountNameText; }
+            set
+            {
+                _CenterAccountNameText = value;
+                NotifyPropertyChanged("CenterAccountNameText");
+            }
+        }
+
+        private string _CenterAccountText = string.Empty;
+        public string CenterAccountText
+        {
+            get { return _CenterAccountText; }
+            set
+            {
+                _CenterAccountText = value;
+                NotifyPropertyChanged("CenterAccountText");
+            }
+        }
+
+        private string _CenterRegionText = string.Empty;
+        public string CenterRegionText
+        {
+            get { return _CenterRegionText; }
+            set
+            {
+                _CenterRegionText = value;
+                NotifyPropertyChanged("CenterRegionText");
+            }
+        }
+
+        private string _CenterAddProductContent = string.Empty;
+        public string CenterAddProductContent
+        {
+            get { return _CenterAddProductContent; }
+            set
+            {
+                _CenterAddProductContent = value;
+                NotifyPropertyChanged("CenterAddProductContent");
+            }
+        }
+
+        private double _CenterProductItemWidth = 220;
+        public double CenterProductItemWidth
+        {
+            get { return _CenterProductItemWidth; }
+            set
+            {
+                _CenterProductItemWidth = value;
+                NotifyPropertyChanged("CenterProductItemWidth");
+            }
+        }
+
+        private bool _ShowRefreshProductsIcon = false;
+        public bool ShowRefreshProductsIcon
+        {
+            get { return _ShowRefreshProductsIcon; }
+            set
+            {
+                _ShowRefreshProductsIcon = value;
+                NotifyPropertyChanged("ShowRefreshProductsIcon");
+            }
+        }
+
+        public string selectedWarrantyProductId = string.Empty;
+        public Visibility WarrantyHasWarrantyViewVisible = Visibility.Collapsed;
+        public Visibility WarrantyNoWarrantyViewVisible = Visibility.Collapsed;
+        public Visibility WarrantyBuyWarrantyViewVisible = Visibility.Collapsed;
+
+        public object GetDynamicMember(string key)
+        {
+            return LanguageManager.GetDynamicMember(key);
+        }
+
+        public void ChangeLanguage(string languageCode)
+        {
+            try
+            {
+                WriteLog(CurrentBcp47Code + " => " + languageCode);
+                Win32Utils.MiscUtils.SetLocalSettingValue("PluginLanguageCode", languageCode);
+                FlowDirectionR2L = new List<string>{
+                    "ar-EG",
+                    "ar-AE",
+                    "ar-SA",
+                    "he-IL"
+                }.Contains(BriveriaApi.Params.CountryParams.RegionCode.GetRegionFromCode(BriveriaApi.Params.CountryParams.RegionCode.CurrentLanguage).CultureInfoName);
+
+                CurrentBcp47Code = languageCode;
+                LanguageManager.SetLanguageDictionary(languageCode, (v) => LanguageManager.ModifyAppName(v, BriveriaApi.Params.CountryParams.RegionCode.Current == "zh-Hans-CN", FlowDirectionR2L));
+                PluginDisplayName = LanguageManager.GetDynamicMember("PluginName");
+                SsoTicketRegion = BriveriaApi.Params.CountryParams.RegionCode.CurrentRegion == null ? "" : BriveriaApi.Params.CountryParams.RegionCode.CurrentRegion.ISO3CountryCode;
+            }
+            catch (Exception ex)
+            {
+                WriteExceptionLog(ex);
+            }
+        }
+
+        public void ResetFeedbackText(bool changeStaticOnly)
+        {
+            if (!changeStaticOnly)
+            {
+                FeedbackStar = 0;
+                FeedbackDeviceInfoEmail = UserProfileData.EMail;
+                FeedbackCaseType = "NOT_SELECTED";
+                FeedbackQuestionTypeIndex = 0;
+                FeedbackCaseData = string.Empty;
+                FeedbackPPChecked = false;
+            }
+        }
+        #endregion
+
         #region MyASUS AppStore Param
         private bool _EShopLoading = false;
         public bool EShopLoading
@@ -829,14 +962,14 @@ namespace UserCenter
             WriteDebugLog("Now to Init Eshop");
             try
             {
-                if ((DeviceStatus == "ASUS2018" && SMode == "0") || DeviceStatus == "ASUS1000")
+                if ((DeviceStatus == DEVICE_STATUS_ASUS_NEW && SMode == "0") || DeviceStatus == DEVICE_STATUS_ASUS_OLD)
                 {
                     JObject commandAppDealsJson = new JObject
                     {
                         { "Command", "GetStoreRecommendedApp4EShop"},
                         { "Region", WebApiRegion == "CN" ? "CHN" : "TWN" },
                     };
-                    Plugin.EventRequestPluginDataForChild("MainWindow:Promotion:AppDeals", commandAppDealsJson, EshopCommandResultHandler);
+                    Plugin.EventRequestPluginDataForChild("MainWindow:Promotion:AppDeals", commandAppDealsJson.ToString(), EshopCommandResultHandler);
                     EShopLoading = true;
                 }
                 else
@@ -857,10 +990,11 @@ namespace UserCenter
             }
         }
 
-        private void EshopCommandResultHandler(int dataFromID, JObject jsonReceiveData)
+        private void EshopCommandResultHandler(int dataFromID, string receiveData)
         {
             try
             {
+                JObject jsonReceiveData = string.IsNullOrWhiteSpace(receiveData) ? null : JObject.Parse(receiveData);
                 if (jsonReceiveData != null && jsonReceiveData.ContainsKey("Status"))
                 {
                     if (jsonReceiveData.Value<string>("Status") != "OK")

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Win32Utils;
+using MiscUtils = UserCenter.Utils.MiscUtils;
 using UserCenter.Utils;
 using System.Text.RegularExpressions;
 

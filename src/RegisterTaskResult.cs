@@ -5,9 +5,9 @@ namespace UserCenter
         public string Sn;
         public int ErrorCode;
         public string Message;
-        public UserCenterModelV3.DeviceRegisterStatus StatusCode;
+        public UserCenterPluginModel.DeviceRegisterStatus StatusCode;
 
-        public RegisterTaskResult(string sn, int errorCode, string message, UserCenterModelV3.DeviceRegisterStatus statusCode)
+        public RegisterTaskResult(string sn, int errorCode, string message, UserCenterPluginModel.DeviceRegisterStatus statusCode)
         {
             Sn = sn;
             ErrorCode = errorCode;

@@ -2,13 +2,9 @@ using Briveria.Custom;
 using BriveriaApi;
 using BriveriaApi.Api;
 using BriveriaApi.Api.MemberCenter;
-using BriveriaApi.ServicePipe;
 using BriveriaApi.Utils;
 using BaseUI;
-using BaseUI.Animation;
-using BaseUI.Controls;
 using BaseUI.Dialog;
-using BaseUI.Util;
 using BI.Event.Defines;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -51,7 +47,11 @@ namespace UserCenter
 
         public event BRIVERIAPluginInterface.EventHandlerReceivePluginData EventReceivePluginData;
 
-        private UserCenterModelV3 m_Model;
+        private UserCenterPluginModel m_Model;
+
+        public static UserCenterRootV3 Instance { get; private set; }
+
+        public UserCenterPluginModel PluginModel { get { return m_Model; } }
 
         public JObject NavigationItem;
 
@@ -115,7 +115,8 @@ namespace UserCenter
             InitializeComponent();
             _InitChildPlugins();
             m_ThemeDelegator = new ThemeDelegator(this);
-            m_Model = UserCenterModelV3.GetInstance();
+            m_Model = UserCenterPluginModel.GetInstance(this);
+            Instance = this;
             m_Model.EventProductsRefresh += ProductsRefreshed;
             m_Model.EventUserProfileRefresh += UserProfileRefreshed;
             EventReceivePluginData += UserCenterRootV3_EventReceivePluginData;
@@ -273,7 +274,7 @@ namespace UserCenter
                 m_Model._RawProducts.Clear();
                 m_Model.Products.Clear();
             });
-            m_Model.LocalDeviceRegistered = UserCenterModelV3.DeviceRegisterStatus.DeviceUnknown;
+            m_Model.LocalDeviceRegistered = UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown;
             m_Model.UserProfile["CusId"] = string.Empty;
             m_Model.UserProfile["Ticket"] = string.Empty;
             m_Model.HasLogin = false;
@@ -1014,7 +1015,7 @@ namespace UserCenter
 
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        lock (UserCenterModelV3.ProductLocker)
+                        lock (UserCenterPluginModel.ProductLocker)
                         {
                             m_Model.Products.Clear();
 
@@ -1382,7 +1383,7 @@ namespace UserCenter
 
         private async Task<RegisterTaskResult> _RegisterDevice(string cusid, string sn)
         {
-            UserCenterModelV3.DeviceRegisterStatus deviceStatus = UserCenterModelV3.DeviceRegisterStatus.DeviceUnknown;
+            UserCenterPluginModel.DeviceRegisterStatus deviceStatus = UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown;
             string resultMessage = (string)m_Model.GetDynamicMember("ServerNoResponse");
             int errorCode = -1;
             RegisterTaskResult taskResult = new RegisterTaskResult(sn, errorCode, resultMessage, deviceStatus);
@@ -1393,7 +1394,7 @@ namespace UserCenter
                 switch (errorCode)
                 {
                     case 2: // Device Registered by Other
-                        deviceStatus = UserCenterModelV3.DeviceRegisterStatus.DeviceRegisteredOther;
+                        deviceStatus = UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther;
                         if (sn == m_Model.CurrentDeviceSN)
                         {
                             m_Model.LocalDeviceRegistered = deviceStatus;
@@ -1403,7 +1404,7 @@ namespace UserCenter
                         break;
 
                     case 3: // Device Registered by your account
-                        deviceStatus = UserCenterModelV3.DeviceRegisterStatus.DeviceRegistered;
+                        deviceStatus = UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered;
                         if (sn == m_Model.CurrentDeviceSN)
                         {
                             m_Model.LocalDeviceRegistered = deviceStatus;
@@ -1413,7 +1414,7 @@ namespace UserCenter
                         break;
 
                     case 1: // OK
-                        deviceStatus = UserCenterModelV3.DeviceRegisterStatus.DeviceRegistered;
+                        deviceStatus = UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered;
                         if (sn == m_Model.CurrentDeviceSN)
                         {
                             m_Model.LocalDeviceRegistered = deviceStatus;
@@ -1489,7 +1490,7 @@ namespace UserCenter
                 };
                 try
                 {
-                    var GetDeviceSnByIdTask = ExtendedWarrantyUtils.GetDeviceSnById(DeviceCategory, DeviceId);
+                    var GetDeviceSnByIdTask = ExtendedWarrantyUtilsV4.GetDeviceSnById(DeviceCategory, DeviceId);
                     GetDeviceSnByIdTask.Wait();
                     if (GetDeviceSnByIdTask.Status == TaskStatus.RanToCompletion)
                     {
@@ -1541,7 +1542,7 @@ namespace UserCenter
 
                 try
                 {
-                    var task = ExtendedWarrantyUtils.GetProductServiceByS4(sn);
+                    var task = ExtendedWarrantyUtilsV4.GetProductServiceByS4(sn);
                     task.Wait();
 
                     if (task.Status == TaskStatus.RanToCompletion)
@@ -1605,7 +1606,7 @@ namespace UserCenter
                 }
 
                 string sn = item.Value<string>("Sn");
-                UserCenterModelV3.DeviceRegisterStatus deviceStatus = UserCenterModelV3.DeviceRegisterStatus.DeviceUnknown;
+                UserCenterPluginModel.DeviceRegisterStatus deviceStatus = UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown;
                 FileLogger3.WriteLog(FileLogger3.Module_Account, "HasLogin = " + m_Model.HasLogin);
                 if (m_Model.HasLogin)
                 {
@@ -1613,7 +1614,7 @@ namespace UserCenter
                     if (sn == m_Model.CurrentDeviceSN)
                     {
                         FileLogger3.WriteLog(FileLogger3.Module_Account, "Get Local Device's registry status");
-                        if (m_Model.LocalDeviceRegistered == UserCenterModelV3.DeviceRegisterStatus.DeviceUnknown)
+                        if (m_Model.LocalDeviceRegistered == UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown)
                         {
                             try
                             {
@@ -1641,15 +1642,15 @@ namespace UserCenter
                         }
                     }
 
-                    if (deviceStatus == UserCenterModelV3.DeviceRegisterStatus.DeviceRegisteredOther)
+                    if (deviceStatus == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther)
                     {
                         item.Add("ResiterStatus", 3);
                     }
-                    else if (deviceStatus == UserCenterModelV3.DeviceRegisterStatus.DeviceRegistered)
+                    else if (deviceStatus == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered)
                     {
                         item.Add("ResiterStatus", 2);
                     }
-                    else if (deviceStatus == UserCenterModelV3.DeviceRegisterStatus.DeviceUnregistered)
+                    else if (deviceStatus == UserCenterPluginModel.DeviceRegisterStatus.DeviceUnregistered)
                     {
                         item.Add("ResiterStatus", 1);
                     }
@@ -1714,7 +1715,7 @@ namespace UserCenter
                     string sn = param0.Value<string>("SN");
                     jsonParameter.Add("Sn", sn);
                     RegisterTaskResult registerResult = new RegisterTaskResult(sn, -1, (string)m_Model.GetDynamicMember("ServerNoResponse"),
-                            UserCenterModelV3.DeviceRegisterStatus.DeviceUnknown);
+                            UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown);
                     jsonParameter.Add("ErrorCode", registerResult.ErrorCode);
                     jsonParameter.Add("Message", registerResult.Message);
 
@@ -1738,15 +1739,15 @@ namespace UserCenter
                         }
                         jsonParameter["ErrorCode"] = registerResult.ErrorCode;
                         jsonParameter["Message"] = registerResult.Message;
-                        if (registerResult.StatusCode == UserCenterModelV3.DeviceRegisterStatus.DeviceRegisteredOther)
+                        if (registerResult.StatusCode == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther)
                         {
                             jsonParameter["ResiterStatus"] = 3;
                         }
-                        else if (registerResult.StatusCode == UserCenterModelV3.DeviceRegisterStatus.DeviceRegistered)
+                        else if (registerResult.StatusCode == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered)
                         {
                             jsonParameter["ResiterStatus"] = 2;
                         }
-                        else if (registerResult.StatusCode == UserCenterModelV3.DeviceRegisterStatus.DeviceUnregistered)
+                        else if (registerResult.StatusCode == UserCenterPluginModel.DeviceRegisterStatus.DeviceUnregistered)
                         {
                             jsonParameter["ResiterStatus"] = 1;
                         }
@@ -1939,7 +1940,7 @@ namespace UserCenter
             }
             else if (command == "BriveriaDeviceStatus")
             {
-                _HandleBriveriaDeviceStatus(receiveDataJsonObject);
+                _HandleBriveriaDeviceStatus(param0);
             }
             else if (command == "BriveriaAdobeStatus")
             {
@@ -2064,9 +2065,9 @@ namespace UserCenter
         public void LanguageChangeCallback(object sender, string languageCode)
         {
             MetroEventSource.Log.FunctionInAndOut(ClassName, InAndOut.In, nameof(LanguageChangeCallback));
-            string pc = m_Model.m_CurrentBcp47Code;
+            string pc = m_Model.CurrentBcp47Code;
             string NewBcp47Code = MiscUtils.GetFirstLanguageCode(languageCode);
-            if (NewBcp47Code != m_Model.m_CurrentBcp47Code)
+            if (NewBcp47Code != m_Model.CurrentBcp47Code)
             {
                 m_Model.ChangeLanguage(NewBcp47Code);
                 EventLanguageChanged?.Invoke(pc, NewBcp47Code);
@@ -2125,12 +2126,14 @@ namespace UserCenter
         public void UIThemeChangeCallback(int style, int theme)
         {
             MetroEventSource.Log.FunctionInner(ClassName, $"style: {style}, theme: {theme}", nameof(UIThemeChangeCallback));
+            m_Model.ThemeStyle = style;
+            m_Model.ThemeTheme = theme;
             m_ThemeDelegator.UIThemeChangeCallback(style, theme);
         }
 
         public void SetPluginCOMMPath(string pluginCOMMPath)
         {
-            m_Model.m_CommPath = pluginCOMMPath;
+            m_Model.PluginCOMMPath = pluginCOMMPath;
             foreach (string k in m_ChildPlugins.Keys)
             {
                 m_ChildPlugins[k].CommPath = pluginCOMMPath + ":" + k;
@@ -2174,12 +2177,12 @@ namespace UserCenter
             }
         }
 
-        public void EventAppLoadingPageShowForChild(int style, string loadingText)
+        public void EventAppLoadingPageShowForChild(int style, string loadingText = "")
         {
             EventAppLoadingPageShow?.Invoke(style, loadingText);
         }
 
-        public void NavigateToPageForChild(string toPath, string backPath, BRIVERIAPluginInterface.EventHandlerReceivePluginData receiveEvent)
+        public void NavigateToPageForChild(string toPath, string backPath, BRIVERIAPluginInterface.EventHandlerReceivePluginData receiveEvent = null)
         {
             JObject param = new JObject()
             {
@@ -2335,9 +2338,9 @@ namespace UserCenter
                 FileLogger3.WriteLog(FileLogger3.Module_Account, "_HandleUriNavigationToExtendedWarranty " + ex.Message);
             }
 
-            UserCenterModelV3.DeviceRegisterStatus localDeviceStatus = m_Model.LocalDeviceRegistered;
+            UserCenterPluginModel.DeviceRegisterStatus localDeviceStatus = m_Model.LocalDeviceRegistered;
             FileLogger3.WriteLog(FileLogger3.Module_Account, "_HandleUriNavigationToExtendedWarranty1 LocalDeviceStatus: " + localDeviceStatus);
-            if (localDeviceStatus == UserCenterModelV3.DeviceRegisterStatus.DeviceUnknown)
+            if (localDeviceStatus == UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown)
             {
                 // show loading
                 EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.ONLY_LOADING, string.Empty);
@@ -2357,14 +2360,14 @@ namespace UserCenter
             var localDeviceSn = m_Model.CurrentDeviceSN;
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                if (localDeviceStatus == UserCenterModelV3.DeviceRegisterStatus.DeviceUnregistered)
+                if (localDeviceStatus == UserCenterPluginModel.DeviceRegisterStatus.DeviceUnregistered)
                 {
                     NavigationItem = _ParseCommPath($"MainWindow:UserCenterRoot/ToRegisterDevice?SN={m_Model.CurrentDeviceSN}");
                     m_Model.CurrentPage = "UserCenter";
                     _SetCurrentPageUI(m_Model.CurrentPage);
-                    EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                    EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                 }
-                else if (localDeviceStatus == UserCenterModelV3.DeviceRegisterStatus.DeviceRegistered)
+                else if (localDeviceStatus == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered)
                 {
                     NavigationUriObjectParam0 = null;
                     m_Model.selectedWarrantyProductId = string.Empty;
@@ -2372,7 +2375,7 @@ namespace UserCenter
                     m_Model.WarrantyNoWarrantyViewVisible = Visibility.Collapsed;
                     m_Model.WarrantyBuyWarrantyViewVisible = Visibility.Collapsed;
                     ProductInfoItemExtended device = null;
-                    lock (UserCenterModelV3.ProductLocker)
+                    lock (UserCenterPluginModel.ProductLocker)
                     {
                         FileLogger3.WriteLog(FileLogger3.Module_Account, m_Model.Products.Count + " products:");
                         foreach (ProductInfoItemExtended product in m_Model.Products)
@@ -2394,7 +2397,7 @@ namespace UserCenter
                         m_Model.mProductInfoItem = device;
                         m_Model.CurrentPage = "ExtendedWarranty";
                         _SetCurrentPageUI(m_Model.CurrentPage);
-                        EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                        EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                     }
                     else
                     {
@@ -2405,11 +2408,11 @@ namespace UserCenter
                         dlg.ShowDialog();
                         m_Model.CurrentPage = "UserCenter";
                         _SetCurrentPageUI(m_Model.CurrentPage);
-                        EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                        EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                         EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE, string.Empty);
                     }
                 }
-                else if (localDeviceStatus == UserCenterModelV3.DeviceRegisterStatus.DeviceRegisteredOther)
+                else if (localDeviceStatus == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther)
                 {
                     NavigationUriObjectParam0 = null;
                     Application.Current.Dispatcher.Invoke(new Func<Task>(async () =>
@@ -2428,13 +2431,13 @@ namespace UserCenter
                             await m_LoginManager.Logout();
                             m_Model.CurrentPage = "";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                         }
                         else
                         {
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                         }
                     }));
                 }
@@ -2450,7 +2453,7 @@ namespace UserCenter
                         dlg.ShowDialog();
                         m_Model.CurrentPage = "UserCenter";
                         _SetCurrentPageUI(m_Model.CurrentPage);
-                        EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                        EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                         EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE, string.Empty);
                     }));
                 }
@@ -2503,13 +2506,13 @@ namespace UserCenter
                             NavigationUriObjectParam0 = null;
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             break;
                         default:
                             NavigationUriObjectParam0 = null;
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             break;
                     }
                     _SwitchMeToMainUI();
@@ -2518,7 +2521,7 @@ namespace UserCenter
                 {
                     m_Model.CurrentPage = string.Empty;
                     _SetCurrentPageUI(m_Model.CurrentPage);
-                    EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                    EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
 
                     if (("ExtendedWarranty").Equals(((string)uriParseObject.RelativePath)))
                     {
@@ -2592,7 +2595,7 @@ namespace UserCenter
                 }
                 if (UserCenterRootFrame.Content != null && !((IPageContext)UserCenterRootFrame.Content).ConfirmExit())
                 {
-                    NavigateToPageForChild(m_Model.m_CommPath + ":/Keep", commPath, null);
+                    NavigateToPageForChild(m_Model.PluginCOMMPath + ":/Keep", commPath, null);
                     return;
                 }
 
@@ -2608,7 +2611,7 @@ namespace UserCenter
                         case "ContactHistory":
                             m_Model.CurrentPage = pluginPath;
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             break;
                         case "ExtendedWarranty":
                             m_Model.selectedWarrantyProductId = string.Empty;
@@ -2617,25 +2620,25 @@ namespace UserCenter
                             m_Model.WarrantyBuyWarrantyViewVisible = Visibility.Collapsed;
                             m_Model.CurrentPage = pluginPath;
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             break;
                         case "ToRegisterDevice":
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             _SwitchMeToMainUI();
                             break;
                         case "ToContactHistory":
                             m_Model.CurrentPage = "ContactHistory";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
 
                             _SwitchMeToMainUI();
                             break;
                         case "ToAdobeRedemption":
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             _SwitchMeToMainUI();
                             break;
                         case "ToBuyExtendedWarranty":
@@ -2649,7 +2652,7 @@ namespace UserCenter
                                 NavigationItem = _ParseCommPath($"MainWindow:UserCenterRoot/ToRegisterDevice?SN={m_Model.CurrentDeviceSN}");
                                 m_Model.CurrentPage = "UserCenter";
                                 _SetCurrentPageUI(m_Model.CurrentPage);
-                                EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                                EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             }
                             else
                             {
@@ -2660,42 +2663,42 @@ namespace UserCenter
                                 m_Model.mProductInfoItem = m_Model.Products[dvcIndex];
                                 m_Model.CurrentPage = "ExtendedWarranty";
                                 _SetCurrentPageUI(m_Model.CurrentPage);
-                                EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                                EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             }
                             _SwitchMeToMainUI();
                             break;
                         case "ToFeedbackHub":
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
 
                             _SwitchMeToMainUI();
                             break;
                         case "ToCoupon":
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
 
                             _SwitchMeToMainUI();
                             break;
                         case "ToUserCenter":
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
 
                             _SwitchMeToMainUI();
                             break;
                         default:
                             m_Model.CurrentPage = "UserCenter";
                             _SetCurrentPageUI(m_Model.CurrentPage);
-                            EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                            EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                             break;
                     }
                 }
                 else
                 {
                     m_Model.CurrentPage = string.Empty;
-                    EventThemeChanged?.Invoke(m_Model.themeStyle, m_Model.themeTheme);
+                    EventThemeChanged?.Invoke(m_Model.ThemeStyle, m_Model.ThemeTheme);
                     ResetPages();
                     if ("ToBuyExtendedWarranty".Equals(pluginPath)
                         || "ToRegisterDevice".Equals(pluginPath)
@@ -2718,7 +2721,7 @@ namespace UserCenter
             MetroEventSource.Log.FunctionInAndOut(ClassName, InAndOut.Out, nameof(_HandleNavigationEvent));
         }
 
-        public void BISendEventForChild(BI_SUBJECTS subject, string category, BI_BEHAVIOR action, BI_PAGES page, string appid, string label, uint count)
+        public void BISendEventForChild(BI_SUBJECTS subject, string category, BI_BEHAVIOR action, BI_PAGES page, string appid = "", string label = "", uint count = 1)
         {
             try
             {

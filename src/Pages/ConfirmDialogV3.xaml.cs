@@ -4,9 +4,6 @@
  * the confirm button, and hooks SizeChanged to recentre over the main window. Result starts as
  * Cancel, so closing the window any other way reads as cancelled.
  */
-using GarteDor.Core;
-using BaseUI.Controls;
-using BriveriaAPI.Model;
 using BaseUI.Dialog;
 using Newtonsoft.Json;
 using System.Windows;

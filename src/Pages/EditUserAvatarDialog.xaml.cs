@@ -11,8 +11,7 @@ using System.Windows.Media.Imaging;
 using UserCenter.Utils;
 using UserCenter.ViewModel;
 
-using BRIVERIA.IoT.DataModel.Briveria_CommonMember;
-using BRIVERIA.IoT.DataModel.UserCenter;
+using System.Windows.Documents;
 
 namespace UserCenter.Pages
 {

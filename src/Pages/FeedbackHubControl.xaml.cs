@@ -35,7 +35,7 @@ namespace UserCenter.Pages
 		private const string CASE_TYPE_OTHERS = "Others";
 		private const string CASE_TYPE_PRODUCT = "ProductFeedback";
 
-		private UserCenterModelV3 m_Model = UserCenterModelV3.GetInstance();
+		private UserCenterPluginModel m_Model = UserCenterPluginModel.GetInstance();
 		private UserCenterRootV3 m_Root = null;
 		private FeedbackHubManager m_FeedbackManager = FeedbackHubManager.GetInstance();
 		private ThemeDelegator m_ThemeDelegator;
@@ -297,7 +297,7 @@ namespace UserCenter.Pages
 						"YOUR_FEEDBACK_KEY", m_Model.CurrentDeviceModel, "MyBRIVERIA",
 						 m_Model.CurrentUwpVersion,  MiscUtils.GetASCIVersionByRegistry(m_Model.DeviceStatus), m_Model.CurrentDeviceOsVersion,
 						  m_Model.CurrentDeviceBiosVersion,
-						  m_Model.m_CurrentBcp47Code,m_Model.SMode == "1", (m_Model.UserProfile != null && !string.IsNullOrWhiteSpace(((JToken)m_Model.UserProfile).Value<string>("CusId"))), m_Model.CurrentDeviceSN);
+						  m_Model.CurrentBcp47Code,m_Model.SMode == "1", (m_Model.UserProfile != null && !string.IsNullOrWhiteSpace(((JToken)m_Model.UserProfile).Value<string>("CusId"))), m_Model.CurrentDeviceSN);
 
 			var ea = new FeedbackEventArgs(fio);
 

@@ -1,11 +1,7 @@
-using AsusSsoManagerUserControl.UserInputControl;
-using ASUSPluginInterface.CustomControls.CSButton;
-using ASUSPluginInterface.CustomControls.CustomScrollViewer;
-using ASUSPluginInterface.CustomControls.DropDownMenu;
-using ASUSPluginInterface.CustomControls.PortraitCheckBox;
-using ASUSPluginInterface.CustomControls.TextField;
-using AsusSsoManagerUserControl;
-using AsusSsoManagerUserControl.Controllers;
+using BRIVERIAPluginInterface.CustomControls.CSButton;
+using BRIVERIAPluginInterface.CustomControls.CustomScrollViewer;
+using BRIVERIAPluginInterface.CustomControls.DropDownMenu;
+using BRIVERIAPluginInterface.CustomControls.TextField;
 using BaseUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -536,7 +532,7 @@ namespace UserCenter.Pages
 
             try
             {
-                JObject obj = await AsusApi.Utils.ApiCacheManager.QueryIP2Location(Win32Utils.MiscUtils.IsCN());
+                JObject obj = await BriveriaApi.Utils.ApiCacheManager.QueryIP2Location(Win32Utils.MiscUtils.IsCN());
                 location = obj.Value<string>("location_code");
 
                 if (string.IsNullOrWhiteSpace(location) || location == "TEST")
@@ -578,7 +574,7 @@ namespace UserCenter.Pages
             }
             else
             {
-                string regionCode = AsusApi.Params.CountryParams.RegionCode.Current;
+                string regionCode = BriveriaApi.Params.CountryParams.RegionCode.Current;
 
                 if (Win32Utils.MiscUtils.RegionCodeIsEUForPP(regionCode))
                 {

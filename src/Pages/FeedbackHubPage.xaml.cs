@@ -44,10 +44,10 @@ namespace UserCenter.Pages
     {
         private const string ClassName = "FeedbackHubPage";
         private UserCenterRootV3 m_Root;
-        private UserCenterModelV3 m_Model;
+        private UserCenterPluginModel m_Model;
         private FeedbackHubManager m_FeedbackManager = FeedbackHubManager.GetInstance();
         private int Star = 1;
-        public FeedbackHubPage(UserCenterRootV3 root, UserCenterModelV3 model)
+        public FeedbackHubPage(UserCenterRootV3 root, UserCenterPluginModel model)
         {
             this.InitializeComponent();
             this.m_Root = root;

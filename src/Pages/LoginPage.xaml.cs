@@ -20,10 +20,10 @@ using System.Windows.Media.Imaging;
 using Newtonsoft.Json.Linq;
 using BRIVERIAPluginInterface;
 using Win32Utils;
+using MiscUtils = Win32Utils.MiscUtils;
 using UserCenter.Utils;
 using BRIVERIAPluginInterface.CustomControls.HyperlinkButton;
 using System.Windows.Media.Effects;
-using Briveria.SSO.TokenHubManagerDll;
 
 namespace UserCenter.Pages
 {
@@ -43,7 +43,7 @@ namespace UserCenter.Pages
         private int Star = 1;
 
         private UserCenterRootV3 m_Root;
-        private UserCenterModelV3 m_Model;
+        private UserCenterPluginModel m_Model;
         /// <summary>
         /// Shared singleton, so its events can outlive this page unless the handlers are removed on
         /// Unloaded.
@@ -58,7 +58,7 @@ namespace UserCenter.Pages
             // Must run first, because the lines after it use the named elements that it creates.
             this.InitializeComponent();
             m_Root = root;
-            m_Model = UserCenterModelV3.GetInstance();
+            m_Model = UserCenterPluginModel.GetInstance();
             FeedbackHubControl.SetRoot(m_Root);
 
             FeedbackHubControl.SetThemeDelegator(m_Root.m_ThemeDelegator);

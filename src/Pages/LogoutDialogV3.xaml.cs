@@ -24,7 +24,7 @@ namespace UserCenter.Pages
         /// </summary>
         public MessageBoxResult Result = MessageBoxResult.Cancel;
         private UserCenterRootV3 m_Root;
-        private UserCenterModelV3 m_Model;
+        private UserCenterPluginModel m_Model;
         public LogoutDialogV3(UserCenterRootV3 root)
             : base(root.m_ThemeDelegator)
         {
@@ -33,7 +33,7 @@ namespace UserCenter.Pages
             this.Owner = Application.Current.MainWindow;
 
             m_Root = root;
-            m_Model = UserCenterModelV3.GetInstance();
+            m_Model = UserCenterPluginModel.GetInstance();
             this.DataContext = m_Model;
             this.SizeChanged += LogoutDialogV3_SizeChanged;
             this.Loaded += LogoutDialogV3_Loaded;

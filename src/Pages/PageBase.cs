@@ -14,7 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using UserCenter.Utils;
-using static UserCenter.Utils.NavigationManagement;
+using static UserCenter.NavigationManagement;
 
 namespace UserCenter.Pages
 {

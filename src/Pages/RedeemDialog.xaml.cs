@@ -40,7 +40,7 @@ namespace UserCenter.Pages
 
         private Dictionary<string, JObject> ProjectLastOrderDictionary = new Dictionary<string, JObject>();
         private UserCenterRootV3 m_Root;
-        private UserCenterModelV3 m_Model;
+        private UserCenterPluginModel m_Model;
         private static string ClassName = "RedeemDialog";
 
         public RedeemDialog(UserCenterRootV3 root) :
@@ -49,7 +49,7 @@ namespace UserCenter.Pages
             this.InitializeComponent();
             this.Owner = Application.Current.MainWindow; // Required to block the parent window
             m_Root = root;
-            m_Model = UserCenterModelV3.GetInstance();
+            m_Model = UserCenterPluginModel.GetInstance();
             this.DataContext = m_Model;
 
             CusId = m_Model.UserProfile.ContainsKey("CusId") ? (String)m_Model.UserProfile.Value<string>("CusId") : string.Empty;

@@ -18,13 +18,12 @@ using Ema.Model;
 using UserCenter.Utils;
 using BriveriaApi;
 using BriveriaApi.Api;
-using UserCenter.Pages.BlankPage;
 using System.ComponentModel;
 using BriveriaApi.Api.MemberCenter;
 using System.Collections.Specialized;
 using Microsoft.Win32;
-using BriveriaApi.Api.MemberCenter.Login;
 using Win32Utils;
+using MiscUtils = Win32Utils.MiscUtils;
 using BaseUI.Dialog;
 using BI.Event.Defines;
 
@@ -39,7 +38,7 @@ namespace UserCenter.Pages
         private const string ShowQuickTipKey = "ShowUserCenterPageQuickTip";
 
         private UserCenterRootV3 m_Root;
-        private UserCenterModelV3 m_Model;
+        private UserCenterPluginModel m_Model;
 
         private BriveriaSsoLoginManager m_LoginManager = BriveriaSsoLoginManager.GetInstance();
 
@@ -60,7 +59,7 @@ namespace UserCenter.Pages
         {
             InitializeComponent();
             m_Root = root;
-            m_Model = UserCenterModelV3.GetInstance();
+            m_Model = UserCenterPluginModel.GetInstance();
 
             // 读取UserProfile信息， 为UI显示准备数据
             m_Model.CenterAccountNameText = m_Model.UserProfileData.NickName;
@@ -79,10 +78,10 @@ namespace UserCenter.Pages
             m_Model.ServiceList.Clear();
             if (m_Model.HasPassword)
             {
-                m_Model.ServiceList.Add(new UserCenterModelV3.ComboBoxItemInfo((string)m_Model.GetDynamicMember("CenterChangePassword"), "Password", "", ""));
+                m_Model.ServiceList.Add(new ViewModel.ViewModelBase.ComboBoxItemInfo((string)m_Model.GetDynamicMember("CenterChangePassword"), "Password", "", ""));
             }
-            m_Model.ServiceList.Add(new UserCenterModelV3.ComboBoxItemInfo((string)m_Model.GetDynamicMember("CenterEditProfile"), "Profile", "", ""));
-            m_Model.ServiceList.Add(new UserCenterModelV3.ComboBoxItemInfo((string)m_Model.GetDynamicMember("CenterLogout"), "Logout", "", ""));
+            m_Model.ServiceList.Add(new ViewModel.ViewModelBase.ComboBoxItemInfo((string)m_Model.GetDynamicMember("CenterEditProfile"), "Profile", "", ""));
+            m_Model.ServiceList.Add(new ViewModel.ViewModelBase.ComboBoxItemInfo((string)m_Model.GetDynamicMember("CenterLogout"), "Logout", "", ""));
 
             // 检查当前保存的产品列表
             _CheckProducts();
@@ -346,7 +345,7 @@ namespace UserCenter.Pages
         private async Task _HandleAdobeRedemption()
         {
             // Local设备未鉴别，重新鉴别
-            if (m_Model.LocalDeviceRegistered == UserCenterModelV3.DeviceRegisterStatus.DeviceUnknown)
+            if (m_Model.LocalDeviceRegistered == UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown)
             {
                 m_Root.EventAppLoadingPageShowForChild(1);
                 await m_Model.CheckLocalDeviceRegistered();
@@ -354,7 +353,7 @@ namespace UserCenter.Pages
             }
 
             // 设备已经被注册, 且是本人注册
-            if (m_Model.LocalDeviceRegistered == UserCenterModelV3.DeviceRegisterStatus.DeviceRegisteredMyself)
+            if (m_Model.LocalDeviceRegistered == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered)
             {
                 // 如果还没有取得Adobe Url，则读取1次
                 m_Root.EventAppLoadingPageShowForChild(1);
@@ -412,7 +411,7 @@ namespace UserCenter.Pages
                     m_Root.EventAppLoadingPageShowForChild(0);
                 }
             }
-            else if (m_Model.LocalDeviceRegistered == UserCenterModelV3.DeviceRegisterStatus.DeviceRegisteredOther)
+            else if (m_Model.LocalDeviceRegistered == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther)
             {
                 CustomizedAlertDialog dialog = MessageDialogCreator.Create2BtnDialog(
                     m_Root.m_ThemeDelegator,
@@ -430,7 +429,7 @@ namespace UserCenter.Pages
                     await m_LoginManager.Logout();
                 }
             }
-            else if (m_Model.LocalDeviceRegistered == UserCenterModelV3.DeviceRegisterStatus.DeviceUnregistered)
+            else if (m_Model.LocalDeviceRegistered == UserCenterPluginModel.DeviceRegisterStatus.DeviceUnregistered)
             {
                 _RegisterNewProductButton_Click(
                     RegisterNewProductButton,
@@ -678,8 +677,8 @@ namespace UserCenter.Pages
             // 刷新一下对话框上的个人信息
             m_Model.UserProfile = MiscUtils.GetUserData();
 
-            string relativePath = m_Model.m_CommPath + "/EditProfile?NeedConfirm=1";
-            m_Root.NavigateToPageForChild(relativePath, m_Model.m_CommPath);
+            string relativePath = m_Model.PluginCOMMPath + "/EditProfile?NeedConfirm=1";
+            m_Root.NavigateToPageForChild(relativePath, m_Model.PluginCOMMPath);
             MetroEventSource.Log.FunctionInAndOut(ClassName, InAndOut.Out, "EditProfileButton_Click");
         }
 
@@ -785,7 +784,7 @@ namespace UserCenter.Pages
                 m_Model.mProductInfoItem = item.DataContext as ProductInfoItemExtended;
                 m_Root.BISendEventForChild(BI_SUBJECTS.MYASUS_ACCOUNT_CENTER, "Account_Member_Product(" + m_Model.mProductInfoItem.Model + ")",
                     BI_BEHAVIOR.Click, BI_PAGES.MYASUS_MEMBER_CENTER_PRODUCT, "3", string.Empty, 1);
-                String commPath = m_Model.m_CommPath;
+                String commPath = m_Model.PluginCOMMPath;
                 String subRelativePath = "/ExtendedWarranty";
 
                 m_Root.NavigateToPageForChild(commPath + subRelativePath, commPath);
@@ -1040,7 +1039,7 @@ namespace UserCenter.Pages
         {
             if (e.AddedItems.Count > 0)
             {
-                UserCenterModelV3.ComboBoxItemInfo item = (UserCenterModelV3.ComboBoxItemInfo)e.AddedItems[0];
+                ViewModelBase.ComboBoxItemInfo item = (ViewModelBase.ComboBoxItemInfo)e.AddedItems[0];
                 if (item.User1 == "Password")
                 {
                     ChangePasswordButton_Click(ChangePasswordButton, new RoutedEventArgs());
@@ -1193,7 +1192,7 @@ namespace UserCenter.Pages
                     m_Model.mProductInfoItem = item.DataContext as ProductInfoItemExtended;
                     m_Root.BISendEventForChild(BI_SUBJECTS.MYASUS_ACCOUNT_CENTER, "Account_Member_Product(" + m_Model.mProductInfoItem.Model + ")",
                         BI_BEHAVIOR.Click, BI_PAGES.MYASUS_MEMBER_CENTER_PRODUCT, "3", string.Empty, 1);
-                    String commPath = m_Model.m_CommPath;
+                    String commPath = m_Model.PluginCOMMPath;
                     String subRelativePath = "/ExtendedWarranty";
 
                     m_Root.NavigateToPageForChild(commPath + subRelativePath, commPath);

@@ -13,7 +13,6 @@ using BriveriaApi;
 using BriveriaApi.Utils;
 using System.Web;
 using BriveriaApi.Api;
-using UserCenter.Models;
 using UserCenter.Utils;
 using System.Windows.Threading;
 using BaseUI.Dialog;
@@ -32,7 +31,7 @@ namespace UserCenter.Pages
         public string ErrorMessage = string.Empty;
 
         private UserCenterRootV3 m_Root;
-        private UserCenterModelV3 m_Model;
+        private UserCenterPluginModel m_Model;
 
         public RegisterDeviceDialogV3(UserCenterRootV3 root, string sn = null)
         :base(root.m_ThemeDelegator)
@@ -40,7 +39,7 @@ namespace UserCenter.Pages
             InitializeComponent();
 
             m_Root = root;
-            m_Model = UserCenterModelV3.GetInstance();
+            m_Model = UserCenterPluginModel.GetInstance();
 
             if (!string.IsNullOrWhiteSpace(sn))
             {
@@ -141,7 +140,7 @@ namespace UserCenter.Pages
                     case 2:
                         if (Sn == m_Model.CurrentDeviceSN)
                         {
-                            m_Model.LocalDeviceRegistered = UserCenterModelV3.DeviceRegisterStatus.DeviceRegisteredOther;
+                            m_Model.LocalDeviceRegistered = UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther;
                         }
                         m_Root.BISendEventForChild(BI.Event.Defines.BI_SUBJECTS.MYASUS_ACCOUNT_CENTER, "Account_Member_ProductRegister_Send", BI.Event.Defines.BI_BEHAVIOR.APIFail , BI.Event.Defines.BI_PAGES.MYASUS_MEMBER_CENTER_PRODUCT, "3", string.Empty);
                         ShowMessageDialog((string)m_Model.GetDynamicMember("RegisterErrorRegisted"));
@@ -150,7 +149,7 @@ namespace UserCenter.Pages
                     case 3:
                         if (Sn == m_Model.CurrentDeviceSN)
                         {
-                            m_Model.LocalDeviceRegistered = UserCenterModelV3.DeviceRegisterStatus.DeviceRegistered;
+                            m_Model.LocalDeviceRegistered = UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered;
                         }
                         m_Root.BISendEventForChild(BI.Event.Defines.BI_SUBJECTS.MYASUS_ACCOUNT_CENTER, "Account_Member_ProductRegister_Send", BI.Event.Defines.BI_BEHAVIOR.APIFail, BI.Event.Defines.BI_PAGES.MYASUS_MEMBER_CENTER_PRODUCT, "3", string.Empty);
                         ShowMessageDialog((string)m_Model.GetDynamicMember("RegisterErrorRegisted"));
@@ -163,7 +162,7 @@ namespace UserCenter.Pages
 
                         if (Sn == m_Model.CurrentDeviceSN)
                         {
-                            m_Model.LocalDeviceRegistered = UserCenterModelV3.DeviceRegisterStatus.DeviceRegistered;
+                            m_Model.LocalDeviceRegistered = UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered;
                         }
                         if (CurrentRegionAdpEnabled())
                         {
@@ -265,7 +264,7 @@ namespace UserCenter.Pages
         {
             try
             {
-                Process.Start(URLGetter.GetRegionURL("URL_RegisterFAQURL"));
+                Process.Start(StringGetter.GetString("URL_RegisterFAQURL"));
             }
             catch (Exception ex)
             {

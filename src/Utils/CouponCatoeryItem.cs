@@ -7,15 +7,12 @@
  * each listed coupon carries its category's identity. Static factory methods build the known
  * categories with fixed icon and launch strings.
  */
-using GarteDor.Resource;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing.Imaging;
 using System.Windows.Media.Imaging;
-using GarteDor.UserCenterData;
-using GarteDor.UserCenterUI;
 using Newtonsoft.Json.Linq;
 
 namespace UserCenter.Utils

@@ -1,6 +1,4 @@
 using BI.Event.Defines;
-using BI.Event.Defines.Assignment;
-using BI.Event.Sharings;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -8,9 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
-using UserCenter.Dialogs;
-using UserCenter.Resources.Lang.MyBriveria;
-using static MyBriveriaAPI.RequestApisClass;
 
 namespace UserCenter.Utils
 {

@@ -1,7 +1,4 @@
 using BI.Event.Defines;
-using BI.Event.Defines.Assignment;
-using BI.Event.Sharings;
-using BI.Event.Utils;
 using System.Collections.Generic;
 
 namespace UserCenter.Utils

@@ -35,9 +35,11 @@ namespace UserCenter.Utils
             public bool S_Mode;
             public bool IsASUSID;
             public string SSN;
+            public string Extra;
 
-            public FeedbackInformationObject(string email, string caseType, string caseData, int star, string clientTime, bool hasLogFile, long logSize, string logChecksum, string trackID, string modelName, string callerName, string callerVersion, string serviceVersion, string oSVersion, string biosVersion, string lang, bool smode, bool isBriveriaId, string Ssn)
+            public FeedbackInformationObject(string email, string caseType, string caseData, int star, string clientTime, bool hasLogFile, long logSize, string logChecksum, string trackID, string modelName, string callerName, string callerVersion, string serviceVersion, string oSVersion, string biosVersion, string lang, bool smode, bool isBriveriaId, string Ssn, string extra = "")
             {
+                this.Extra = extra;
                 this.Email = email;
                 this.CaseType = caseType;
                 this.CaseData = caseData;
@@ -80,6 +82,7 @@ namespace UserCenter.Utils
                 obj.Add("S_Mode", S_Mode);
                 obj.Add("IsASUSID", IsASUSID);
                 obj.Add("SSN", SSN);
+                obj.Add("Extra", Extra);
                 return obj;
             }
         }
@@ -121,6 +124,55 @@ namespace UserCenter.Utils
                 Stage = FeedbackStage.Initial;
                 CaseId = string.Empty;
             }
+        }
+        #endregion
+
+        #region reportCode
+        private const string REPORT_CODE_CHARS = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+        private const int REPORT_CODE_LENGTH = 10;
+
+        /// <summary>
+        /// Report code the user quotes in a later report: random characters and one check character
+        /// </summary>
+        public static string CreateReportCode()
+        {
+            byte[] randomBytes = new byte[REPORT_CODE_LENGTH - 1];
+            using (RandomNumberGenerator generator = RandomNumberGenerator.Create())
+            {
+                generator.GetBytes(randomBytes);
+            }
+            string code = string.Empty;
+            foreach (byte b in randomBytes)
+            {
+                code += REPORT_CODE_CHARS[b % REPORT_CODE_CHARS.Length];
+            }
+            return code + ReportCodeCheckChar(code);
+        }
+
+        public static bool ValidateReportCode(string reportCode)
+        {
+            if (reportCode == null || reportCode.Length != REPORT_CODE_LENGTH)
+            {
+                return false;
+            }
+            foreach (char c in reportCode)
+            {
+                if (REPORT_CODE_CHARS.IndexOf(c) < 0)
+                {
+                    return false;
+                }
+            }
+            return reportCode[REPORT_CODE_LENGTH - 1] == ReportCodeCheckChar(reportCode.Substring(0, REPORT_CODE_LENGTH - 1));
+        }
+
+        private static char ReportCodeCheckChar(string body)
+        {
+            int sum = 0;
+            for (int i = 0; i < body.Length; i++)
+            {
+                sum += (i + 1) * REPORT_CODE_CHARS.IndexOf(body[i]);
+            }
+            return REPORT_CODE_CHARS[sum % REPORT_CODE_CHARS.Length];
         }
         #endregion
 

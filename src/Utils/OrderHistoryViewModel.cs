@@ -1,4 +1,3 @@
-using BRIVERIA.UserCenter;
 using System;
 using System.IO;
 using System.Windows;
@@ -7,9 +6,8 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using UserCenter.UI;
+using QRCoder;
 using UserCenter.Utils;
-using WpfAnimatedGif;
 
 namespace UserCenter.Utils
 {

@@ -173,9 +173,9 @@ namespace UserCenter.Utils
             {
                 CashValue = keyValuePairs["cash_value"];
             }
-            if (keyValuePairs.ContainsKey("acitve"))
+            if (keyValuePairs.ContainsKey("active"))
             {
-                Active = keyValuePairs["acitve"];
+                Active = keyValuePairs["active"];
             }
             if (keyValuePairs.ContainsKey("mcode"))
             {
@@ -205,6 +205,11 @@ namespace UserCenter.Utils
             {
                 Education = keyValuePairs["education"];
             }
+        }
+
+        public bool IsEqual(UserProfileData other)
+        {
+            return other != null && JToken.DeepEquals(ToJObject(), other.ToJObject());
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using BRIVERIA.Plugin;
-using BriveriaAPI;
 using BriveriaApi.Params;
 using Newtonsoft.Json.Linq;
 using System;
@@ -12,8 +11,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using UserCenter.Utils;
-using UserCenter.View;
-using static Win32Utils.Win10Utils;
 
 namespace UserCenter.ViewModel {
     public class EShopModel : ViewModelBase {

@@ -2,7 +2,6 @@ using System.Net.Mail;
 using System.Windows.Media.Imaging;
 using static UserCenter.Defines.UserCenterDefines;
 using BI.Event.Defines;
-using static UserCenter.BiLogUtils;
 
 namespace UserCenter.ViewModel
 {

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using UserCenter.Utils;
-using UserCenter.View;
-using static BRIVERIA.Plugin.ViewModelBase;
 
 namespace UserCenter.ViewModel {
     public class EditProfileModel : ViewModelBase {

@@ -1039,7 +1039,7 @@ namespace UserCenter.Pages
         {
             if (e.AddedItems.Count > 0)
             {
-                ViewModelBase.ComboBoxItemInfo item = (ViewModelBase.ComboBoxItemInfo)e.AddedItems[0];
+                ViewModel.ViewModelBase.ComboBoxItemInfo item = (ViewModel.ViewModelBase.ComboBoxItemInfo)e.AddedItems[0];
                 if (item.User1 == "Password")
                 {
                     ChangePasswordButton_Click(ChangePasswordButton, new RoutedEventArgs());

@@ -20,11 +20,11 @@ namespace UserCenter.Pages
     {
         private static new string ClassName = "ChangePasswordDialogV3";
 
-        private WarrantyExtend.GetBriveriaOrderHistoryResponseObject LastOrder;
+        private BriveriaApi.Api.WarrantyExtend.GetBriveriaOrderHistoryResponseObject LastOrder;
         private UserCenterRootV3 m_Root;
         private ResourceDictionary PrevLanguageDict;
 
-        public WarrantySCPaynowDialog(UserCenterRootV3 root, WarrantyExtend.GetBriveriaOrderHistoryResponseObject lastOrder) : base(root.m_ThemeDelegator)
+        public WarrantySCPaynowDialog(UserCenterRootV3 root, BriveriaApi.Api.WarrantyExtend.GetBriveriaOrderHistoryResponseObject lastOrder) : base(root.m_ThemeDelegator)
         {
             InitializeComponent();
 

@@ -112,7 +112,7 @@ namespace UserCenter.Utils
             {
                 text += " (inner " + ex.InnerException.GetType().Name + ": " + ex.InnerException.Message + ")";
             }
-            return text + Environment.NewLine + ex.StackTrace;
+            return string.IsNullOrEmpty(ex.StackTrace) ? text : text + Environment.NewLine + ex.StackTrace;
         }
 
         #endregion Account log

@@ -1,4 +1,3 @@
-using BRIVERIA.Plugin;
 using BriveriaApi.Params;
 using Newtonsoft.Json.Linq;
 using System;

@@ -56,6 +56,16 @@ namespace BriveriaApi.Utils
             }
         }
 
+        /// <summary>Reads a data file shipped with this library (Data/&lt;name&gt;.json), as it was shipped.</summary>
+        public static JObject ReadShipped(string name)
+        {
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("BriveriaApi.Data." + name + ".json"))
+            using (StreamReader reader = new StreamReader(stream))
+            {
+                return JObject.Parse(reader.ReadToEnd());
+            }
+        }
+
         public static void Save(string name, JObject data)
         {
             lock (s_Lock)

@@ -1,0 +1,71 @@
+// Stand-in for the maker's Windows helper library (Win32Utils): the feedback services of ApiUtils (post a case,
+// upload its log file), answered from the local store: the cases are the collection "feedback", each under the new
+// CaseID it was given; the uploaded files lie in the store folder under feedback/<CaseID>/.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BriveriaApi;
+using BriveriaApi.Utils;
+using Newtonsoft.Json.Linq;
+
+namespace Win32Utils
+{
+    public static partial class ApiUtils
+    {
+        /// <summary>Records a feedback case and answers its new CaseID.</summary>
+        public static async Task<JObject> PostFeedbackInformation(JObject information)
+        {
+            if (string.IsNullOrWhiteSpace(information.Value<string>("CaseType")))
+            {
+                throw new IncorrectResponseStatusException("INVALID_CASE", "Feedback without a case type");
+            }
+            string caseId = LocalStore.Update("feedback", feedback =>
+            {
+                JObject cases = feedback.Value<JObject>("cases") ?? new JObject();
+                string id = "FB" + (cases.Count + 1).ToString("D8", CultureInfo.InvariantCulture);
+                JObject stored = (JObject)information.DeepClone();
+                stored["CaseID"] = id;
+                stored["Received"] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
+                stored["Files"] = new JArray();
+                cases[id] = stored;
+                feedback["cases"] = cases;
+                return id;
+            });
+            return new JObject { { "CaseID", caseId } };
+        }
+
+        /// <summary>Stores the log file of a case; the case must exist, expect a log and have the size it announced.</summary>
+        public static async Task FeedbackHubUploadLogData(string caseId, byte[] data, string fileName)
+        {
+            LocalStore.Update("feedback", feedback =>
+            {
+                JObject stored = (feedback.Value<JObject>("cases") ?? new JObject()).Value<JObject>(caseId ?? string.Empty);
+                if (stored == null)
+                {
+                    throw new IncorrectResponseStatusException("CASE_NOT_FOUND", "No feedback case " + caseId);
+                }
+                if (!stored.Value<bool>("HasLogFile") || data == null || data.LongLength != stored.Value<long>("LogSize"))
+                {
+                    throw new IncorrectResponseStatusException("INVALID_FILE", "The log file does not match feedback case " + caseId);
+                }
+                string folder = Path.Combine(LocalStore.Folder, "feedback", caseId);
+                Directory.CreateDirectory(folder);
+                string name = Path.GetFileName(fileName ?? string.Empty);
+                if (string.IsNullOrEmpty(name))
+                {
+                    name = "log.zip";
+                }
+                File.WriteAllBytes(Path.Combine(folder, name), data);
+                JArray files = stored.Value<JArray>("Files") ?? new JArray();
+                if (!files.Values<string>().Contains("feedback/" + caseId + "/" + name))
+                {
+                    files.Add("feedback/" + caseId + "/" + name);
+                }
+                stored["Files"] = files;
+                return true;
+            });
+        }
+    }
+}

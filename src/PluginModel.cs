@@ -820,7 +820,31 @@ namespace UserCenter
         public string FeedbackDeviceInfoEmail = string.Empty;
         public bool FeedbackPPChecked = false;
 
-        public ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo> ServiceList = new ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo>();
+        // device lines of FeedbackHubControl (its DataContext is this model), set by ResetFeedbackText
+        private string _FeedbackDeviceInfoModel = string.Empty;
+        public string FeedbackDeviceInfoModel
+        {
+            get { return _FeedbackDeviceInfoModel; }
+            set
+            {
+                _FeedbackDeviceInfoModel = value;
+                NotifyPropertyChanged("FeedbackDeviceInfoModel");
+            }
+        }
+
+        private string _FeedbackDeviceInfoOsVersion = string.Empty;
+        public string FeedbackDeviceInfoOsVersion
+        {
+            get { return _FeedbackDeviceInfoOsVersion; }
+            set
+            {
+                _FeedbackDeviceInfoOsVersion = value;
+                NotifyPropertyChanged("FeedbackDeviceInfoOsVersion");
+            }
+        }
+
+        // a property: UserCenterPageV3's services menu binds to it
+        public ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo> ServiceList { get; } = new ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo>();
 
         private string _CenterAccountNameText = string.Empty;
         public string CenterAccountNameText
@@ -924,6 +948,9 @@ namespace UserCenter
 
         public void ResetFeedbackText(bool changeStaticOnly)
         {
+            FeedbackDeviceInfoModel = LanguageManager.GetDynamicMember("CenterMyProduct") + " : " + CurrentDeviceModel;
+            FeedbackDeviceInfoOsVersion = "OS : " + CurrentDeviceOsVersion;
+
             if (!changeStaticOnly)
             {
                 FeedbackStar = 0;

@@ -161,7 +161,8 @@ namespace UserCenter
         {
             if (connected && m_Model.FeedbackIds.Count > 0)
             {
-                foreach (int id in m_Model.FeedbackIds)
+                // a copy: the complete handler takes the ids out while the loop starts them
+                foreach (int id in m_Model.FeedbackIds.ToArray())
                 {
                     m_FeedbackManager.StartFeedback(id);
                 }
@@ -223,8 +224,9 @@ namespace UserCenter
 
         private void FeedbackStartHandler(int id)
         {
-            if (m_Model.FeedbackIds.Contains(id))
+            if (!m_Model.FeedbackIds.Contains(id))
             {
+                m_Model.FeedbackIds.Add(id);
             }
         }
 
@@ -246,7 +248,8 @@ namespace UserCenter
 
         private void FeedbackFailHandler(int id, string message)
         {
-            if (m_Model.FeedbackIds.Contains(id))
+            // kept while the network is down: NetworkDetecor_NetworkChanged starts it again when it is back
+            if (m_Model.FeedbackIds.Contains(id) && m_NetworkDetector.IsConnected())
             {
                 m_Model.FeedbackIds.Remove(id);
             }
@@ -2595,7 +2598,7 @@ namespace UserCenter
                 }
                 if (UserCenterRootFrame.Content != null && !((IPageContext)UserCenterRootFrame.Content).ConfirmExit())
                 {
-                    NavigateToPageForChild(m_Model.PluginCOMMPath + ":/Keep", commPath, null);
+                    NavigateToPageForChild(m_Model.PluginCOMMPath + "/Keep", commPath, null);
                     return;
                 }
 

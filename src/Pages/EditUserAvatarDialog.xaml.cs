@@ -433,7 +433,7 @@ namespace UserCenter.Pages
             bmp.Render(EditAvatarImage);
 
             System.Drawing.Bitmap tmpCanvas = ConvertControlToImage(bmp);
-            WriteDebugLog($"Original Bitmap: {tmpCanvas.Width}x{tmpCanvas.Height}");
+            WriteDebugLog($"Original Bitmap: {tmpCanvas?.Width}x{tmpCanvas?.Height}");
 
             if (tmpCanvas != null)
             {

@@ -51,6 +51,8 @@ namespace UserCenter.Pages
 			this.Loaded += FeedbackHubControl_Loaded;
 			this.Unloaded += FeedbackHubControl_Unloaded;
 			this.Reset();
+			// After Reset, whose text lookups have loaded the language table if none was set yet.
+			this.Resources.MergedDictionaries.Add(LanguageManager.GetCurrentLanguageDictionary());
 		}
 
 		public void SetThemeDelegator(ThemeDelegator themeDelegator)

@@ -114,9 +114,8 @@ namespace UserCenter.Pages
             {
                 try
                 {
+                    // FeedbackHubControl creates and starts the feedback itself after SendClick
                     Star = bo.Star;
-                    var task = await m_FeedbackManager.CreateFeedback(bo);
-                    m_FeedbackManager.StartFeedback(task);
                 }
                 catch (Exception ex)
                 {

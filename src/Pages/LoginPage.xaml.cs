@@ -57,6 +57,8 @@ namespace UserCenter.Pages
         {
             // Must run first, because the lines after it use the named elements that it creates.
             this.InitializeComponent();
+            // The FeedbackHubControl built above has already looked up its texts, so the table is loaded.
+            this.Resources.MergedDictionaries.Add(LanguageManager.GetCurrentLanguageDictionary());
             m_Root = root;
             m_Model = UserCenterPluginModel.GetInstance();
             FeedbackHubControl.SetRoot(m_Root);
@@ -69,6 +71,11 @@ namespace UserCenter.Pages
 
             LoginQuickTip.Description = m_Model.GetDynamicMember("QuickTipLogin") as string;
             LoginQuickTip.AcceptBtnText = m_Model.GetDynamicMember("PostiveButtonContent") as string;
+            // A tip that was accepted or cancelled once (the key set to false) is not shown again.
+            if (false.Equals(MiscUtils.GetLocalSettingValue(ShowNoLoginQuickTipKey)))
+            {
+                QuickTipCanvas.Visibility = Visibility.Hidden;
+            }
             Loaded += LoginPage_Loaded;
             Unloaded += LoginPage_Unloaded;
         }

@@ -29,6 +29,7 @@ namespace UserCenter.Pages
             : base(root.m_ThemeDelegator)
         {
             InitializeComponent();
+            Resources.MergedDictionaries.Add(UserCenter.Utils.LanguageManager.GetCurrentLanguageDictionary());
 
             this.Owner = Application.Current.MainWindow;
 

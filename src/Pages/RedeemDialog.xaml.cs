@@ -47,6 +47,7 @@ namespace UserCenter.Pages
              base(root.m_ThemeDelegator)
         {
             this.InitializeComponent();
+            this.Resources.MergedDictionaries.Add(LanguageManager.GetCurrentLanguageDictionary());
             this.Owner = Application.Current.MainWindow; // Required to block the parent window
             m_Root = root;
             m_Model = UserCenterPluginModel.GetInstance();

@@ -58,6 +58,8 @@ namespace UserCenter.Pages
         public UserCenterPageV3(UserCenterRootV3 root)
         {
             InitializeComponent();
+            // The FeedbackHubControl built above has already looked up its texts, so the table is loaded.
+            this.Resources.MergedDictionaries.Add(LanguageManager.GetCurrentLanguageDictionary());
             m_Root = root;
             m_Model = UserCenterPluginModel.GetInstance();
 
@@ -103,6 +105,11 @@ namespace UserCenter.Pages
             NewProductQuickTip.Description = m_Model.GetDynamicMember("QuickTipRegisterNewProduct") as string;
             NewProductQuickTip.AcceptBtnText = m_Model.GetDynamicMember("PostiveButtonContent") as string;
             NewProductQuickTip.CancelBtnText = m_Model.GetDynamicMember("ProfileCancel") as string;
+            // 已显示过的快速说明不再显示 (ShowQuickTipKey 由关闭/离开页面时写入)
+            if (false.Equals(MiscUtils.GetLocalSettingValue(ShowQuickTipKey)))
+            {
+                QuickTipCanvas.Visibility = Visibility.Hidden;
+            }
 
             //是否注册产品后返回上一个页面
             BackPath = string.Empty;
@@ -1269,6 +1276,8 @@ namespace UserCenter.Pages
         private void SsoManagerDropDown_LoginOtherAccountHandler(object sender, RoutedEventArgs e)
         {
             this.SsoDropDownPopup.IsOpen = false;
+            // the other account is signed in now: show its page (name, account and region are read when it is built)
+            m_Root.ResetPages();
         }
 
         private void SsoManagerDropDown_LoginOtherAccountYesHandler(object sender, RoutedEventArgs e)

@@ -37,6 +37,7 @@ namespace UserCenter.Pages
         :base(root.m_ThemeDelegator)
         {
             InitializeComponent();
+            Resources.MergedDictionaries.Add(LanguageManager.GetCurrentLanguageDictionary());
 
             m_Root = root;
             m_Model = UserCenterPluginModel.GetInstance();

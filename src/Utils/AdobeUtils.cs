@@ -2,7 +2,7 @@
  * The Adobe offer of the local device: once the host has said the device qualifies (the data of its
  * BriveriaAdobeStatus command) and the device is registered to the signed-in account, the offer's
  * event site gives the personal redemption URL that the account page opens in the browser.
- * RequestRedemptionUrl stands for the event site's call.
+ * The event site's call is Win32Utils.ApiUtils.AdobeRedemptionUrl.
  */
 using System;
 using System.Threading.Tasks;
@@ -40,23 +40,15 @@ namespace UserCenter.Utils
 
             try
             {
-                string url = await RequestRedemptionUrl(request);
+                string url = await Win32Utils.ApiUtils.AdobeRedemptionUrl(request);
                 MiscUtils.WriteAccountLog("Redemption URL " + (string.IsNullOrWhiteSpace(url) ? "not given" : "given"), ClassName + ".GetRedemptionUrlEventSite");
                 return url ?? string.Empty;
             }
-            catch (Exception ex) when (!(ex is NotImplementedException))
+            catch (Exception ex)
             {
                 MiscUtils.WriteAccountExceptionLog(ex, "Get redemption URL", ClassName + ".GetRedemptionUrlEventSite");
                 return string.Empty;
             }
-        }
-
-        /// <summary>
-        /// The event site's call: the redemption URL for the device and account of the request.
-        /// </summary>
-        private static Task<string> RequestRedemptionUrl(JObject request)
-        {
-            throw new NotImplementedException("Adobe event site");
         }
     }
 }

@@ -165,12 +165,16 @@ namespace UserCenter.Utils
             return reportCode[REPORT_CODE_LENGTH - 1] == ReportCodeCheckChar(reportCode.Substring(0, REPORT_CODE_LENGTH - 1));
         }
 
+        /// <summary>
+        /// Weighted sum of the characters' places in REPORT_CODE_CHARS; the weights are odd, so each is prime to the
+        /// 32 characters and any one changed character gives another check character
+        /// </summary>
         private static char ReportCodeCheckChar(string body)
         {
             int sum = 0;
             for (int i = 0; i < body.Length; i++)
             {
-                sum += (i + 1) * REPORT_CODE_CHARS.IndexOf(body[i]);
+                sum += (2 * i + 1) * REPORT_CODE_CHARS.IndexOf(body[i]);
             }
             return REPORT_CODE_CHARS[sum % REPORT_CODE_CHARS.Length];
         }
@@ -443,6 +447,7 @@ namespace UserCenter.Utils
                     {
                         if (ise.StatusCode == "EXCEPTION_ERROR")
                         {
+                            fo.ErrorMessage = ise.Message;
                             FileLogger3.WriteLog(FileLogger3.Module_Account, fo.FeedbackId.ToString() + ": Update Feedback file error: " + ise.Message + ". Try Again");
                             continue;
                         }
@@ -471,7 +476,8 @@ namespace UserCenter.Utils
                 fo.Stage = FeedbackObject.FeedbackStage.Finished;
             }
 
-            return true;
+            // not finished when the three upload tries all failed
+            return fo.Stage == FeedbackObject.FeedbackStage.Finished;
         }
 
         private bool m_GoodSent = false;
@@ -495,10 +501,12 @@ namespace UserCenter.Utils
                     {
                         if (!await ProcessFeedbackObject(fo))
                         {
-                            FeedbackFailHandler?.Invoke(id, fo.ErrorMessage);
+                            // kept, so that StartFeedback(id) takes it up again from the stage it reached
                             lock (m_TaskLocker)
                             {
+                                m_FeedbackTask[id] = fo;
                             }
+                            FeedbackFailHandler?.Invoke(id, fo.ErrorMessage);
                         }
                         else
                         {

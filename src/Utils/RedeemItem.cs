@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
@@ -118,6 +119,7 @@ namespace UserCenter.Utils
             {
                 _RedeemEffectiveDate = value;
                 NotifyPropertyChanged();
+                NotifyPropertyChanged("RedeemValidity");
             }
         }
 
@@ -132,6 +134,27 @@ namespace UserCenter.Utils
             {
                 _RedeemUsagePeriod = value;
                 NotifyPropertyChanged();
+                NotifyPropertyChanged("RedeemValidity");
+            }
+        }
+
+        /// <summary>
+        /// The used coupon's validity, "start - end" as the activation dialog words it: from its effective date
+        /// for its usage period. Empty while unused or when a date is missing.
+        /// </summary>
+        [JsonIgnore]
+        public string RedeemValidity
+        {
+            get
+            {
+                string start = RedeemUtils.ConvertMillisecondToDateString(RedeemEffectiveDate);
+                double days;
+                if (!Redeemed || string.IsNullOrEmpty(start) || !double.TryParse(RedeemUsagePeriod, NumberStyles.Float, CultureInfo.InvariantCulture, out days))
+                {
+                    return string.Empty;
+                }
+                long end = long.Parse(RedeemEffectiveDate.Trim(), CultureInfo.InvariantCulture) + (long)TimeSpan.FromDays(days).TotalMilliseconds;
+                return start + " - " + RedeemUtils.ConvertMillisecondToDateString(end.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -193,6 +216,7 @@ namespace UserCenter.Utils
             {
                 _Redeemed = value;
                 NotifyPropertyChanged();
+                NotifyPropertyChanged("RedeemValidity");
             }
         }
 

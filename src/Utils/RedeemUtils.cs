@@ -5,8 +5,8 @@
  * product list or the app's last order changes), the receipt id of each app's last order (kept in the
  * local settings), and when the next last-order call should refresh the automatic renewals first: at
  * the first call after start or sign-out, and again once the last-order timer runs out.
- * The token and the coupon query are the redeem service's; RequestToken and RequestRedeemQuery stand
- * for those two calls.
+ * The token and the coupon query are the redeem service's calls Win32Utils.ApiUtils.RedeemToken and
+ * RedeemQuery.
  */
 using System;
 using System.Collections.Generic;
@@ -177,7 +177,7 @@ namespace UserCenter.Utils
 
             try
             {
-                string token = await RequestToken(cusid, ticket);
+                string token = await Win32Utils.ApiUtils.RedeemToken(cusid, ticket);
                 lock (Locker)
                 {
                     TokenCusId = cusid;
@@ -187,7 +187,7 @@ namespace UserCenter.Utils
                     return Token;
                 }
             }
-            catch (Exception ex) when (!(ex is NotImplementedException))
+            catch (Exception ex)
             {
                 MiscUtils.WriteAccountExceptionLog(ex, "Get redeem token", ClassName + ".GetToken");
                 return string.Empty;
@@ -221,7 +221,7 @@ namespace UserCenter.Utils
                 {
                     continue;
                 }
-                JArray answer = await RequestRedeemQuery(cusid, token, project, sku);
+                JArray answer = await Win32Utils.ApiUtils.RedeemQuery(cusid, token, project, sku);
                 if (answer != null)
                 {
                     foreach (JToken redeem in answer)
@@ -278,22 +278,6 @@ namespace UserCenter.Utils
         {
             SetTaskSetRedeemQueryArrayInvalid(project);
             return Task.CompletedTask;
-        }
-
-        /// <summary>
-        /// The redeem service's token call for the account (its CusId and sign-in ticket).
-        /// </summary>
-        private static Task<string> RequestToken(string cusid, string ticket)
-        {
-            throw new NotImplementedException("Redeem token service");
-        }
-
-        /// <summary>
-        /// The redeem service's coupon query for one project and at most 20 products.
-        /// </summary>
-        private static Task<JArray> RequestRedeemQuery(string cusid, string token, int project, JArray skus)
-        {
-            throw new NotImplementedException("Redeem query service");
         }
 
         #endregion Token and coupon query

@@ -18,11 +18,11 @@ namespace UserCenter.Utils
 
         /// <summary>
         /// Holds "&lt;%plan%&gt;", which the dialog replaces with the plan's name (RedeemPlus, RedeemPro or
-        /// RedeemUltra).
+        /// RedeemUltra). The table key is this property's name; RedeemEnjoyGlideXForOneYear has no plan in it.
         /// </summary>
         public static string RedeemGlidexOneYearTrial
         {
-            get { return LanguageManager.GetDynamicMember(LanguageManager.TEXT_REDEEM_ENJOY_GLIDEX_FOR_ONE_YEAR); }
+            get { return LanguageManager.GetDynamicMember("RedeemGlidexOneYearTrial"); }
         }
 
         public static string RedeemHaveBriveriaPcFriendCoupon

@@ -876,6 +876,16 @@ namespace UserCenter.ViewModel
 
         public void ResetWarrantyTags()
         {
+            WarrantyFirstNameTag = string.Empty;
+            WarrantyLastNameTag = string.Empty;
+            WarrantyEMailTag = string.Empty;
+            WarrantyPhoneTag = string.Empty;
+            WarrantyPayerFirstNameTag = string.Empty;
+            WarrantyPayerLastNameTag = string.Empty;
+            WarrantyCityTag = string.Empty;
+            WarrantyPostalCodeTag = string.Empty;
+            WarrantyAddressTag = string.Empty;
+            WarrantyPromoteCodeTag = string.Empty;
         }
 
         public string WarrantySCProduct

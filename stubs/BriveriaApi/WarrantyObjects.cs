@@ -5,12 +5,14 @@ using System.Collections.Generic;
 
 namespace BriveriaApi
 {
-    /// <summary>One warranty product offered for a serial number.</summary>
+    /// <summary>One warranty product offered for a serial number: Price its list price, DiscountedPX the price after
+    /// the promotion code (the one paid).</summary>
     public class BriveriaProductObject
     {
         public string ProductId { get; set; }
         public string ProductDesc { get; set; }
         public string Currency { get; set; }
+        public double Price { get; set; }
         public double DiscountedPX { get; set; }
     }
 
@@ -44,10 +46,12 @@ namespace BriveriaApi
         }
     }
 
-    /// <summary>The warranty products offered.</summary>
+    /// <summary>The warranty products offered; PromoMsg says why a promotion code was refused (empty when none was
+    /// given or it was applied).</summary>
     public class GetBriveriaProductFromMMResponseObject
     {
         public List<BriveriaProductObject> Products { get; set; } = new List<BriveriaProductObject>();
+        public string PromoMsg { get; set; } = string.Empty;
     }
 
     /// <summary>Asks the tax on one warranty product shipped to an address.</summary>

@@ -1,10 +1,13 @@
 // Stand-in for the maker's SSO account controls (assembly BriveriaSsoManagerUserControl): the dialog that manages
-// one account of the drop-down. It shows the account and offers "Sign out of all accounts", confirmed with Yes/No
-// (LogoutAllYesHandler / LogoutAllNoHandler), and Close. Built in code; texts in English for every language.
+// one account of the drop-down. It shows the account and offers "Sign out of all accounts", confirmed with Yes/No:
+// Yes raises LogoutAllYesHandler, signs every account out (BriveriaSsoLoginManager.LogoutAll, whose LogoutEvent the
+// plug-in answers) and closes; No raises LogoutAllNoHandler. And Close. Built in code; texts in English for every
+// language.
 using System.Windows;
 using System.Windows.Controls;
 using BaseUI;
 using BaseUI.Dialog;
+using BriveriaApi.Api.MemberCenter;
 
 namespace SsoManagerUserControl
 {
@@ -50,6 +53,7 @@ namespace SsoManagerUserControl
             if (dialog.Result == MessageBoxResult.OK)
             {
                 LogoutAllYesHandler?.Invoke(this, e);
+                BriveriaSsoLoginManager.GetInstance().LogoutAll();
                 Close();
             }
             else

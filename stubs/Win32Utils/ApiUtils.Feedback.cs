@@ -1,6 +1,7 @@
 // Stand-in for the maker's Windows helper library (Win32Utils): the feedback services of ApiUtils (post a case,
 // upload its log file), answered from the local store: the cases are the collection "feedback", each under the new
-// CaseID it was given; the uploaded files lie in the store folder under feedback/<CaseID>/.
+// CaseID it was given; the uploaded files lie in the store folder under feedback/<CaseID>/ (a file the folder cannot
+// take is the service's passing failure, status EXCEPTION_ERROR).
 using System;
 using System.Globalization;
 using System.IO;
@@ -51,13 +52,21 @@ namespace Win32Utils
                     throw new IncorrectResponseStatusException("INVALID_FILE", "The log file does not match feedback case " + caseId);
                 }
                 string folder = Path.Combine(LocalStore.Folder, "feedback", caseId);
-                Directory.CreateDirectory(folder);
                 string name = Path.GetFileName(fileName ?? string.Empty);
                 if (string.IsNullOrEmpty(name))
                 {
                     name = "log.zip";
                 }
-                File.WriteAllBytes(Path.Combine(folder, name), data);
+                try
+                {
+                    Directory.CreateDirectory(folder);
+                    File.WriteAllBytes(Path.Combine(folder, name), data);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    // the service's own failure: the caller may try again
+                    throw new IncorrectResponseStatusException("EXCEPTION_ERROR", "The log file of feedback case " + caseId + " could not be stored: " + ex.Message);
+                }
                 JArray files = stored.Value<JArray>("Files") ?? new JArray();
                 if (!files.Values<string>().Contains("feedback/" + caseId + "/" + name))
                 {

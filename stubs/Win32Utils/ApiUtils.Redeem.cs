@@ -1,9 +1,14 @@
 // Stand-in for the maker's Windows helper library (Win32Utils): the coupon redemption services of ApiUtils (the
-// account's last order of an app, applying a product's coupon), answered from the local store: the coupons come
-// from the product list, the orders are the collection "redeems" (per account, its orders in the order made).
+// account's redeem token, the coupons of its products, the account's last order of an app, applying a product's
+// coupon) and the Adobe offer's event site (a device's redemption address), answered from the local store: the
+// coupons come from the product list, the orders are the collection "redeems" (per account, its orders in the order
+// made), the tokens "redeemTokens" (per account: the sign-in ticket it was given for and the token), the Adobe
+// redemptions "adobeRedemptions" (per serial number); a redemption's page is a file in the store folder.
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using BriveriaApi;
 using BriveriaApi.Utils;
@@ -22,6 +27,63 @@ namespace Win32Utils
         private const int OrderStatePreNotify = 2;
         private const int OrderStateExpiration = 3;
         private const int PreNotifyDays = 7;
+
+        /// <summary>The account's redeem token; the ticket must be the account's current sign-in ticket. The token stays
+        /// the same for the same ticket.</summary>
+        public static async Task<string> RedeemToken(string cusid, string ticket)
+        {
+            if (string.IsNullOrWhiteSpace(cusid) || string.IsNullOrWhiteSpace(ticket) || CurrentTicket(cusid) != ticket)
+            {
+                throw new IncorrectResponseStatusException("TICKET_INVALID", "The ticket is not the account's current one");
+            }
+            return LocalStore.Update("redeemTokens", tokens =>
+            {
+                JObject kept = tokens.Value<JObject>(cusid);
+                if (kept == null || kept.Value<string>("Ticket") != ticket)
+                {
+                    kept = new JObject { { "Ticket", ticket }, { "Token", Guid.NewGuid().ToString("N") } };
+                    tokens[cusid] = kept;
+                }
+                return kept.Value<string>("Token");
+            });
+        }
+
+        /// <summary>The coupons of the app (project) on the products of one query (at most 20 of {SN, Model, WarrantyDate}):
+        /// for each product of the list registered to the account, each of its coupons of the project with SN, Model,
+        /// SkuName, UsagePeriod, UsedRedeem and, when used, the EffectiveDate of the order that used it.</summary>
+        public static async Task<JArray> RedeemQuery(string cusid, string token, int project, JArray skus)
+        {
+            CheckRedeemToken(cusid, token);
+            if (skus.Count > 20)
+            {
+                throw new IncorrectResponseStatusException("TOO_MANY_SN", "At most 20 serial numbers per query");
+            }
+            JObject[] orders = LocalStore.Load("redeems").Properties().SelectMany(account => account.Value.OfType<JObject>()).ToArray();
+            JArray result = new JArray();
+            foreach (JObject sku in skus.OfType<JObject>())
+            {
+                JObject product = FindProduct(sku.Value<string>("SN"));
+                JObject registration = FindRegistration(sku.Value<string>("SN"));
+                if (product == null || registration == null || registration.Value<string>("cus_id") != cusid)
+                {
+                    continue;
+                }
+                foreach (JObject coupon in (product.Value<JArray>("coupons") ?? new JArray()).OfType<JObject>().Where(item => item.Value<int>("project") == project))
+                {
+                    JObject used = orders.FirstOrDefault(item => item.Value<string>("SN") == product.Value<string>("serial") && item.Value<int>("Project") == project);
+                    result.Add(new JObject
+                    {
+                        { "SN", product.Value<string>("serial") },
+                        { "Model", product.Value<string>("model") },
+                        { "SkuName", coupon.Value<string>("skuName") },
+                        { "EffectiveDate", used == null ? string.Empty : used.Value<string>("EffectiveDate") },
+                        { "UsagePeriod", coupon.Value<string>("usagePeriod") },
+                        { "UsedRedeem", used != null }
+                    });
+                }
+            }
+            return result;
+        }
 
         /// <summary>Renews the account's automatic renewals of the app, then answers its last order as RedeemLast.</summary>
         public static async Task<JObject> RedeemRefreshAutoRenew(string appName, string cusid, string mail, string token, int type, string data)
@@ -99,13 +161,68 @@ namespace Win32Utils
             });
         }
 
-        /// <summary>The redemption service takes the token that RedeemUtils.GetToken got for the account.</summary>
+        /// <summary>The Adobe offer's event site: the redemption address of a device (request: Data, SN, ShipOutCountry, CusId,
+        /// Email). The device must be in the product list and registered to the account, and the host's qualification data
+        /// given; its first redemption is kept, and another account then gets none.</summary>
+        public static async Task<string> AdobeRedemptionUrl(JObject request)
+        {
+            string cusid = request.Value<string>("CusId");
+            JObject product = ProductOrThrow(request.Value<string>("SN"));
+            string serial = product.Value<string>("serial");
+            JObject registration = FindRegistration(serial);
+            if (registration == null || registration.Value<string>("cus_id") != cusid)
+            {
+                throw new IncorrectResponseStatusException("NOT_OWNER", "Serial number " + serial + " is not registered to this account");
+            }
+            if (string.IsNullOrWhiteSpace(request.Value<string>("Data")))
+            {
+                throw new IncorrectResponseStatusException("NOT_QUALIFIED", "No qualification data");
+            }
+
+            JObject redemption = LocalStore.Update("adobeRedemptions", redemptions =>
+            {
+                JObject kept = redemptions.Value<JObject>(serial);
+                if (kept == null)
+                {
+                    kept = new JObject
+                    {
+                        { "CusId", cusid },
+                        { "Email", request.Value<string>("Email") },
+                        { "ShipOutCountry", request.Value<string>("ShipOutCountry") },
+                        { "Data", request.Value<string>("Data") },
+                        { "Date", DateTime.UtcNow.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) }
+                    };
+                    redemptions[serial] = kept;
+                }
+                return (JObject)kept.DeepClone();
+            });
+            if (redemption.Value<string>("CusId") != cusid)
+            {
+                throw new IncorrectResponseStatusException("REDEEMED", "The offer of " + serial + " was redeemed by another account");
+            }
+
+            string folder = Path.Combine(LocalStore.Folder, "adobe");
+            Directory.CreateDirectory(folder);
+            string page = Path.Combine(folder, serial + ".html");
+            File.WriteAllText(page, "<html><body><p>Adobe offer of " + WebUtility.HtmlEncode(product.Value<string>("model") + " " + serial)
+                + " for " + WebUtility.HtmlEncode(redemption.Value<string>("Email")) + ", redeemed " + redemption.Value<string>("Date") + "</p></body></html>");
+            return new Uri(page).AbsoluteUri;
+        }
+
+        /// <summary>The redemption service takes the token that RedeemToken gave for the account's current ticket.</summary>
         private static void CheckRedeemToken(string cusid, string token)
         {
-            if (string.IsNullOrWhiteSpace(cusid) || string.IsNullOrWhiteSpace(token))
+            JObject kept = string.IsNullOrWhiteSpace(cusid) ? null : LocalStore.Load("redeemTokens").Value<JObject>(cusid);
+            if (kept == null || string.IsNullOrWhiteSpace(token) || kept.Value<string>("Token") != token || kept.Value<string>("Ticket") != CurrentTicket(cusid))
             {
-                throw new IncorrectResponseStatusException("TOKEN_INVALID", "No account or token");
+                throw new IncorrectResponseStatusException("TOKEN_INVALID", "The token is not the account's");
             }
+        }
+
+        /// <summary>The account's current sign-in ticket, as the sign-in stand-in keeps it (empty once signed out).</summary>
+        private static string CurrentTicket(string cusid)
+        {
+            return LocalStore.Load("sso").Value<JObject>("Accounts")?.Value<JObject>(cusid)?.Value<string>("Ticket") ?? string.Empty;
         }
 
         /// <summary>Sets CurrentState from the order's ExpireDate: Expiration after it, PreNotify in its last days, else Active.</summary>

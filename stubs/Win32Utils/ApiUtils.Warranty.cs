@@ -1,6 +1,7 @@
 // Stand-in for the maker's Windows helper library (Win32Utils): the extended-warranty services of ApiUtils (the
 // warranty data of serial numbers, the plans a device can buy, the tax on a plan), answered from the local store's
-// product list: each product names its product line and its plans, each plan its price and tax rates per country.
+// product list: each product names its product line and its plans, each plan its price and tax rates per country
+// and the promotion codes it takes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,24 +40,37 @@ namespace Win32Utils
             return result;
         }
 
-        /// <summary>The plans of the request's product line that are priced in its purchase country.</summary>
+        /// <summary>The plans of the request's product line that are priced in its purchase country. A promotion code
+        /// that a plan lists ("promoCodes": { code: percent off }) lowers that plan's DiscountedPX; a code that no plan
+        /// offered takes is refused with PromoMsg.</summary>
         public static async Task<GetBriveriaProductFromMMResponseObject> GetBriveriaProductsFromMMSegment(GetBriveriaProductFromMMRequestObject request)
         {
             ProductOrThrow(request.SerialNumber);
+            string promoCode = (request.PromoteCode ?? string.Empty).Trim();
+            bool promoTaken = false;
             GetBriveriaProductFromMMResponseObject response = new GetBriveriaProductFromMMResponseObject();
             foreach (JObject plan in AllPlans().Where(p => string.Equals(p.Key, request.ProductLine, StringComparison.OrdinalIgnoreCase)).Select(p => p.Value))
             {
                 JObject price = PlanPrice(plan, request.PurchaseCountry);
                 if (price != null && !response.Products.Exists(item => item.ProductId == plan.Value<string>("productId")))
                 {
+                    double listPrice = price.Value<double>("price");
+                    JToken percentOff = promoCode.Length == 0 ? null
+                        : (plan.Value<JObject>("promoCodes") ?? new JObject()).GetValue(promoCode, StringComparison.OrdinalIgnoreCase);
+                    promoTaken |= percentOff != null;
                     response.Products.Add(new BriveriaProductObject
                     {
                         ProductId = plan.Value<string>("productId"),
                         ProductDesc = plan.Value<string>("productDesc"),
                         Currency = price.Value<string>("currency"),
-                        DiscountedPX = price.Value<double>("price")
+                        Price = listPrice,
+                        DiscountedPX = percentOff == null ? listPrice : Math.Round(listPrice * (100 - percentOff.Value<double>()) / 100, 2)
                     });
                 }
+            }
+            if (promoCode.Length > 0 && !promoTaken)
+            {
+                response.PromoMsg = "Promotion code " + promoCode + " does not apply to the plans of this product";
             }
             return response;
         }

@@ -120,9 +120,4 @@ namespace BriveriaApi.Params
             }
         }
     }
-
-    /// <summary>The profile fields an edit sends (the edit page fills it; no member is read yet).</summary>
-    public class EditUserProfileItem
-    {
-    }
 }

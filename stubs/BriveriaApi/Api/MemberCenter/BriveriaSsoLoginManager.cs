@@ -1,9 +1,12 @@
 // Stand-in for the maker's web-API library (BriveriaApi): the single sign-on manager. Sign-in is a plain stand-in:
 // the accounts live in the local store's collection "sso" as
-// { "Current": cusid, "Accounts": { cusid: { CusId, Account, Password, Ticket, TicketRegion, Profile: {...} } } },
+// { "Current": cusid, "Accounts": { cusid: { CusId, Account, Password, Ticket, TicketRegion, TicketTime, Profile: {...} } } },
 // where Profile holds the member fields under the service's names (login, email, nick_name, country, pic, ...).
 // Login(account) creates or loads an account and makes it the current one; no password is asked at sign-in.
-// An uploaded avatar is the file avatars/<cusid>/utilities/pic.ashx of the store folder (Win32Utils' AccountURL).
+// A ticket lives 30 days from its sign-in or last renewal (TicketTime, UTC): the member service then refuses it; a
+// ticket older than a day is renewed when the profile is fetched with it (RefreshMemberInfo, TicketRefreshedEvent).
+// The avatar is the file avatars/<cusid>/utilities/pic.ashx of the store folder (Win32Utils' AccountURL): a new
+// account gets the service's default picture there (Data/avatar_default.jpg), an upload replaces it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +21,8 @@ namespace BriveriaApi.Api.MemberCenter
     public class BriveriaSsoLoginManager
     {
         private const string CollectionName = "sso";
+
+        private const string TicketExpiredMessage = "The ticket is not valid (expired more than 30 days, or signed out): sign in again";
 
         private static readonly BriveriaSsoLoginManager s_Instance = new BriveriaSsoLoginManager();
 
@@ -73,11 +78,33 @@ namespace BriveriaApi.Api.MemberCenter
         }
 
         /// <summary>The member's profile: key the account id, value the profile fields. A ticket that is not the
-        /// account's current one fails with status "Error_Ticket_Expired" (the account must sign in again).</summary>
+        /// account's current one, or older than 30 days, fails with status "Error_Ticket_Expired" (sign in again);
+        /// one older than a day is replaced by a new one, announced by TicketRefreshedEvent.</summary>
         public async Task<KeyValuePair<string, Dictionary<string, string>>> RefreshMemberInfo(string cusid, string ticket)
         {
-            JObject record = RecordWithTicket(LocalStore.Load(CollectionName), cusid, ticket);
-            return new KeyValuePair<string, Dictionary<string, string>>(cusid, ProfileOf(record));
+            string renewed = null;
+            Dictionary<string, string> profile = LocalStore.Update(CollectionName, data =>
+            {
+                JObject record = RecordWithTicket(data, cusid, ticket);
+                TimeSpan age = DateTime.UtcNow - (record.Value<DateTime?>("TicketTime")?.ToUniversalTime() ?? DateTime.UtcNow);
+                if (age > TimeSpan.FromDays(30))
+                {
+                    throw new IncorrectResponseStatusException("Error_Ticket_Expired", TicketExpiredMessage);
+                }
+                if (age > TimeSpan.FromDays(1))
+                {
+                    renewed = Guid.NewGuid().ToString("N");
+                    record["Ticket"] = renewed;
+                    record["TicketTime"] = DateTime.UtcNow;
+                }
+                return ProfileOf(record);
+            });
+            if (renewed != null)
+            {
+                LogWriter.Append(FileLogger3.Module_Account, "SSO ticket of " + cusid + " renewed");
+                TicketRefreshedEvent?.Invoke(this, renewed);
+            }
+            return new KeyValuePair<string, Dictionary<string, string>>(cusid, profile);
         }
 
         /// <summary>Stores profile fields of the account; raises UserProfileUpdateEvent when they changed it.</summary>
@@ -99,9 +126,16 @@ namespace BriveriaApi.Api.MemberCenter
             }
         }
 
-        /// <summary>Keeps the picture as the current account's avatar; the profile field "pic" gets a new name for it.</summary>
+        /// <summary>Keeps the picture as the current account's avatar; the profile field "pic" gets a new name for it.
+        /// A picture that is not a JPG, PNG or BMP file is refused with status "151"; when the avatar file cannot be
+        /// written (in use) the answer is status "99", which the caller may try again.</summary>
         public async Task UploadSSOAccountHeadShotImg(MemoryStream stream, string country)
         {
+            byte[] picture = stream.ToArray();
+            if (!IsPicture(picture))
+            {
+                throw new IncorrectResponseStatusException("151", "151: the picture is not a JPG, PNG or BMP image");
+            }
             string cusid = LocalStore.Update(CollectionName, data =>
             {
                 JObject record = CurrentRecord(data);
@@ -113,7 +147,14 @@ namespace BriveriaApi.Api.MemberCenter
                 string pic = id + "_" + DateTime.Now.Ticks + ".jpg";
                 string folder = Path.Combine(LocalStore.Folder, "avatars", id, "utilities");
                 Directory.CreateDirectory(folder);
-                File.WriteAllBytes(Path.Combine(folder, "pic.ashx"), stream.ToArray());
+                try
+                {
+                    File.WriteAllBytes(Path.Combine(folder, "pic.ashx"), picture);
+                }
+                catch (IOException ex)
+                {
+                    throw new IncorrectResponseStatusException("99", "99: the picture could not be stored (" + ex.Message + ")");
+                }
                 record["Profile"]["pic"] = pic;
                 return id;
             });
@@ -157,6 +198,13 @@ namespace BriveriaApi.Api.MemberCenter
                         }
                     };
                     accounts[cusid] = found;
+                    string folder = Path.Combine(LocalStore.Folder, "avatars", cusid, "utilities");
+                    Directory.CreateDirectory(folder);
+                    using (Stream picture = typeof(BriveriaSsoLoginManager).Assembly.GetManifestResourceStream("BriveriaApi.Data.avatar_default.jpg"))
+                    using (FileStream file = File.Create(Path.Combine(folder, "pic.ashx")))
+                    {
+                        picture.CopyTo(file);
+                    }
                 }
                 return SignIn(data, found, region);
             });
@@ -178,6 +226,23 @@ namespace BriveriaApi.Api.MemberCenter
                 return;
             }
             RaiseLoginSuccess(record);
+        }
+
+        /// <summary>Signs every account of the store out (their tickets end), then raises LogoutEvent as Logout does.</summary>
+        public void LogoutAll()
+        {
+            string cusid = LocalStore.Update(CollectionName, data =>
+            {
+                JObject record = CurrentRecord(data);
+                data["Current"] = string.Empty;
+                foreach (JProperty account in Accounts(data).Properties())
+                {
+                    account.Value["Ticket"] = string.Empty;
+                }
+                return record == null ? string.Empty : record.Value<string>("CusId");
+            });
+            LogWriter.Append(FileLogger3.Module_Account, "SSO logout of all accounts, current " + cusid);
+            LogoutEvent?.Invoke(this, cusid);
         }
 
         /// <summary>The accounts of the store: { CUSID, Account, NickName, Current } each.</summary>
@@ -227,6 +292,7 @@ namespace BriveriaApi.Api.MemberCenter
         {
             record["Ticket"] = Guid.NewGuid().ToString("N");
             record["TicketRegion"] = region;
+            record["TicketTime"] = DateTime.UtcNow;
             data["Current"] = record.Value<string>("CusId");
             return (JObject)record.DeepClone();
         }
@@ -241,6 +307,14 @@ namespace BriveriaApi.Api.MemberCenter
                 NickName = record["Profile"].Value<string>("nick_name"),
                 HasPassword = !string.IsNullOrEmpty(record.Value<string>("Password"))
             });
+        }
+
+        // JPG (FF D8 FF), PNG (89 'P' 'N' 'G') or BMP ('B' 'M') by the first bytes of the file.
+        private static bool IsPicture(byte[] picture)
+        {
+            return (picture.Length > 3 && picture[0] == 0xFF && picture[1] == 0xD8 && picture[2] == 0xFF)
+                || (picture.Length > 4 && picture[0] == 0x89 && picture[1] == 0x50 && picture[2] == 0x4E && picture[3] == 0x47)
+                || (picture.Length > 2 && picture[0] == 0x42 && picture[1] == 0x4D);
         }
 
         private static JObject Accounts(JObject data)
@@ -264,8 +338,7 @@ namespace BriveriaApi.Api.MemberCenter
             JObject record = Accounts(data)[cusid ?? string.Empty] as JObject;
             if (record == null || string.IsNullOrEmpty(ticket) || record.Value<string>("Ticket") != ticket)
             {
-                throw new IncorrectResponseStatusException("Error_Ticket_Expired",
-                    "The ticket is not valid (expired more than 30 days, or signed out): sign in again");
+                throw new IncorrectResponseStatusException("Error_Ticket_Expired", TicketExpiredMessage);
             }
             return record;
         }

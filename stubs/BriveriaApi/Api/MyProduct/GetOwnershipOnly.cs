@@ -1,7 +1,5 @@
 // Stand-in for the maker's web-API library (BriveriaApi): the "products of an account" request. It answers the
 // products that the local store records as registered to the account, as a JArray of product objects.
-using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BriveriaApi.Utils;
@@ -40,8 +38,8 @@ namespace BriveriaApi.Api.MyProduct
                 { "ProductLevel2Name", product.Value<string>("level2Name") ?? string.Empty },
                 { "purchase_date", product.Value<string>("purchaseDate") ?? string.Empty },
                 { "register_date", registration.Value<string>("register_date") ?? string.Empty },
-                // the product picture: a file in the store's "images" folder named by the model
-                { "ProductImgFilePath", new Uri(Path.Combine(LocalStore.Folder, "images", model + ".png")).AbsoluteUri }
+                // the product picture: the store's file that the product record names, at the store's address
+                { "ProductImgFilePath", StoreAddress.Of(product.Value<string>("image") ?? string.Empty) }
             };
         }
     }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ExampleHost
+{
+    public partial class App : Application
+    {
+    }
+}

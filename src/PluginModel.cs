@@ -49,7 +49,7 @@ namespace UserCenter
         private const string ClassName = "PluginModel";
 
         private static UserCenterPluginModel Instance = null;
-        private static UserCenterRootV3 Plugin = null;
+        private static UserCenterRootV3 Plugin;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -62,17 +62,19 @@ namespace UserCenter
             }
         }
 
-        public static UserCenterPluginModel GetInstance(UserCenterRootV3 plugin = null)
+        public static UserCenterPluginModel GetInstance()
         {
             if (Instance == null)
             {
                 Instance = new UserCenterPluginModel();
             }
-            if (plugin != null)
-            {
-                Plugin = plugin;
-            }
             return Instance;
+        }
+
+        public static UserCenterPluginModel GetInstance(UserCenterRootV3 plugin)
+        {
+            Plugin = plugin;
+            return GetInstance();
         }
 
         /// <summary>
@@ -267,7 +269,7 @@ namespace UserCenter
         }
 
         public BriveriaSsoLoginManager LoginManager;
-        public ResourceDictionary GenericImages = null;
+        public ResourceDictionary GenericImages;
 
         /// <summary>
         /// User default avatar bitmapImage
@@ -844,7 +846,11 @@ namespace UserCenter
         }
 
         // a property: UserCenterPageV3's services menu binds to it
-        public ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo> ServiceList { get; } = new ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo>();
+        private ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo> _ServiceList;
+        public ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo> ServiceList
+        {
+            get { return _ServiceList ?? (_ServiceList = new ObservableCollection<ViewModel.ViewModelBase.ComboBoxItemInfo>()); }
+        }
 
         private string _CenterAccountNameText = string.Empty;
         public string CenterAccountNameText
@@ -913,9 +919,23 @@ namespace UserCenter
         }
 
         public string selectedWarrantyProductId = string.Empty;
-        public Visibility WarrantyHasWarrantyViewVisible = Visibility.Collapsed;
-        public Visibility WarrantyNoWarrantyViewVisible = Visibility.Collapsed;
-        public Visibility WarrantyBuyWarrantyViewVisible = Visibility.Collapsed;
+        // The warranty page's starting views, set before it opens. Kept boxed, so the model's fields name no WPF value type.
+        private object _WarrantyHasWarrantyViewVisible, _WarrantyNoWarrantyViewVisible, _WarrantyBuyWarrantyViewVisible;
+        public Visibility WarrantyHasWarrantyViewVisible
+        {
+            get { return _WarrantyHasWarrantyViewVisible == null ? Visibility.Collapsed : (Visibility)_WarrantyHasWarrantyViewVisible; }
+            set { _WarrantyHasWarrantyViewVisible = value; }
+        }
+        public Visibility WarrantyNoWarrantyViewVisible
+        {
+            get { return _WarrantyNoWarrantyViewVisible == null ? Visibility.Collapsed : (Visibility)_WarrantyNoWarrantyViewVisible; }
+            set { _WarrantyNoWarrantyViewVisible = value; }
+        }
+        public Visibility WarrantyBuyWarrantyViewVisible
+        {
+            get { return _WarrantyBuyWarrantyViewVisible == null ? Visibility.Collapsed : (Visibility)_WarrantyBuyWarrantyViewVisible; }
+            set { _WarrantyBuyWarrantyViewVisible = value; }
+        }
 
         public object GetDynamicMember(string key)
         {

@@ -183,14 +183,17 @@ namespace BriveriaNoLogin
         private StackPanel CreateForm(out TextBox accountBox, out TextBlock messageText)
         {
             TextBox box = new TextBox { MinWidth = 260, Margin = new Thickness(0, 4, 0, 0), Padding = new Thickness(4, 2, 4, 2) };
+            PasswordBox passwordBox = new PasswordBox { MinWidth = 260, Margin = new Thickness(0, 4, 0, 0), Padding = new Thickness(4, 2, 4, 2) };
             TextBlock message = new TextBlock { Foreground = Brushes.Red, TextWrapping = TextWrapping.Wrap, MaxWidth = 260, Margin = new Thickness(0, 4, 0, 0) };
             Button loginButton = new Button { Content = "Sign in", IsDefault = true, Margin = new Thickness(0, 12, 0, 0), Padding = new Thickness(16, 4, 16, 4), HorizontalAlignment = HorizontalAlignment.Left };
-            loginButton.Click += (sender, e) => SignIn(box, message);
+            loginButton.Click += (sender, e) => SignIn(box, passwordBox, message);
 
             StackPanel form = new StackPanel();
             form.Children.Add(new TextBlock { Text = "Sign in to your account", FontSize = 18, Margin = new Thickness(0, 0, 0, 12) });
             form.Children.Add(new TextBlock { Text = "Account (e-mail or name)" });
             form.Children.Add(box);
+            form.Children.Add(new TextBlock { Text = "Password (a new account keeps the one given here)", Margin = new Thickness(0, 8, 0, 0) });
+            form.Children.Add(passwordBox);
             form.Children.Add(message);
             form.Children.Add(loginButton);
             if (m_AccountBox == null)
@@ -204,7 +207,7 @@ namespace BriveriaNoLogin
             return form;
         }
 
-        private void SignIn(TextBox accountBox, TextBlock messageText)
+        private void SignIn(TextBox accountBox, PasswordBox passwordBox, TextBlock messageText)
         {
             string account = accountBox.Text.Trim();
             if (account.Length == 0)
@@ -213,9 +216,14 @@ namespace BriveriaNoLogin
                 return;
             }
             messageText.Text = string.Empty;
-            BriveriaSsoLoginManager.GetInstance().Login(account);
+            if (!BriveriaSsoLoginManager.GetInstance().Login(account, passwordBox.Password))
+            {
+                messageText.Text = "Wrong password.";
+                return;
+            }
             m_Dialog?.Close();
             accountBox.Text = string.Empty;
+            passwordBox.Password = string.Empty;
             JObject loginSuccess = new JObject { { "Command", "LoginSuccess" }, { "Version", "1.0.0.0" }, { "Parameters", new JArray() } };
             EventRequestPluginData?.Invoke(m_PluginId, ParentPath, loginSuccess.ToString(), null);
         }

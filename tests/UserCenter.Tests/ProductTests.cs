@@ -14,9 +14,8 @@ namespace UserCenter.Tests
 {
     /// <summary>
     /// Products and device registration (jobs 6, 15 and 16) below their WPF screens: the registration call as the
-    /// root and RegisterDeviceDialogV3 make it, and the product list item that RefreshProductTask makes of each owned
-    /// product. Each test has its own store folder. The model (UserCenterPluginModel: CheckDeviceRegister, IsMyDevice)
-    /// cannot be loaded here: its Visibility fields need PresentationCore, which the net10.0 runtime lacks.
+    /// root and RegisterDeviceDialogV3 make it, the product list item that RefreshProductTask makes of each owned
+    /// product, and the model's device state. Each test has its own store folder.
     /// </summary>
     [Collection("Store")]
     public class ProductTests
@@ -48,6 +47,33 @@ namespace UserCenter.Tests
             Assert.Equal(3, await Register(BookSn, Ann));
             Assert.Equal(2, await Register(BookSn, Bob));
             Assert.Equal(6, await Register(UnknownSn, Ann));
+        }
+
+        [Fact]
+        public async Task TheModelTellsMyDeviceFromAnotherAccountsAndAnUnregisteredOne()
+        {
+            await Register(BookSn, Ann);
+            await Register(BoardSn, Bob);
+            UserCenterPluginModel model = UserCenterPluginModel.GetInstance();
+            model.UserProfile = new JObject { { "CusId", Ann } };
+            model.HasLogin = true;
+            try
+            {
+                Assert.Equal(UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered, await model.CheckDeviceRegister(BookSn));
+                Assert.Equal(UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther, await model.CheckDeviceRegister(BoardSn));
+                Assert.Equal(UserCenterPluginModel.DeviceRegisterStatus.DeviceUnregistered, await model.CheckDeviceRegister(Book16Sn));
+                Assert.Equal(UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown, await model.CheckDeviceRegister(UnknownSn));
+                Assert.True(model.IsMyDevice(BookSn, Ann));
+                Assert.False(model.IsMyDevice(BoardSn, Bob));
+
+                model.HasLogin = false;
+                Assert.Equal(UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredGeneral, await model.CheckDeviceRegister(BookSn));
+            }
+            finally
+            {
+                model.HasLogin = false;
+                model.UserProfile = new JObject();
+            }
         }
 
         [Fact]

@@ -164,13 +164,14 @@ namespace BriveriaApi.Api.MemberCenter
 
         // ---- the sign-in stand-in's own members (the sign-in page, the account drop-down, the password dialog) ----
 
-        /// <summary>Signs in as the account of that name (e-mail or login), creating it when the store has none.</summary>
-        public void Login(string account)
+        /// <summary>Signs in as the account of that name (e-mail or login), creating it with the given password when the
+        /// store has none; false when the account has a password and another one was given.</summary>
+        public bool Login(string account, string password = "")
         {
             if (string.IsNullOrWhiteSpace(account))
             {
                 LoginFailEvent?.Invoke(this, new ArgumentException("No account name given"));
-                return;
+                return false;
             }
             string name = account.Trim();
             string region = CountryParams.RegionCode.CurrentRegion.ISO3CountryCode;
@@ -186,7 +187,7 @@ namespace BriveriaApi.Api.MemberCenter
                     {
                         { "CusId", cusid },
                         { "Account", name },
-                        { "Password", string.Empty },
+                        { "Password", password ?? string.Empty },
                         { "Profile", new JObject
                             {
                                 { "login", name },
@@ -206,9 +207,19 @@ namespace BriveriaApi.Api.MemberCenter
                         picture.CopyTo(file);
                     }
                 }
+                else if (!string.IsNullOrEmpty(found.Value<string>("Password")) && found.Value<string>("Password") != password)
+                {
+                    return null;
+                }
                 return SignIn(data, found, region);
             });
+            if (record == null)
+            {
+                LoginFailEvent?.Invoke(this, new UnauthorizedAccessException("Wrong password"));
+                return false;
+            }
             RaiseLoginSuccess(record);
+            return true;
         }
 
         /// <summary>Makes another account of the store the current one, as a new sign-in.</summary>

@@ -208,15 +208,20 @@ namespace UserCenter.Pages
                 WriteExceptionLog(ex, "0x" + errorCode.ToString("X"));
             }
 
+            _ShowMessage(LanguageManager.TEXT_SERVER_NO_RESPONSE);
+            return false;
+        }
+
+        private void _ShowMessage(string messageKey)
+        {
             CustomizedAlertDialog dialog = MessageDialogCreator.Create1BtnDialog(
                 m_Root.m_ThemeDelegator,
-                LanguageManager.GetDynamicMember(LanguageManager.TEXT_SERVER_NO_RESPONSE),
+                LanguageManager.GetDynamicMember(messageKey),
                 LanguageManager.GetDynamicMember(LanguageManager.TEXT_CENTER_POPUP_CONFIRM),
                 LanguageManager.GetDynamicMember(LanguageManager.TEXT_PROFILE_TITLE));
             m_Root.EventAppLoadingPageShowForChild(2);
             dialog.ShowDialog();
             m_Root.EventAppLoadingPageShowForChild(0);
-            return false;
         }
 
         private void _BackToUserCenter()
@@ -233,14 +238,7 @@ namespace UserCenter.Pages
                 return;
             }
 
-            CustomizedAlertDialog dialog = MessageDialogCreator.Create1BtnDialog(
-                m_Root.m_ThemeDelegator,
-                LanguageManager.GetDynamicMember(LanguageManager.TEXT_PRIFILE_ERROR_SUCCESS),
-                LanguageManager.GetDynamicMember(LanguageManager.TEXT_CENTER_POPUP_CONFIRM),
-                LanguageManager.GetDynamicMember(LanguageManager.TEXT_PROFILE_TITLE));
-            m_Root.EventAppLoadingPageShowForChild(2);
-            dialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            _ShowMessage(LanguageManager.TEXT_PRIFILE_ERROR_SUCCESS);
 
             _BackToUserCenter();
             WriteLog("Out");

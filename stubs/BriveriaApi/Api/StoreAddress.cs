@@ -13,10 +13,14 @@ namespace BriveriaApi.Api
     {
         public const string Prefix = "http://localhost/briveria-store/";
 
+        static StoreAddress()
+        {
+            WebRequest.RegisterPrefix(Prefix, new StoreFileRequestCreator());
+        }
+
         /// <summary>The address of a file of the store folder, given by its path in the folder (e.g. images/X.png).</summary>
         public static string Of(string relativePath)
         {
-            WebRequest.RegisterPrefix(Prefix, new StoreFileRequestCreator());
             return Prefix + relativePath;
         }
 

@@ -5,9 +5,10 @@
  * what they send: commands to "MainWindow" are the host's own, anything else goes to the plug-in whose COMM path
  * it names (its GetPluginData, the answer back to the sender's receive event).
  * Start options: a deep link (an argument holding "://", sent as SwitchUIContentByURI once started),
- * --language=<code or list> (default: Windows' UI language), --region=WW|CN (the web-API region, default WW),
+ * --language=<code or list> (default: Windows' UI language), --region=WW|CN (the web-API region, default WW; the
+ * store's region follows it, CN for CN and US for WW unless it is already another region but CN),
  * --device=<device status> and --smode=0|1 (what BriveriaDeviceStatus reports, default NoDevice and 0).
- * The host logs to the store's log folder (module "Host"); its remember-me data is the store's remember_me.json.
+ * The host logs to the plug-in's log folder (module "Host").
  */
 using System;
 using System.Collections.Generic;
@@ -19,6 +20,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using Briveria.Custom;
+using BriveriaApi.Params;
 using BriveriaApi.Utils;
 using BRIVERIAPluginInterface;
 using Microsoft.Win32;
@@ -32,7 +34,6 @@ namespace ExampleHost
         private const int HostId = 0;
         private const string HostPath = "MainWindow";
         private const string RootName = "UserCenterRoot";
-        private const string RememberMeFile = "remember_me";
 
         private readonly Dictionary<string, string> m_Options = new Dictionary<string, string>();
         private readonly string m_DeepLink;
@@ -97,8 +98,14 @@ namespace ExampleHost
                 }
             }
             m_Root.SetChildPlugin(children);
-            // Before Initial: restoring the signed-in account checks its ticket against this region.
-            m_Root.ReceivePluginDataCallback(HostId, Command("SwitchWebApiRegion", new JObject { { "WebApiRegion", Option("region", "WW") } }));
+            // Before Initial: restoring the signed-in account checks its ticket against this region, and the sign-in
+            // stand-in stamps each ticket with the store's region.
+            string region = Option("region", "WW");
+            if ((region == "CN") != (CountryParams.RegionCode.Current == "CN"))
+            {
+                CountryParams.RegionCode.Current = region == "CN" ? "CN" : "US";
+            }
+            m_Root.ReceivePluginDataCallback(HostId, Command("SwitchWebApiRegion", new JObject { { "WebApiRegion", region } }));
 
             m_Root.Initial();
             string language = Option("language", CultureInfo.CurrentUICulture.Name);
@@ -204,9 +211,6 @@ namespace ExampleHost
                 case "SendBIEvent":
                     Log("BI event from " + senderID + ": " + param0.ToString(Formatting.None));
                     break;
-                case "TriggerRememberMeService":
-                    receiveEvent?.Invoke(HostId, Command(name, RememberMe(param0)));
-                    break;
                 case "QueryStopPlugin":
                 case "StopPlugin":
                     m_StopStatus[name] = param0.Value<string>("Status");
@@ -229,38 +233,6 @@ namespace ExampleHost
             // Every plug-in here shows in the root's page.
             ShowPlugin(true);
             plugin.ReceivePluginDataCallback(HostId, Command("SwitchUIContentByPath", new JObject { { "PluginPath", path } }));
-        }
-
-        // The host's remember-me service: one saved account (CUSID and Token) in the store's file remember_me.json.
-        private static JObject RememberMe(JObject request)
-        {
-            string action = request.Value<string>("Action");
-            JObject answer = new JObject { { "Action", action }, { "Status", "OK" } };
-            switch (action)
-            {
-                case "SaveInfo":
-                    LocalStore.Save(RememberMeFile, new JObject { { "CUSID", request.Value<string>("CUSID") }, { "Token", request.Value<string>("Token") } });
-                    break;
-                case "GetInfo":
-                    JObject saved = LocalStore.Load(RememberMeFile);
-                    if (string.IsNullOrEmpty(saved.Value<string>("CUSID")) || string.IsNullOrEmpty(saved.Value<string>("Token")))
-                    {
-                        answer["Status"] = "NoData";
-                    }
-                    else
-                    {
-                        answer["CUSID"] = saved["CUSID"];
-                        answer["Token"] = saved["Token"];
-                    }
-                    break;
-                case "ClearInfo":
-                    LocalStore.Save(RememberMeFile, new JObject());
-                    break;
-                default:
-                    answer["Status"] = "NotSupported";
-                    break;
-            }
-            return answer;
         }
 
         private void Plugin_EventAppLoadingPageShow(int style, string loadingText)

@@ -1817,32 +1817,32 @@ namespace UserCenter
 
         private void _SetCurrentPageUI(string CurrentPage)
         {
-            Page page = null;
-            switch (CurrentPage)
-            {
-                case "UserCenter":
-                    page = new UserCenterPageV3(this);
-                    break;
-                case "ChangePassword":
-                    page = new UserCenter.Pages.UserCenterPageV3(this);
-                    break;
-                case "ExtendedWarranty":
-                    page = new ExtendedWarrantyPageV3(this);
-                    break;
-                case "EditProfile":
-                    page = new EditProfilePageV3(this);
-                    break;
-                case "RegisterDevice":
-                    page = new UserCenterPageV3(this);
-                    break;
-                case "ContactHistory":
-                    page = new UserCenterPageV3(this);
-                    break;
-                default:
-                    break;
-            }
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
+                Page page = null;
+                switch (CurrentPage)
+                {
+                    case "UserCenter":
+                        page = new UserCenterPageV3(this);
+                        break;
+                    case "ChangePassword":
+                        page = new UserCenter.Pages.UserCenterPageV3(this);
+                        break;
+                    case "ExtendedWarranty":
+                        page = new ExtendedWarrantyPageV3(this);
+                        break;
+                    case "EditProfile":
+                        page = new EditProfilePageV3(this);
+                        break;
+                    case "RegisterDevice":
+                        page = new UserCenterPageV3(this);
+                        break;
+                    case "ContactHistory":
+                        page = new UserCenterPageV3(this);
+                        break;
+                    default:
+                        break;
+                }
                 if (page != null)
                 {
                     UserCenterRootFrame.Navigate(page);
@@ -1975,6 +1975,7 @@ namespace UserCenter
             {
                 m_Model.SMode = param0.Value<string>("SMode");
                 m_Model.DeviceStatus = param0.Value<string>("Device");
+                Task.Run(async () => await m_Model.CheckLocalDevice());
             }
             catch (Exception ex)
             {

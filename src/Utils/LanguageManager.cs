@@ -9,6 +9,7 @@
  * marks for right-to-left layouts when asked.
  */
 using System;
+using System.Collections;
 using System.Windows;
 
 namespace UserCenter.Utils
@@ -1862,6 +1863,20 @@ namespace UserCenter.Utils
                 default:
                     dictionary.Source = new Uri("/GarteDor;component/Strings/strings.en.xaml", UriKind.Relative);
                     break;
+            }
+            // A language file that only merges another table holds none of its keys itself, and
+            // Keys and Count leave merged tables out: the merged entries are copied in, so the
+            // preprocessor and the lookups see them. The file's own keys win.
+            ArrayList ownKeys = new ArrayList(dictionary.Keys);
+            foreach (ResourceDictionary merged in dictionary.MergedDictionaries)
+            {
+                foreach (object key in merged.Keys)
+                {
+                    if (!ownKeys.Contains(key))
+                    {
+                        dictionary[key] = merged[key];
+                    }
+                }
             }
             // The caller receives its own instance. SetLanguageDictionary rewrites values in this
             // instance before storing it, and GetDynamicMember stores it directly as the fallback.

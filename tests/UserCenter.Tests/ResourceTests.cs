@@ -75,5 +75,11 @@ namespace UserCenter.Tests
                 Assert.Contains(EnglishSource, root.Descendants(P + "ResourceDictionary").Select(d => (string)d.Attribute("Source")));
             }
         }
+
+        [Fact]
+        public void TheRegisterDialogsSerialNumberHelpLinkIsAnAddressOnThisMachine()
+        {
+            Assert.StartsWith("http://localhost/", StringGetter.GetString("URL_RegisterFAQURL"));
+        }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's web-API library (BriveriaApi): its trace of function entries, exits and exceptions.
-// Each call writes one line to logs/MetroEventSource.log in the local store's folder.
+// Each call writes one line to LocalState/log/MetroEventSource.log in the local store's folder.
 using BriveriaApi.Utils;
 
 namespace BriveriaApi

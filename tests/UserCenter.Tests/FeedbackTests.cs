@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using BriveriaApi.Utils;
 using Newtonsoft.Json.Linq;
@@ -27,6 +28,8 @@ namespace UserCenter.Tests
             m_Store = Path.Combine(Path.GetTempPath(), "feedback-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(m_Store);
             Environment.SetEnvironmentVariable(LocalStore.FolderVariable, m_Store);
+            // The manager keeps the local data folder of its first use: a new one for each test's store.
+            typeof(FeedbackHubManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         public void Dispose()
@@ -97,6 +100,7 @@ namespace UserCenter.Tests
         public async Task SadFeedbackIsPostedWithItsLogZipAndReachesHundredPercent()
         {
             FeedbackHubManager manager = FeedbackHubManager.GetInstance();
+            FileLogger3.WriteLog(FileLogger3.Module_Account, "The app closed.");
             var fio = Feedback(1, "Malfunction", "The app closes when I open it.");
 
             int id = await manager.CreateFeedback(fio);
@@ -122,7 +126,8 @@ namespace UserCenter.Tests
             Assert.Equal(fio.LogSize, data.LongLength);
             using (var zip = new ZipArchive(new MemoryStream(data)))
             {
-                Assert.Contains(zip.Entries, entry => entry.FullName.StartsWith("PluginLog", StringComparison.Ordinal));
+                ZipArchiveEntry log = Assert.Single(zip.Entries, entry => entry.FullName.Replace('\\', '/') == "PluginLog/Account.log");
+                Assert.Contains("The app closed.", new StreamReader(log.Open()).ReadToEnd());
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the maker's web-API library (BriveriaApi): its file logger. Each module writes to
-// logs/<module>.log in the local store's folder.
+// LocalState/log/<module>.log in the local store's folder, the plug-in's log folder that feedback zips.
 namespace BriveriaApi.Utils
 {
     public static class FileLogger3
@@ -22,7 +22,7 @@ namespace BriveriaApi.Utils
         }
     }
 
-    /// <summary>Appends time-stamped lines to the log files in the store's "logs" folder; never throws.</summary>
+    /// <summary>Appends time-stamped lines to the log files in the store's "LocalState/log" folder; never throws.</summary>
     internal static class LogWriter
     {
         private static readonly object s_Lock = new object();
@@ -33,7 +33,7 @@ namespace BriveriaApi.Utils
             {
                 lock (s_Lock)
                 {
-                    string folder = System.IO.Path.Combine(LocalStore.Folder, "logs");
+                    string folder = System.IO.Path.Combine(LocalStore.Folder, "LocalState", "log");
                     System.IO.Directory.CreateDirectory(folder);
                     System.IO.File.AppendAllText(System.IO.Path.Combine(folder, logName + ".log"),
                         System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + line + System.Environment.NewLine);

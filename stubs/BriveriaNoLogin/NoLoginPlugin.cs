@@ -1,7 +1,8 @@
 // Stand-in for the maker's sign-in child plug-in (assembly BriveriaNoLogin, loaded by UserCenterRootV3 from
-// ..\NoLogin\BriveriaNoLogin.dll): a plain page named "NoLogin" with an account field and a sign-in button. Signing
-// in is BriveriaSsoLoginManager.Login(account) (the account is created in the local store when it has none), which
-// raises the manager's LoginSuccessEvent; then the root is told "LoginSuccess" through the host. It answers the
+// ..\NoLogin\BriveriaNoLogin.dll): a plain page named "NoLogin" with an account field, a password field and a
+// sign-in button. Signing in is BriveriaSsoLoginManager.Login(account, password) (the account is created in the local
+// store with that password when it has none; a stored account's password is checked), which raises the manager's
+// LoginSuccessEvent; then the root is told "LoginSuccess" through the host. It answers the
 // commands its parent sends through SetPluginData: SetMode (page or dialog), SetCrmMode, ShowLoginDialog (in dialog
 // mode the form opens in its own window), CloseLoginDialog and GetElementRect (the size of a named element, written
 // into the JObject passed along). It also holds the SSO images the account page loads from this assembly

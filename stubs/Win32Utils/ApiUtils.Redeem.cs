@@ -85,7 +85,7 @@ namespace Win32Utils
             return result;
         }
 
-        /// <summary>Renews the account's automatic renewals of the app, then answers its last order as RedeemLast.</summary>
+        /// <summary>Answers the account's last order of the app, as RedeemLast: the store holds no automatic renewals to renew.</summary>
         public static async Task<JObject> RedeemRefreshAutoRenew(string appName, string cusid, string mail, string token, int type, string data)
         {
             return await RedeemLast(appName, cusid, mail, token);

@@ -2,7 +2,10 @@
 // the accounts live in the local store's collection "sso" as
 // { "Current": cusid, "Accounts": { cusid: { CusId, Account, Password, Ticket, TicketRegion, TicketTime, Profile: {...} } } },
 // where Profile holds the member fields under the service's names (login, email, nick_name, country, pic, ...).
-// Login(account) creates or loads an account and makes it the current one; no password is asked at sign-in.
+// Login(account, password) creates an account with that password or signs in to the stored one, whose password it
+// checks, and makes it the current one. The account drop-down offers and switches to the other accounts that still
+// hold a live ticket. When another account becomes the current one, the previous one leaves first (LogoutEvent,
+// its ticket kept), then the new one's LoginSuccessEvent follows.
 // A ticket lives 30 days from its sign-in or last renewal (TicketTime, UTC): the member service then refuses it; a
 // ticket older than a day is renewed when the profile is fetched with it (RefreshMemberInfo, TicketRefreshedEvent).
 // The avatar is the file avatars/<cusid>/utilities/pic.ashx of the store folder (Win32Utils' AccountURL): a new
@@ -175,8 +178,10 @@ namespace BriveriaApi.Api.MemberCenter
             }
             string name = account.Trim();
             string region = CountryParams.RegionCode.CurrentRegion.ISO3CountryCode;
+            string previous = string.Empty;
             JObject record = LocalStore.Update(CollectionName, data =>
             {
+                previous = data.Value<string>("Current");
                 JObject accounts = Accounts(data);
                 JObject found = accounts.Properties().Select(p => (JObject)p.Value)
                     .FirstOrDefault(a => string.Equals(a.Value<string>("Account"), name, StringComparison.OrdinalIgnoreCase));
@@ -218,25 +223,27 @@ namespace BriveriaApi.Api.MemberCenter
                 LoginFailEvent?.Invoke(this, new UnauthorizedAccessException("Wrong password"));
                 return false;
             }
-            RaiseLoginSuccess(record);
+            RaiseLoginSuccess(record, previous);
             return true;
         }
 
-        /// <summary>Makes another account of the store the current one, as a new sign-in.</summary>
+        /// <summary>Makes another account of the store that still holds a live ticket the current one, as a new sign-in.</summary>
         public void SwitchAccount(string cusid)
         {
             string region = CountryParams.RegionCode.CurrentRegion.ISO3CountryCode;
+            string previous = string.Empty;
             JObject record = LocalStore.Update(CollectionName, data =>
             {
+                previous = data.Value<string>("Current");
                 JObject found = Accounts(data)[cusid ?? string.Empty] as JObject;
-                return found == null ? null : SignIn(data, found, region);
+                return found == null || !HasLiveTicket(found) ? null : SignIn(data, found, region);
             });
             if (record == null)
             {
-                LoginFailEvent?.Invoke(this, new ArgumentException("No account " + cusid));
+                LoginFailEvent?.Invoke(this, new ArgumentException("No signed-in account " + cusid));
                 return;
             }
-            RaiseLoginSuccess(record);
+            RaiseLoginSuccess(record, previous);
         }
 
         /// <summary>Signs every account of the store out (their tickets end), then raises LogoutEvent as Logout does.</summary>
@@ -256,12 +263,12 @@ namespace BriveriaApi.Api.MemberCenter
             LogoutEvent?.Invoke(this, cusid);
         }
 
-        /// <summary>The accounts of the store: { CUSID, Account, NickName, Current } each.</summary>
+        /// <summary>The accounts of the store that hold a live ticket: { CUSID, Account, NickName, Current } each.</summary>
         public List<JObject> GetAccounts()
         {
             JObject data = LocalStore.Load(CollectionName);
             string current = data.Value<string>("Current");
-            return Accounts(data).Properties().Select(p => (JObject)p.Value).Select(a => new JObject
+            return Accounts(data).Properties().Select(p => (JObject)p.Value).Where(HasLiveTicket).Select(a => new JObject
             {
                 { "CUSID", a.Value<string>("CusId") },
                 { "Account", a.Value<string>("Account") },
@@ -308,8 +315,21 @@ namespace BriveriaApi.Api.MemberCenter
             return (JObject)record.DeepClone();
         }
 
-        private void RaiseLoginSuccess(JObject record)
+        // A ticket lives from its sign-in or last renewal for 30 days, until a logout clears it.
+        private static bool HasLiveTicket(JObject record)
         {
+            return !string.IsNullOrEmpty(record.Value<string>("Ticket"))
+                && DateTime.UtcNow - (record.Value<DateTime?>("TicketTime")?.ToUniversalTime() ?? DateTime.UtcNow) <= TimeSpan.FromDays(30);
+        }
+
+        // The account that was the current one, when it is another, leaves first.
+        private void RaiseLoginSuccess(JObject record, string previous)
+        {
+            if (!string.IsNullOrEmpty(previous) && previous != record.Value<string>("CusId"))
+            {
+                LogWriter.Append(FileLogger3.Module_Account, "SSO " + previous + " leaves");
+                LogoutEvent?.Invoke(this, previous);
+            }
             LogWriter.Append(FileLogger3.Module_Account, "SSO login " + record.Value<string>("CusId"));
             LoginSuccessEvent?.Invoke(this, new LoginSuccessEventArg
             {

@@ -89,7 +89,7 @@ namespace BriveriaApi.Api.MemberCenter
             Dictionary<string, string> profile = LocalStore.Update(CollectionName, data =>
             {
                 JObject record = RecordWithTicket(data, cusid, ticket);
-                TimeSpan age = DateTime.UtcNow - (record.Value<DateTime?>("TicketTime")?.ToUniversalTime() ?? DateTime.UtcNow);
+                TimeSpan age = TicketAge(record);
                 if (age > TimeSpan.FromDays(30))
                 {
                     throw new IncorrectResponseStatusException("Error_Ticket_Expired", TicketExpiredMessage);
@@ -318,8 +318,12 @@ namespace BriveriaApi.Api.MemberCenter
         // A ticket lives from its sign-in or last renewal for 30 days, until a logout clears it.
         private static bool HasLiveTicket(JObject record)
         {
-            return !string.IsNullOrEmpty(record.Value<string>("Ticket"))
-                && DateTime.UtcNow - (record.Value<DateTime?>("TicketTime")?.ToUniversalTime() ?? DateTime.UtcNow) <= TimeSpan.FromDays(30);
+            return !string.IsNullOrEmpty(record.Value<string>("Ticket")) && TicketAge(record) <= TimeSpan.FromDays(30);
+        }
+
+        private static TimeSpan TicketAge(JObject record)
+        {
+            return DateTime.UtcNow - (record.Value<DateTime?>("TicketTime")?.ToUniversalTime() ?? DateTime.UtcNow);
         }
 
         // The account that was the current one, when it is another, leaves first.

@@ -180,7 +180,8 @@ namespace UserCenter.Utils
             /// <summary>
             /// Runs the job synchronously on the caller's thread. On success it marks the item
             /// Done, clears pending retries and runs the done callback once. On failure it spends
-            /// one pending retry by calling itself again. Example: two Do calls while running set
+            /// one pending retry by calling itself again; with none left the job goes back to Initial.
+            /// Example: two Do calls while running set
             /// the counter to 2, so a failing job is tried up to three times in all.
             /// </summary>
             private void _DoFunction()
@@ -201,8 +202,8 @@ namespace UserCenter.Utils
                     else
                     {
                         m_Semaphore.Wait();
-                        // With no pending retries the status stays Doing, so later Do calls only
-                        // add retries and cannot restart the job.
+                        // With no pending retries the status goes back to Initial, so a later Do
+                        // runs the job again.
                         if (m_RetryCounter > 0)
                         {
                             m_RetryCounter--;
@@ -211,6 +212,7 @@ namespace UserCenter.Utils
                         }
                         else
                         {
+                            m_TastStatus = TaskStatus.Initial;
                             m_Semaphore.Release();
                         }
                     }
@@ -227,6 +229,10 @@ namespace UserCenter.Utils
                     }
                     else
                     {
+                        if (m_TastStatus == TaskStatus.Doing)
+                        {
+                            m_TastStatus = TaskStatus.Initial;
+                        }
                         m_Semaphore.Release();
                     }
                 }
@@ -254,7 +260,14 @@ namespace UserCenter.Utils
                     // Here the done callback runs a second time and its result becomes DoItem's
                     // return value; the internal callback receives TaskId and removes the item
                     // from the list.
-                    returnObject = m_DoneFunction.Invoke(m_DoneParameter);
+                    try
+                    {
+                        returnObject = m_DoneFunction?.Invoke(m_DoneParameter);
+                    }
+                    catch (System.Exception e)
+                    {
+                        FileLogger3.WriteLog(FileLogger3.Module_Account, "TM Do: " + e.Message);
+                    }
                     m_InternalDoneFunction.Invoke(TaskId);
                     m_Semaphore.Release();
                 }

@@ -181,7 +181,7 @@ namespace UserCenter.Utils
             {
                 _RedeemDesc = value;
                 NotifyPropertyChanged();
-
+                this.RedeemAutoName = _AppDisplayName + " " + this.RedeemSubTitle + " " + this.RedeemDesc;
             }
         }
 

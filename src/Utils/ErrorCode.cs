@@ -23,7 +23,7 @@ namespace UserCenter.Utils
         /// AccountSettingViewModel.CheckPasswordAsync(async Task<(bool IsCheckPasswordSuccess, string Message)>)
         /// AccountSettingViewModel.ChangePasswordAsync
         /// </summary>
-        public const int ERROR_USERCENTER_EDIT_PASSWORD_03 = 0x400102;
+        public const int ERROR_USERCENTER_EDIT_PASSWORD_03 = 0x400103;
 
         /// <summary>
         /// update profile faill

@@ -213,6 +213,11 @@ namespace UserCenter.Utils
                             MiscUtils.WriteErrorCode(4195076, "Get Warranty: " + exp.Message);
                         }
                     }
+                    else
+                    {
+                        WriteExceptionLog(exp, "GetExtendedWarrantyStatus: S4 also ERROR");
+                        MiscUtils.WriteErrorCode(4195076, "Get Warranty: " + exp.Message);
+                    }
 
                     return errorResult;
                 }

@@ -522,6 +522,7 @@ namespace UserCenter.Utils
                         }
                     }
                 });
+                taskStarted = true;
             }
             catch(Exception e)
             {

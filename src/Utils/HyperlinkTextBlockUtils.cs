@@ -67,15 +67,16 @@ namespace UserCenter.Utils
 
         private static string CreateHyperLinkTagString(string word, string url)
         {
-            return string.IsNullOrWhiteSpace(url) ? word : ("<a href=\"" + url + "\">" + word + "</a>");
+            return string.IsNullOrWhiteSpace(url) ? word : ("<a href=\"" + System.Security.SecurityElement.Escape(url) + "\">" + word + "</a>");
         }
 
         public static string GetHyperLinkStringXML(string s, string linkWord, string linkUrl)
         {
-            string ret = s;
+            string ret = System.Security.SecurityElement.Escape(s);
             if (!string.IsNullOrWhiteSpace(linkWord))
             {
-                ret = s.Replace(linkWord, CreateHyperLinkTagString(linkWord, linkUrl));
+                string word = System.Security.SecurityElement.Escape(linkWord);
+                ret = ret.Replace(word, CreateHyperLinkTagString(word, linkUrl));
             }
             return "<root>" + ret + "</root>";
         }

@@ -181,7 +181,7 @@ namespace UserCenter.Utils
             foreach (string key in linkDic.Keys)
             {
                 string newKey = key.Replace("<", "&lt;").Replace(">", "&gt;").Replace("&", "&amp;");
-                string value = linkDic[key].Key;
+                string value = linkDic[key].Key.Replace("<", "&lt;").Replace(">", "&gt;").Replace("&", "&amp;");
                 string link = linkDic[key].Value;
                 s = s.Replace(newKey, CreateHyperLinkTagString(value, link));
             }

@@ -121,8 +121,10 @@ namespace UserCenter.Utils
                 }
                 else
                 {
-                    WebClient client = new WebClient();
-                    data = client.DownloadData(uri);
+                    using (WebClient client = new WebClient())
+                    {
+                        data = client.DownloadData(uri);
+                    }
                     MiscUtils.WriteAccountDebugLog("It is not a File, data downloaded", "DownloadImage");
                 }
 
@@ -169,6 +171,7 @@ namespace UserCenter.Utils
                         {
                             item.ImageChangedHandler(uriString, IMAGE_DOWNLOAD_FAILED, null);
                         }
+                        item.ImageChangedHandler = null;
                     }
                 });
             }

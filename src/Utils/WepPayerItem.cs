@@ -76,7 +76,7 @@ namespace UserCenter.Utils
             Country = memberInfo.Value<string>( "Country" );
             Serial_no = productInfoItem.SerialNo;
             ProductId = paymentItem.PRODUCT_ID;
-            RequestDate = DateTime.Now.ToString( "dd/MM/yyyy" );
+            RequestDate = DateTime.Now.ToString( "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture );
             CusId = memberInfo.Value<string>( "CusId" );
             AuthCode = "WEP_AUTH_CODE_PLACEHOLDER_" + DateTime.Now.ToString( "ddMMyyyy" );
             OrderNo = productInfoItem.SerialNo + "_" + DateTime.Now.ToString( "mmssff" );

@@ -45,7 +45,7 @@ namespace UserCenter.ViewModel {
                         string command = PluginModel.EShopReceivedData.Value<string>("Command");
                         WriteLog("Finally dispatch " + command, "ResetEShopItems.Dispatch");
                         if (command == "GetStoreRecommendedApp4EShop") {
-                            JObject result = JObject.Parse(PluginModel.EShopReceivedData.Value<string>("Result"));
+                            JObject result = JToken.Parse(PluginModel.EShopReceivedData.Value<string>("Result") ?? "{}") as JObject ?? new JObject();
                             WriteDebugLog(string.Format("Got from appdeals: \n{0}", result), "ResetEShopItems");
 
                             JArray appItemListKeyPair = result.Value<JArray>("AppItemList");

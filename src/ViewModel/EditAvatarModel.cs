@@ -49,7 +49,7 @@ namespace UserCenter.ViewModel
                 if(_AvatarImageUri != value)
                 {
                     _AvatarImageUri = value;
-                    NotifyPropertyChanged("CurrentAvatarImage");
+                    NotifyPropertyChanged("AvatarImageUri");
                 }
             }
         }

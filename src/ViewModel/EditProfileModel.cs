@@ -9,8 +9,6 @@ namespace UserCenter.ViewModel {
     public class EditProfileModel : ViewModelBase {
         private BasicParameterManager m_BasicParameterManager;
 
-        protected new string ClassName = "ProfileModel";
-
         private string _CenterAccountNameText = string.Empty;
         private string _CenterAccountText = string.Empty;
         private string _CenterRegionText = string.Empty;
@@ -27,6 +25,7 @@ namespace UserCenter.ViewModel {
 
         public EditProfileModel(UserCenterPluginModel pluginModel, UserCenterRootV3 root)
             : base(pluginModel, root) {
+            ClassName = "ProfileModel";
             m_BasicParameterManager = BriveriaApi.Utils.BasicParameter.BasicParameterManager.GetInstance();
         }
 

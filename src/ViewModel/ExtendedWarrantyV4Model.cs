@@ -12,6 +12,7 @@ namespace UserCenter.ViewModel
     {
         public ExtendedWarrantyV4Model(UserCenterPluginModel pluginModel, UserCenterRootV3 root) : base(pluginModel, root)
         {
+            ClassName = "WEPModel";
             this.m_BasicParameterManager = BasicParameterManager.GetInstance();
         }
 
@@ -916,8 +917,6 @@ namespace UserCenter.ViewModel
         #endregion
 
         public string BISource = "UserCenterUpgradeWarranty";
-
-        private string ClassName = "WEPModel";
 
         public const string REGION_CN_LANG3 = "CHN";
         public const string REGION_TW_LANG3 = "TWN";

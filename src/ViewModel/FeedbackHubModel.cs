@@ -9,7 +9,6 @@ namespace UserCenter.ViewModel
 {
     public class FeedbackHubModel : ViewModelBase
     {
-        protected string ClassName = "FBHModel";
         public const int STAR_NOT_SELECTED = 0;
         public const int STAR_GOOD = 2;
         public const int STAR_BAD = 1;
@@ -29,7 +28,7 @@ namespace UserCenter.ViewModel
         private string _FeedbackCaseData = String.Empty;
         public string m_DeviceType = String.Empty;
 
-        public FeedbackHubModel(UserCenterPluginModel pluginModel, UserCenterRootV3 root) : base(pluginModel, root) { }
+        public FeedbackHubModel(UserCenterPluginModel pluginModel, UserCenterRootV3 root) : base(pluginModel, root) { ClassName = "FBHModel"; }
 
         private string _FeedbackHubQuestionContentPlaceholder = String.Empty;
 

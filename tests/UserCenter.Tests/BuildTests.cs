@@ -56,6 +56,52 @@ namespace UserCenter.Tests
             Assert.Equal("out", await done.Task);
             Assert.Equal(1, runs);
         }
+
+        [Fact]
+        public async Task FailedManualTaskRunsAgainOnTheNextDoItem()
+        {
+            var manager = AsyncTaskManager.GetInstance();
+            int runs = 0;
+            int id = await manager.AddTask((p) => Interlocked.Increment(ref runs) > 1, null,
+                (p) => p, "out", null, AsyncTaskManager.AsyncTaskTrigger.Manual, null, "retry");
+
+            await manager.DoItem(id);
+            await manager.DoItem(id);
+
+            Assert.Equal(2, runs);
+            Assert.Equal("out", await manager.DoItem(id));
+        }
+
+        [Fact]
+        public async Task ThrowingDoneCallbackOnADoneTaskLeavesTheListUsable()
+        {
+            var manager = AsyncTaskManager.GetInstance();
+            int id = await manager.AddTask((p) => true, null,
+                (p) => throw new System.InvalidOperationException("done"), null, null,
+                AsyncTaskManager.AsyncTaskTrigger.Manual, null, "done throws");
+
+            await manager.DoItem(id);
+            await manager.DoItem(id);
+
+            Assert.True(manager.m_TaskListLocker.Wait(5000));
+            manager.m_TaskListLocker.Release();
+        }
+    }
+
+    public class HyperlinkTextBlockUtilsTests
+    {
+        [Fact]
+        public void TextsAndAddressesWithAmpersandsMakeWellFormedLinkXml()
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml(HyperlinkTextBlockUtils.GetHyperLinkStringXML("Terms & conditions: see here", "here", "http://localhost/terms?a=1&b=2"));
+            Assert.Equal("Terms & conditions: see ", doc.DocumentElement.FirstChild.InnerText);
+            Assert.Equal("http://localhost/terms?a=1&b=2", doc.DocumentElement.LastChild.Attributes["href"].Value);
+
+            doc.LoadXml(HyperlinkTextBlockUtils2.GetHyperLinkStringXML("Read the terms.",
+                new Dictionary<string, KeyValuePair<string, string>> { { "terms", new KeyValuePair<string, string>("Terms & conditions", "http://localhost/terms") } }));
+            Assert.Equal("Terms & conditions", doc.DocumentElement.ChildNodes[1].InnerText);
+        }
     }
 
     public class BitmapByteQRCodeTests

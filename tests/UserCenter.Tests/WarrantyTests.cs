@@ -69,7 +69,8 @@ namespace UserCenter.Tests
             return new ExtendedWarrantyPaymentItem
             {
                 PRODUCT_ID = product.ProductId, PRODUCT_DESC = product.ProductDesc, CURRENCY = product.Currency,
-                PRICE = product.Price.ToString("0.00"), DISCOUNTEDPX = product.DiscountedPX.ToString("0.00")
+                PRICE = product.Price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture),
+                DISCOUNTEDPX = product.DiscountedPX.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)
             };
         }
 
@@ -232,7 +233,17 @@ namespace UserCenter.Tests
             ExtendedWarrantyItem1 book = await Status(BookSn);
             BriveriaProductObject plan = (await ExtendedWarrantyUtilsV4.GetPaymentList(book, "CARE10")).Products[0];
 
-            WepPayerItem payer = WepPayerItem.Create(new ProductInfoItem { SerialNo = BookSn }, book, PaymentItem(plan), BuyerInfo("1 Main St", "CA"), "Pat", "Payer", "CARE10");
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            WepPayerItem payer;
+            try
+            {
+                payer = WepPayerItem.Create(new ProductInfoItem { SerialNo = BookSn }, book, PaymentItem(plan), BuyerInfo("1 Main St", "CA"), "Pat", "Payer", "CARE10");
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal("USA", payer.MemberCountryLang3);
             Assert.Equal("United States", payer.MemberCountry);
@@ -242,6 +253,7 @@ namespace UserCenter.Tests
             Assert.Equal(new[] { "79.00", "71.10", "CARE10", "EW-NB-12" }, new[] { payer.Price, payer.DiscountedPrice, payer.PromoteCode, payer.ProductId });
             Assert.Equal(new[] { "1 Main St", string.Empty }, new[] { payer.Address1, payer.Address2 });
             Assert.StartsWith(BookSn + "_", payer.OrderNo);
+            Assert.Matches(@"^\d\d/\d\d/\d{4}$", payer.RequestDate);
         }
     }
 }

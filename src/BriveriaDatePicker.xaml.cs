@@ -268,8 +268,8 @@ namespace UserCenter
             {
                 yearSelectedIndex = EMPTY_ITEM_NUMBER;
             }
-            // Uses the offset saved from the last ScrollChanged event as the wheel's starting
-            // position.
+            // Uses the offset saved from the last ScrollChanged event, 0 after a close, as the
+            // wheel's starting position.
             this.ListBox_ScrollToItemIndex(this.BirthDayYearListBox, m_YearList, this.yearVerticalOffset, yearSelectedIndex);
 
             m_MonthList.Clear();
@@ -559,10 +559,10 @@ namespace UserCenter
             // the current centre, offset + EMPTY_ITEM_NUMBER + 1.
             if (offset < (list.Count - 1 - EMPTY_ITEM_NUMBER * 2))
             {
-                // list[offset + 2 * EMPTY_ITEM_NUMBER] is the seventh and last row of the view at
-                // the current offset; the value that finally stays is set by the ScrollChanged
-                // handler from the real offset.
-                listBox.ScrollIntoView(list[offset + EMPTY_ITEM_NUMBER * 2]);
+                // list[offset + 2 * EMPTY_ITEM_NUMBER + 1] is the row just below the view; bringing
+                // it in moves the wheel down one row. The value that finally stays is set by the
+                // ScrollChanged handler from the real offset.
+                listBox.ScrollIntoView(list[offset + EMPTY_ITEM_NUMBER * 2 + 1]);
                 return list[offset + EMPTY_ITEM_NUMBER + 1].num;
             }
 
@@ -615,8 +615,9 @@ namespace UserCenter
                 if ((itemIndex - offset) > EMPTY_ITEM_NUMBER)
                 {
                     // Row below the centre, including rows past the bottom of the view: the row
-                    // two below the item is brought into view, which moves the wheel down.
-                    listBox.ScrollIntoView(list[itemIndex + EMPTY_ITEM_NUMBER - 1]);
+                    // EMPTY_ITEM_NUMBER below the item is brought in as the bottom row, which
+                    // centres the item.
+                    listBox.ScrollIntoView(list[itemIndex + EMPTY_ITEM_NUMBER]);
                 }
                 else if ((itemIndex - offset) < EMPTY_ITEM_NUMBER)
                 {
@@ -1060,10 +1061,14 @@ namespace UserCenter
             // Runs however the popup closes, including a click outside it since StaysOpen is
             // false; then the pending values are not committed, and the next open overwrites them.
             // The lists are released here, rebuilt by InitList on the next open, and focus returns
-            // to the big button.
+            // to the big button. Emptied wheels are back at the top, and the scroll events that
+            // say so are ignored while closed, so the saved offsets are set to 0 here.
             BirthDayYearListBox.ItemsSource = null;
             BirthDayMonthListBox.ItemsSource = null;
             BirthDayDateListBox.ItemsSource = null;
+            yearVerticalOffset = 0;
+            monthVerticalOffset = 0;
+            dateVerticalOffset = 0;
 
             m_YearList.Clear();
             m_MonthList.Clear();

@@ -84,7 +84,7 @@ namespace UserCenter
                 ProductImgFilePath = "https:" + rawImgpath.Replace("end_100.png", "end_200.png");
             }
             ProductImgsmallFilePath = string.Empty;
-            GetMoreInfo().Wait();
+            Task.Run(() => GetMoreInfo()).Wait();
         }
 
         public async Task GetMoreInfo()
@@ -147,7 +147,7 @@ namespace UserCenter
                 var productServiceToken = jo.Value<JObject>("productService");
                 if (productServiceToken != null)
                 {
-                    Type = productServiceToken.Value<string>("productTypeDesc");
+                    Type = productServiceToken.Value<string>("productTypeDesc") ?? Type;
                 }
             }
             catch (Exception e)

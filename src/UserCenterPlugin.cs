@@ -1110,7 +1110,10 @@ namespace UserCenter
             try
             {
                 MemoryStream encoderStream = new MemoryStream();
-                System.Drawing.Image.FromStream(jpegStream).Save(encoderStream, System.Drawing.Imaging.ImageFormat.Png);
+                using (System.Drawing.Image jpegImage = System.Drawing.Image.FromStream(jpegStream))
+                {
+                    jpegImage.Save(encoderStream, System.Drawing.Imaging.ImageFormat.Png);
+                }
                 pngStream = encoderStream;
             }
             catch (Exception ex)
@@ -1435,8 +1438,8 @@ namespace UserCenter
 
         public void SaveUserProfileExtra(string cusid)
         {
-            var profilePath = Path.Combine(PluginModel.UserPath, UserDataCacheHelper.GetUserProfileFileName(cusid));
-            string pdStr = JObject.FromObject(PluginModel.UserProfileData).ToString();
+            var profilePath = Path.Combine(PluginModel.UserPath, UserDataCacheHelper.GetUserProfileExtraFileName(cusid));
+            string pdStr = JObject.FromObject(PluginModel.UserExtraData).ToString();
             UserDataCacheHelper.WriteStringUserData(cusid, pdStr, profilePath);
         }
 
@@ -1549,8 +1552,10 @@ namespace UserCenter
 
                        try
                        {
-                            WebClient wc = new WebClient();
-                            imageBytes = wc.DownloadData(userImageUrl);
+                            using (WebClient wc = new WebClient())
+                            {
+                                imageBytes = wc.DownloadData(userImageUrl);
+                            }
                             string dataString = Convert.ToBase64String(imageBytes);
                             imageIndex = PluginModel.DefaultAoccAvatarArrray.FindIndex(item => Convert.ToBase64String(item) == dataString);
                        }
@@ -1648,6 +1653,9 @@ namespace UserCenter
 
                 //保存图片  
                 bitmap.Save(imgSavePath, System.Drawing.Imaging.ImageFormat.Png);
+                gp.Dispose();
+                g.Dispose();
+                bitmap.Dispose();
             }
             catch(Exception ex)
             {
@@ -1990,8 +1998,11 @@ namespace UserCenter
                 {
                     try
                     {
-                        WebClient client = new WebClient();
-                        byte[] data = client.DownloadData(imageUrl);
+                        byte[] data;
+                        using (WebClient client = new WebClient())
+                        {
+                            data = client.DownloadData(imageUrl);
+                        }
                         if (data.Length == 0)
                         { // 没有返回任何该产品的图片
                             throw new Exception("Image for a product not found");

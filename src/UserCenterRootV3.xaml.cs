@@ -627,8 +627,11 @@ namespace UserCenter
                 try
                 {
                     string iconPath = Path.Combine(m_Model.UserPath, "Icon.png");
-                    WebClient client = new WebClient();
-                    byte[] data = client.DownloadData(userImageUrl);
+                    byte[] data;
+                    using (WebClient client = new WebClient())
+                    {
+                        data = client.DownloadData(userImageUrl);
+                    }
                     string dataString = Convert.ToBase64String(data);
                     if (DefaultAoccAvatarArrray.FindIndex(item => { return Convert.ToBase64String(item) == dataString; }) != -1)
                     {
@@ -830,8 +833,11 @@ namespace UserCenter
             {
                 try
                 {
-                    WebClient client = new WebClient();
-                    byte[] data = client.DownloadData(imageUrl);
+                    byte[] data;
+                    using (WebClient client = new WebClient())
+                    {
+                        data = client.DownloadData(imageUrl);
+                    }
                     if (data.Length == 0)
                     {
                         throw new Exception("Image for a product not found");

@@ -104,6 +104,7 @@ namespace UserCenter.Pages
 
             ResourceDictionary LanguageDict = LanguageManager.GetCurrentLanguageDictionary();
             this.Resources.MergedDictionaries.Add(LanguageDict);
+            PrevLanguageDict = LanguageDict;
         }
 
         private void AvatarImage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -450,7 +451,9 @@ namespace UserCenter.Pages
                     gph.DrawImage(tmpCanvas, 0, 0, clipSize, clipSize);
 
                     bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    fillPath.Dispose();
                 }
+                tmpCanvas.Dispose();
             }
             return stream;
         }

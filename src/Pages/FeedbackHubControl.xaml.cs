@@ -329,6 +329,9 @@ namespace UserCenter.Pages
 			{
 				m_Model.FeedbackIds.Remove(id);
 				m_FeedbackManager.FeedbackSuspendHandler -= FeedbackSuspendHandler;
+				m_FeedbackManager.FeedbackStartHandler -= FeedbackStartHandler;
+				m_FeedbackManager.FeedbackFailHandler -= FeedbackFailHandler;
+				m_FeedbackManager.FeedbackCompleteHandler -= FeedbackCompleteHandler;
 				Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
 				{
 					if (Star == 2)
@@ -374,6 +377,10 @@ namespace UserCenter.Pages
 
 		private void FeedbackFailHandler(int id, string message)
 		{
+			Application.Current.Dispatcher.Invoke(() =>
+			{
+				FeedbackSendButton.IsEnabled = true;
+			});
 		}
 
 		private void FeedbackSuspendHandler(int id)
@@ -426,7 +433,7 @@ namespace UserCenter.Pages
 			}
 			else if (this.Star == 2)
 			{
-				return !string.IsNullOrWhiteSpace(this.FeedbackInfoMailTextBox.Text);
+				return true;
 			}
 			return false;
 		}

@@ -633,6 +633,9 @@ namespace UserCenter.Pages
 
             ThemeDelegator.DoUIThemeChange(1, 1, this);
 
+            m_Root.EventLanguageChanged -= M_Root_EventLanguageChanged;
+            m_Root.EventLanguageChanged += M_Root_EventLanguageChanged;
+
             FeedbackHappyButton.Focus();
         }
 
@@ -640,6 +643,7 @@ namespace UserCenter.Pages
         {
             FeedbackQuestionTypeComboBox.SelectionChanged -= FeedbackQuestionTypeComboBox_SelectionChanged;
             FeedbackQuestionContent.TextChanged -= FeedbackQuestionContent_TextChanged;
+            m_Root.EventLanguageChanged -= M_Root_EventLanguageChanged;
         }
 
         private void UIThemeChanged(int style, int theme)
@@ -742,6 +746,9 @@ namespace UserCenter.Pages
             {
                 m_Model.FeedbackIds.Remove(id);
                 m_FeedbackManager.FeedbackSuspendHandler -= FeedbackSuspendHandler;
+                m_FeedbackManager.FeedbackStartHandler -= FeedbackStartHandler;
+                m_FeedbackManager.FeedbackFailHandler -= FeedbackFailHandler;
+                m_FeedbackManager.FeedbackCompleteHandler -= FeedbackCompleteHandler;
 
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {

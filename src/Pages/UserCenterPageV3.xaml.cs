@@ -326,6 +326,7 @@ namespace UserCenter.Pages
         private void UserCenterPageV3_Unloaded(object sender, RoutedEventArgs e)
         {
             m_Model.Products.CollectionChanged -= Products_CollectionChanged;
+            m_Model.PropertyChanged -= M_Model_PropertyChanged;
 
             // 取消主题响应
             m_Root.m_ThemeDelegator.UIThemeChanged -= UIThemeChanged;

@@ -50,6 +50,7 @@ namespace UserCenter.Pages
             }
             ResourceDictionary NewLanguageDict = LanguageManager.GetCurrentLanguageDictionary();
             Resources.MergedDictionaries.Add(NewLanguageDict);
+            PrevLanguageDict = NewLanguageDict;
         }
 
         private void PayPreviousButton_Click(object sender, RoutedEventArgs e)

@@ -53,6 +53,7 @@ namespace UserCenter.Pages
             }
             ResourceDictionary NewLanguageDict = LanguageManager.GetCurrentLanguageDictionary();
             Resources.MergedDictionaries.Add(NewLanguageDict);
+            PrevLanguageDict = NewLanguageDict;
         }
 
         private void SetOrderMessage()

@@ -195,11 +195,10 @@ namespace UserCenter.UserControls
         }
 
         /// <summary>
-        /// Starts true, so selections made before the first timer tick send no view event,
-        /// including the first offer shown on load. After the first tick it stays false except
-        /// during a tick.
+        /// True only during a tick and while ResetEShopGrid shows the first offer, so those send
+        /// no view event and every change the user makes sends one.
         /// </summary>
-        private bool EShopChangedByTimer = true;
+        private bool EShopChangedByTimer = false;
         private void EShopLoopTimer_Tick(object sender, EventArgs e)
         {
             EShopLoopTimer.Stop();
@@ -280,7 +279,9 @@ namespace UserCenter.UserControls
                     }
                     // The dots were just recreated unchecked, so this check always fires Checked
                     // and updates the tile.
+                    EShopChangedByTimer = true;
                     EShopTileIndicatorBar.CheckIndicator(0);
+                    EShopChangedByTimer = false;
                     EShopTileIndicatorBar.Visibility = Model.EShopItems.Count > 1 ? Visibility.Visible : Visibility.Collapsed;
                     if (Model.EShopItems.Count > 1)
                         EShopLoopTimer.Start();

@@ -195,12 +195,18 @@ namespace UserCenter.UserControls
             if (curIndex >= 0 && curIndex < IndicatorCount)
             {
                 var curIndicator = (Indicator)IndicatoreContainer.Children[curIndex];
-                // Needed when the property is assigned directly rather than through a dot's
-                // Checked event; when the dot is already checked this does nothing.
-                curIndicator.IsChecked = true;
+                // When the property is assigned directly rather than through a dot's Checked
+                // event, checking the dot fires Checked, which assigns the property again and
+                // runs this whole step; this call then has nothing left to do.
+                if (curIndicator.IsChecked != true)
+                {
+                    curIndicator.IsChecked = true;
+                    return;
+                }
                 var ie = new IndicatorIndexEventArgs()
                 {
-                    PreviousIndicatorIndex = preIndex == -1 ? -1 : ((Indicator)IndicatoreContainer.Children[preIndex]).GroupIndex,
+                    // A kept index past the dots of a lowered IndicatorCount counts as none.
+                    PreviousIndicatorIndex = (preIndex == -1 || preIndex >= IndicatorCount) ? -1 : ((Indicator)IndicatoreContainer.Children[preIndex]).GroupIndex,
                     IndicatorIndex = ((Indicator)curIndicator).GroupIndex
                 };
 

@@ -180,9 +180,9 @@ namespace UserCenter.Utils
             /// <summary>
             /// Runs the job synchronously on the caller's thread. On success it marks the item
             /// Done, clears pending retries and runs the done callback once. On failure it spends
-            /// one pending retry by calling itself again; with none left the job goes back to Initial.
-            /// Example: two Do calls while running set
-            /// the counter to 2, so a failing job is tried up to three times in all.
+            /// one pending retry by calling itself again; with none left the job goes back to
+            /// Initial. Example: two Do calls while running set the counter to 2, so a failing job
+            /// is tried up to three times in all.
             /// </summary>
             private void _DoFunction()
             {

@@ -10,10 +10,9 @@ using Xunit;
 namespace UserCenter.Tests
 {
     /// <summary>
-    /// The account screens (jobs 11, 12, 13 and the avatar dialog) below their WPF pages. Only the profile edit has a
+    /// The account screens and the avatar dialog below their WPF pages. Only the profile edit has a
     /// part that runs without WPF: EditProfileModel derives from ViewModelBase, whose Root field is the WPF root page,
-    /// and the password checks live in ChangePasswordDialogV3; those are read through in the closing note. Each test
-    /// has its own store folder.
+    /// and the password checks live in ChangePasswordDialogV3. Each test has its own store folder.
     /// </summary>
     [Collection("Store")]
     public class AccountTests

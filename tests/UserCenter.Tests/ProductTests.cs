@@ -13,7 +13,7 @@ using Xunit;
 namespace UserCenter.Tests
 {
     /// <summary>
-    /// Products and device registration (jobs 6, 15 and 16) below their WPF screens: the registration call as the
+    /// Products and device registration below their WPF screens: the registration call as the
     /// root and RegisterDeviceDialogV3 make it, the product list item that RefreshProductTask makes of each owned
     /// product, and the model's device state. Each test has its own store folder.
     /// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace UserCenter.Tests
 {
     /// <summary>
-    /// The coupon list and the Adobe offer (jobs 18 and 19) below their WPF screens: RedeemUtils, RedeemItem and
+    /// The coupon list and the Adobe offer below their WPF screens: RedeemUtils, RedeemItem and
     /// AdobeUtils against the stand-in services. Each test has its own store folder and its own signed-in account.
     /// </summary>
     [Collection("Store")]

@@ -13,7 +13,7 @@ using Xunit;
 namespace UserCenter.Tests
 {
     /// <summary>
-    /// Sign-in and the session (jobs 3, 5, 10 and 14) below their WPF root and pages: the profile the root builds from
+    /// Sign-in and the session below their WPF root and pages: the profile the root builds from
     /// the signed-in account's SSO data, the user's cache files as the root names and codes them, the way back from
     /// the cache into the session at start-up, and the task queue that runs the profile refresh. Each test has its
     /// own store folder.

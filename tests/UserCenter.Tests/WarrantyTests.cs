@@ -15,7 +15,7 @@ using Xunit;
 namespace UserCenter.Tests
 {
     /// <summary>
-    /// The extended warranty (jobs 17 and, in 6, GetDeviceWarrantyEnd / GetDeviceSnById) below ExtendedWarrantyPageV3
+    /// The extended warranty (with the root's GetDeviceWarrantyEnd / GetDeviceSnById) below ExtendedWarrantyPageV3
     /// and the root: ExtendedWarrantyUtilsV4 and WepPayerItem called as the page calls them, over the store's product
     /// list. Each test has its own store folder. ExtendedWarrantyV4Model cannot be loaded here (its Visibility fields
     /// need PresentationCore, which the net10.0 runtime lacks).

@@ -14,6 +14,8 @@ using BRIVERIAPluginInterface.CustomControls.DropDownMenu;
 using BRIVERIAPluginInterface.CustomControls.TextField;
 using Newtonsoft.Json.Linq;
 using UserCenter.Utils;
+using UserCenter.ViewModel;
+using Briveria.Custom;
 
 namespace UserCenter.Pages
 {
@@ -41,7 +43,7 @@ namespace UserCenter.Pages
 		private ThemeDelegator m_ThemeDelegator;
 
 		private static List<FeedbackProblemItem> FeedbackProblemItemList = new List<FeedbackProblemItem>();
-		private int Star = 0;
+		private int Star = FeedbackHubModel.STAR_NOT_SELECTED;
 		private SolidColorBrush FaceStringNormalForeground = new SolidColorBrush(Color.FromRgb(0, 213, 255));
 		private SolidColorBrush FaceStringWhiteForeground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
 		public FeedbackHubControl()
@@ -103,7 +105,7 @@ namespace UserCenter.Pages
 
 			FeedbackProblemItemList.Add(new FeedbackProblemItem(QUESTION_TYPE_NOT_SELECTED, (string)m_Model.GetDynamicMember("FeedbackHubQuestionType")));
 
-			if (m_Model.SMode == "1")
+			if (m_Model.SMode == UserCenterPluginModel.IS_IN_S_MODE)
 			{
 				FeedbackProblemItemList.Add(new FeedbackProblemItem(CASE_TYPE_CUSTOMIZATION, (string)m_Model.GetDynamicMember("FeedbackTypeCustomization")));
 				FeedbackProblemItemList.Add(new FeedbackProblemItem(CASE_TYPE_PROMOTION, (string)m_Model.GetDynamicMember("FeedbackTypeBRIVERIAPromotion")));
@@ -181,7 +183,7 @@ namespace UserCenter.Pages
 
 			_RefreshContentHint(m_Model.FeedbackCaseType);
 
-			if (this.Star == 0)
+			if (this.Star == FeedbackHubModel.STAR_NOT_SELECTED)
 			{
 				this.FeedbackHappyButton.NormalImage = (BitmapImage)this.Resources["FeedbackHappyNormalImage"];
 				this.FeedbackSadButton.NormalImage = (BitmapImage)this.Resources["FeedbackSadNormalImage"];
@@ -194,13 +196,13 @@ namespace UserCenter.Pages
 				FeedbackSendButton.IsEnabled = false;
 				return;
 			}
-			else if (this.Star == 2)
+			else if (this.Star == FeedbackHubModel.STAR_GOOD)
 			{
 				FeedbackHappyButton_Click(this.FeedbackHappyButton, new EventArgs());
 				this.FeedbackCaseDataGrid.Visibility = Visibility.Hidden; 
 				this.FeedbackInfoMailTextBox.Visibility = Visibility.Hidden;
 			}
-			else if (this.Star == 1)
+			else if (this.Star == FeedbackHubModel.STAR_BAD)
 			{
 				this.FeedbackSadButton_Click(this.FeedbackSadButton, new RoutedEventArgs());
 				this.FeedbackCaseDataGrid.Visibility = Visibility.Visible; 
@@ -290,16 +292,16 @@ namespace UserCenter.Pages
 			this.FeedbackSendButton.IsEnabled = false;
 
 			var fio = new FeedbackHubManager.FeedbackInformationObject(
-						(this.Star == 2 ? "Good@feedback.example" : this.FeedbackInfoMailTextBox.Text),
-						(this.Star == 2 ? "Good" : m_Model.FeedbackCaseType),
-						(this.Star == 2 ? "Good" : m_Model.FeedbackCaseData),
+						(this.Star == FeedbackHubModel.STAR_GOOD ? "Good@feedback.example" : this.FeedbackInfoMailTextBox.Text),
+						(this.Star == FeedbackHubModel.STAR_GOOD ? "Good" : m_Model.FeedbackCaseType),
+						(this.Star == FeedbackHubModel.STAR_GOOD ? "Good" : m_Model.FeedbackCaseData),
 						Star,
 						DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", new CultureInfo("en-US")),
-						(this.Star == 1), 0, string.Empty,
+						(this.Star == FeedbackHubModel.STAR_BAD), 0, string.Empty,
 						"YOUR_FEEDBACK_KEY", m_Model.CurrentDeviceModel, "MyBRIVERIA",
 						 m_Model.CurrentUwpVersion,  MiscUtils.GetASCIVersionByRegistry(m_Model.DeviceStatus), m_Model.CurrentDeviceOsVersion,
 						  m_Model.CurrentDeviceBiosVersion,
-						  m_Model.CurrentBcp47Code,m_Model.SMode == "1", (m_Model.UserProfile != null && !string.IsNullOrWhiteSpace(((JToken)m_Model.UserProfile).Value<string>("CusId"))), m_Model.CurrentDeviceSN);
+						  m_Model.CurrentBcp47Code,m_Model.SMode == UserCenterPluginModel.IS_IN_S_MODE, (m_Model.UserProfile != null && !string.IsNullOrWhiteSpace(m_Model.UserProfile.Value<string>("CusId"))), m_Model.CurrentDeviceSN);
 
 			var ea = new FeedbackEventArgs(fio);
 
@@ -334,7 +336,7 @@ namespace UserCenter.Pages
 				m_FeedbackManager.FeedbackCompleteHandler -= FeedbackCompleteHandler;
 				Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
 				{
-					if (Star == 2)
+					if (Star == FeedbackHubModel.STAR_GOOD)
 					{
 						FeedbackResultMessageTextBlock.Text = (string)m_Model.GetDynamicMember("FeedbackHubSendSuccessMessage");
 						this.FeedbackGoodRateButton.Visibility = Visibility.Visible;
@@ -366,11 +368,11 @@ namespace UserCenter.Pages
 
 					this.DataGrid.Visibility = Visibility.Collapsed;
 					this.ResultGrid.Visibility = Visibility.Visible;
-					m_Model.FeedbackStar = 0;
+					m_Model.FeedbackStar = FeedbackHubModel.STAR_NOT_SELECTED;
 					m_Model.ResetFeedbackText(false);
 
 					this.Reset(m_Model.UserProfileData.EMail);
-					this.Star = 0;
+					this.Star = FeedbackHubModel.STAR_NOT_SELECTED;
 				}));
 			}
 		}
@@ -393,7 +395,7 @@ namespace UserCenter.Pages
 
 		private void FeedbackQuestionContent_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			if (this.Star == 0)
+			if (this.Star == FeedbackHubModel.STAR_NOT_SELECTED)
 			{
 				if (!string.IsNullOrWhiteSpace(this.FeedbackQuestionContent.Text))
 				{
@@ -417,11 +419,11 @@ namespace UserCenter.Pages
 
 		private bool CheckInput()
 		{
-			if (this.Star == 0)
+			if (this.Star == FeedbackHubModel.STAR_NOT_SELECTED)
 			{
 				return false;
 			}
-			else if (this.Star == 1)
+			else if (this.Star == FeedbackHubModel.STAR_BAD)
 			{
 				return (
 					m_Model.FeedbackCaseType != QUESTION_TYPE_NOT_SELECTED &&
@@ -431,7 +433,7 @@ namespace UserCenter.Pages
 					!string.IsNullOrWhiteSpace(this.FeedbackQuestionContent.Text) && m_Model.FeedbackPPChecked
 					);
 			}
-			else if (this.Star == 2)
+			else if (this.Star == FeedbackHubModel.STAR_GOOD)
 			{
 				return true;
 			}
@@ -453,7 +455,7 @@ namespace UserCenter.Pages
 
 		private void FeedbackQuestionTypeComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			if (this.Star == 0)
+			if (this.Star == FeedbackHubModel.STAR_NOT_SELECTED)
 			{
 				if (FeedbackQuestionTypeComboBox.SelectedIndex > 0)
 				{
@@ -474,7 +476,7 @@ namespace UserCenter.Pages
 		private void FeedbackHappyButton_Click(object sender, EventArgs e)
 		{
 
-			this.Star = 2;
+			this.Star = FeedbackHubModel.STAR_GOOD;
 			m_Model.FeedbackStar = this.Star;
 			FeedbackSendButton.IsEnabled = true;
 			this.FeedbackHappyButton.NormalImage = (BitmapImage)this.Resources["FeedbackHappySelectImage"];
@@ -486,7 +488,7 @@ namespace UserCenter.Pages
 
 		private void FeedbackSadButton_Click(object sender, RoutedEventArgs e)
 		{
-			this.Star = 1;
+			this.Star = FeedbackHubModel.STAR_BAD;
 			m_Model.FeedbackStar = this.Star;
 			FeedbackSendButton.IsEnabled = CheckInput();
 			this.FeedbackHappyButton.NormalImage = (BitmapImage)this.Resources["FeedbackHappyNormalImage"];
@@ -525,9 +527,9 @@ namespace UserCenter.Pages
 			(string)m_Model.GetDynamicMember("PostiveButtonContent"), string.Empty, null);
 			dialog.Owner = Application.Current.MainWindow;
 			dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-			m_Root.EventAppLoadingPageShowForChild(2, string.Empty);
+			m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX, string.Empty);
 			dialog.ShowDialog();
-			m_Root.EventAppLoadingPageShowForChild(0, string.Empty);
+			m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE, string.Empty);
 
 			PPClick?.Invoke(this, new FeedbackPPEventArgs(false));
 
@@ -535,7 +537,7 @@ namespace UserCenter.Pages
 
 		private void FeedbackPP_Checked(object sender, RoutedEventArgs e)
 		{
-			if (this.Star == 0)
+			if (this.Star == FeedbackHubModel.STAR_NOT_SELECTED)
 			{
 				this.FeedbackSadButton_Click(this.FeedbackSadButton, new RoutedEventArgs());
 			}
@@ -553,7 +555,7 @@ namespace UserCenter.Pages
 		private void FeedbackPP_KeyUp(object sender, KeyEventArgs e)
 		{
 			m_Model.FeedbackPPChecked = this.FeedbackPP.IsChecked.HasValue ? this.FeedbackPP.IsChecked.Value : false;
-			if (this.Star == 0)
+			if (this.Star == FeedbackHubModel.STAR_NOT_SELECTED)
 			{
 				this.FeedbackSadButton_Click(this.FeedbackSadButton, new RoutedEventArgs());
 			}
@@ -569,7 +571,7 @@ namespace UserCenter.Pages
 
 		private void FeedbackHappyButton_Click(object sender, RoutedEventArgs e)
 		{
-			this.Star = 2;
+			this.Star = FeedbackHubModel.STAR_GOOD;
 			m_Model.FeedbackStar = this.Star;
 			FeedbackSendButton.IsEnabled = true;
 			this.FeedbackHappyButton.NormalImage = (BitmapImage)this.Resources["FeedbackHappySelectImage"];

@@ -23,6 +23,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using UserCenter.Utils;
 using UserCenter.ViewModel;
+using Briveria.Custom;
 
 namespace UserCenter.Pages
 {
@@ -64,10 +65,10 @@ namespace UserCenter.Pages
         private FeedbackHubModel m_Model;
 
         private string CaseType = QUESTION_TYPE_NOT_SELECTED;
-        private int Star = 0;// 0,1,2 指的是沒評價、評價為不好、評價為好
+        private int Star = FeedbackHubModel.STAR_NOT_SELECTED;// 0,1,2 指的是沒評價、評價為不好、評價為好
         private string ReportCode = "";
-        private SolidColorBrush FaceStringNormalForeground = new SolidColorBrush(Color.FromRgb((byte)0, (byte)213, (byte)255));
-        private SolidColorBrush FaceStringWhiteForeground = new SolidColorBrush(Color.FromRgb((byte)255, (byte)255, (byte)255));
+        private SolidColorBrush FaceStringNormalForeground = new SolidColorBrush(Color.FromRgb(0, 213, 255));
+        private SolidColorBrush FaceStringWhiteForeground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
         private static ObservableCollection<FeedbackProblemItem> FeedbackProblemItemList = new ObservableCollection<FeedbackProblemItem>();
         private static ObservableCollection<FeedbackProblemItem> FeedbackHappyItemList = new ObservableCollection<FeedbackProblemItem>();
 
@@ -307,14 +308,13 @@ namespace UserCenter.Pages
         private void ResetHasReportGrid()
         {
             string subTitle = LanguageManager.GetDynamicMember("FeedbackFaceHasReportCode");
-            string tag = subTitle;
 
             List<Hyperlink> hyperlinkList = new List<Hyperlink>();
             Hyperlink hyperlink = new Hyperlink();
             hyperlink.SetResourceReference(StyleProperty, "Style_HyperLink");
             hyperlink.FontSize = 16;
             hyperlink.FontFamily = new FontFamily("SegoeUI");
-            hyperlink.Tag = tag;
+            hyperlink.Tag = subTitle;
             hyperlink.IsEnabled = true;
             hyperlink.Inlines.Add(subTitle);
 
@@ -337,7 +337,7 @@ namespace UserCenter.Pages
         private void ResetLinkBadResultHyperlink()
         {
             string tagText = LanguageManager.GetDynamicMember("FeedbackLinkBadResultLearnMore");
-            string tagText2 = LanguageManager.GetDynamicMember("FeedbackLinkBadResultMessage1") + " " + tagText;
+            string messageText = LanguageManager.GetDynamicMember("FeedbackLinkBadResultMessage1") + " " + tagText;
 
             List<Hyperlink> hyperlinkList = new List<Hyperlink>();
             Hyperlink hyperlink = new Hyperlink();
@@ -353,7 +353,7 @@ namespace UserCenter.Pages
             hyperlinkList.Add(hyperlink);
             List<string> tagList = new List<string>() { tagText };
 
-            HyperlinkTextBlockUtils2.RelaceMultipleHyperLink(ref FeedbackLinkBadResultMessage1TextBlock, hyperlinkList, tagText2, tagList);
+            HyperlinkTextBlockUtils2.RelaceMultipleHyperLink(ref FeedbackLinkBadResultMessage1TextBlock, hyperlinkList, messageText, tagList);
 
         }
 
@@ -468,7 +468,7 @@ namespace UserCenter.Pages
 
             _RefreshContentHint(m_Model.FeedbackCaseType);
 
-            if (Star == 0)
+            if (Star == FeedbackHubModel.STAR_NOT_SELECTED)
             {
                 ReportCode = "";
                 FeedbackHappyButton.NormalImage = (BitmapImage)Resources["FeedbackHappyNormalImage"];
@@ -484,13 +484,13 @@ namespace UserCenter.Pages
             }
             else
             {
-                if (Star == 2)
+                if (Star == FeedbackHubModel.STAR_GOOD)
                 {
                     ResetHappyUIContent();
                     FeedbackCaseDataGrid.Visibility = Visibility.Hidden;
                     FeedbackInfoMailTextBox.Visibility = Visibility.Hidden;
                 }
-                else if (Star == 1)
+                else if (Star == FeedbackHubModel.STAR_BAD)
                 {
                     ResetSadUIContent();
                     FeedbackCaseDataGrid.Visibility = Visibility.Visible;
@@ -532,8 +532,8 @@ namespace UserCenter.Pages
 
             try
             {
-                JObject obj = await BriveriaApi.Utils.ApiCacheManager.QueryIP2Location(Win32Utils.MiscUtils.IsCN());
-                location = obj.Value<string>("location_code");
+                JObject ipLocation = await BriveriaApi.Utils.ApiCacheManager.QueryIP2Location(Win32Utils.MiscUtils.IsCN());
+                location = ipLocation.Value<string>("location_code");
 
                 if (string.IsNullOrWhiteSpace(location) || location == "TEST")
                 {
@@ -690,10 +690,10 @@ namespace UserCenter.Pages
                 FaceGrid.Visibility = Visibility.Visible;
                 SadDataGrid.Visibility = Visibility.Collapsed;
 
-                m_Model.FeedbackStar = 0;
+                m_Model.FeedbackStar = FeedbackHubModel.STAR_NOT_SELECTED;
                 m_Model.ResetFeedbackText(false);
                 Reset(PluginModel.UserProfileData.EMail);
-                Star = 0;
+                Star = FeedbackHubModel.STAR_NOT_SELECTED;
             }
             else
             {
@@ -752,7 +752,7 @@ namespace UserCenter.Pages
 
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
-                    if (Star == 2)
+                    if (Star == FeedbackHubModel.STAR_GOOD)
                     {
                         try
                         {
@@ -783,15 +783,13 @@ namespace UserCenter.Pages
 
                             WriteDebugLog("Saved report Code: " + ReportCode);
 
-                            string s = ReportCode;
-                            LinkBadResultReportCodeTextBlock.Text = s;
-                            string qrCodeUrl = @"https://report-us.example/cmd/linkdevice/accountinfo?type=feedbackhub&reportcode=" + s;
+                            LinkBadResultReportCodeTextBlock.Text = ReportCode;
+                            string qrCodeUrl = @"https://report-us.example/cmd/linkdevice/accountinfo?type=feedbackhub&reportcode=" + ReportCode;
                             if (Win32Utils.MiscUtils.IsCN())
                             {
-                                qrCodeUrl = @"https://report-cn.example/cmd/linkdevice/accountinfo?type=feedbackhub&reportcode=" + s;
+                                qrCodeUrl = @"https://report-cn.example/cmd/linkdevice/accountinfo?type=feedbackhub&reportcode=" + ReportCode;
                             }
-                            BitmapImage bi = QrCodeUtil.CreateQrCode(qrCodeUrl);
-                            LinkBadResultQRCodeImage.Source = bi;
+                            LinkBadResultQRCodeImage.Source = QrCodeUtil.CreateQrCode(qrCodeUrl);
 
                             // 跳出成功可以申請線上bug諮詢
                             LinkBadResultGrid.Visibility = Visibility.Visible;
@@ -832,10 +830,10 @@ namespace UserCenter.Pages
                         FeedbackSendButton.IsEnabled = true;
                     }
 
-                    m_Model.FeedbackStar = 0;
+                    m_Model.FeedbackStar = FeedbackHubModel.STAR_NOT_SELECTED;
                     m_Model.ResetFeedbackText(false);
                     Reset(PluginModel.UserProfileData.EMail);
-                    Star = 0;
+                    Star = FeedbackHubModel.STAR_NOT_SELECTED;
                 }));
             }
         }
@@ -862,7 +860,7 @@ namespace UserCenter.Pages
         // 反饋內容
         private void FeedbackQuestionContent_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (Star == 0 && !string.IsNullOrWhiteSpace(FeedbackQuestionContent.Text))
+            if (Star == FeedbackHubModel.STAR_NOT_SELECTED && !string.IsNullOrWhiteSpace(FeedbackQuestionContent.Text))
             {
                 FeedbackSadButton_Click(FeedbackSadButton, new RoutedEventArgs());
             }
@@ -882,12 +880,12 @@ namespace UserCenter.Pages
 
         private bool CheckInput()
         {
-            if (Star == 0)
+            if (Star == FeedbackHubModel.STAR_NOT_SELECTED)
             {
                 return false;
             }
 
-            if (Star == 1)
+            if (Star == FeedbackHubModel.STAR_BAD)
             {
                 if (m_Model.FeedbackCaseType == CASE_TYPE_OTHERS)
                 {
@@ -906,7 +904,7 @@ namespace UserCenter.Pages
             }
             else
             {
-                return Star == 2 && !string.IsNullOrWhiteSpace(FeedbackInfoMailTextBox.Text);
+                return Star == FeedbackHubModel.STAR_GOOD && !string.IsNullOrWhiteSpace(FeedbackInfoMailTextBox.Text);
             }
         }
 
@@ -924,7 +922,7 @@ namespace UserCenter.Pages
 
         private void FeedbackQuestionTypeComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (Star == 0 && FeedbackQuestionTypeComboBox.SelectedIndex > 0)
+            if (Star == FeedbackHubModel.STAR_NOT_SELECTED && FeedbackQuestionTypeComboBox.SelectedIndex > 0)
             {
                 FeedbackSadButton_Click(FeedbackSadButton, new RoutedEventArgs());
             }
@@ -972,7 +970,7 @@ namespace UserCenter.Pages
         {
             m_Root.BISendEventForChild(BI.Event.Defines.BI_SUBJECTS.MYASUS_ACCOUNT_CENTER, "Feedbackhub_BTN_Choice_Bad", BI.Event.Defines.BI_BEHAVIOR.Click, BI.Event.Defines.BI_PAGES.MYASUS_MEMBER_CENTER_ACCOUNT);
 
-            Star = 1;
+            Star = FeedbackHubModel.STAR_BAD;
             m_Model.FeedbackStar = Star;
             ResetSadUIContent();
         }
@@ -1015,15 +1013,15 @@ namespace UserCenter.Pages
             dialog.Owner = Application.Current.MainWindow;
             dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-            m_Root.EventAppLoadingPageShowForChild(2);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
             dialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             PPClick?.Invoke(this, new FeedbackPPEventArgs(false));
         }
 
         private void FeedbackPP_Checked(object sender, RoutedEventArgs e)
         {
-            if (Star == 0)
+            if (Star == FeedbackHubModel.STAR_NOT_SELECTED)
             {
                 FeedbackSadButton_Click(FeedbackSadButton, new RoutedEventArgs());
             }
@@ -1053,7 +1051,7 @@ namespace UserCenter.Pages
         private void FeedbackPP_KeyUp(object sender, KeyEventArgs e)
         {
             m_Model.FeedbackPPChecked = FeedbackPP.IsChecked ?? false;
-            if (Star == 0)
+            if (Star == FeedbackHubModel.STAR_NOT_SELECTED)
             {
                 FeedbackSadButton_Click(FeedbackSadButton, new RoutedEventArgs());
             }
@@ -1073,7 +1071,7 @@ namespace UserCenter.Pages
         {
             m_Root.BISendEventForChild(BI.Event.Defines.BI_SUBJECTS.MYASUS_ACCOUNT_CENTER, "Feedbackhub_BTN_Choice_Good", BI.Event.Defines.BI_BEHAVIOR.Click, BI.Event.Defines.BI_PAGES.MYASUS_MEMBER_CENTER_ACCOUNT);
 
-            Star = 2;
+            Star = FeedbackHubModel.STAR_GOOD;
             m_Model.FeedbackStar = Star;
             ResetHappyUIContent();
         }
@@ -1167,7 +1165,7 @@ namespace UserCenter.Pages
             string eMail = string.Empty;
             string extra = string.Empty;
 
-            if (star == 2)
+            if (star == FeedbackHubModel.STAR_GOOD)
             {
                 eMail = "Good@feedback.example";
 
@@ -1231,7 +1229,7 @@ namespace UserCenter.Pages
                     caseData,
                     star,
                     DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", new CultureInfo("en-US")),
-                    Star == 1, // need related data
+                    Star == FeedbackHubModel.STAR_BAD, // need related data
                     0,
                     string.Empty,
                     "FEEDBACK_INFO_KEY_PLACEHOLDER",
@@ -1244,7 +1242,7 @@ namespace UserCenter.Pages
                     PluginModel.CurrentBcp47Code,
                     PluginModel.SMode == UserCenterPluginModel.IS_IN_S_MODE,
                     (PluginModel.UserProfile != null) && !string.IsNullOrWhiteSpace(PluginModel.UserProfile.Value<string>("CusId")),
-                    (Star == 2) ? "" : MiscUtils.GetLocalSn(PluginModel.DeviceStatus == UserCenterPluginModel.DEVICE_STATUS_MB),
+                    (Star == FeedbackHubModel.STAR_GOOD) ? "" : MiscUtils.GetLocalSn(PluginModel.DeviceStatus == UserCenterPluginModel.DEVICE_STATUS_MB),
                     extra);
 
             return fio;
@@ -1303,7 +1301,7 @@ namespace UserCenter.Pages
 
             m_Root.BISendEventForChild(BI.Event.Defines.BI_SUBJECTS.MYASUS_ACCOUNT_CENTER, "Feedbackhub_BTN_Bad_LTMReportCode", BI.Event.Defines.BI_BEHAVIOR.Click, BI.Event.Defines.BI_PAGES.MYASUS_MEMBER_CENTER_ACCOUNT);
 
-            Star = 1;
+            Star = FeedbackHubModel.STAR_BAD;
             string reportCode = HasReportCodeInputTextBox.Text;
             if (string.IsNullOrWhiteSpace(reportCode) || UserCenter.Utils.FeedbackHubManager.ValidateReportCode(reportCode.Trim()) == false)
             {
@@ -1347,9 +1345,9 @@ namespace UserCenter.Pages
                     eMail,
                     caseType,
                     caseData,
-                    1,
+                    FeedbackHubModel.STAR_BAD,
                     DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", new CultureInfo("en-US")),
-                    Star == 1, // need related data
+                    Star == FeedbackHubModel.STAR_BAD, // need related data
                     0,
                     string.Empty,
                     "FEEDBACK_INFO_KEY_PLACEHOLDER",
@@ -1362,7 +1360,7 @@ namespace UserCenter.Pages
                     PluginModel.CurrentBcp47Code,
                     PluginModel.SMode == UserCenterPluginModel.IS_IN_S_MODE,
                     (PluginModel.UserProfile != null) && !string.IsNullOrWhiteSpace(PluginModel.UserProfile.Value<string>("CusId")),
-                    (Star == 2) ? "" : MiscUtils.GetLocalSn(PluginModel.DeviceStatus == UserCenterPluginModel.DEVICE_STATUS_MB),
+                    (Star == FeedbackHubModel.STAR_GOOD) ? "" : MiscUtils.GetLocalSn(PluginModel.DeviceStatus == UserCenterPluginModel.DEVICE_STATUS_MB),
                     extra);
 
             return fio;

@@ -1,5 +1,7 @@
 using UserCenter.Utils;
+using UserCenter.ViewModel;
 using BaseUI.Dialog;
+using Briveria.Custom;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -20,13 +22,13 @@ namespace UserCenter.Pages
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string myrarda = (string)value;
+            string caseType = (string)value;
             switch ((string)parameter)
             {
                 case "QuestionRadioButton":
-                    return myrarda == "Others" ? false : true;
+                    return caseType == "Others" ? false : true;
                 case "FeedbackRadioButton":
-                    return myrarda == "Others" ? true : false;
+                    return caseType == "Others" ? true : false;
                 default:
                     return false;
             }
@@ -46,7 +48,7 @@ namespace UserCenter.Pages
         private UserCenterRootV3 m_Root;
         private UserCenterPluginModel m_Model;
         private FeedbackHubManager m_FeedbackManager = FeedbackHubManager.GetInstance();
-        private int Star = 1;
+        private int Star = FeedbackHubModel.STAR_BAD;
         public FeedbackHubPage(UserCenterRootV3 root, UserCenterPluginModel model)
         {
             this.InitializeComponent();
@@ -68,12 +70,12 @@ namespace UserCenter.Pages
             System.Drawing.Rectangle pWindowRect = new System.Drawing.Rectangle(pWindow.WindowState == WindowState.Maximized ? 0 : (int)pWindow.Left,
                 pWindow.WindowState == WindowState.Maximized ? 0 : (int)pWindow.Top,
                 (int)pWindow.ActualWidth, (int)pWindow.ActualHeight);
-            int pWindowX = pWindowRect.Width;
-            int pWindowW = (int)ActualWidth;
-            int pWindowL = pWindowRect.Left;
-            int pWindowH = pWindowRect.Height;
-            int pWindowx = (int)ActualHeight;
-            int pWindowy = pWindowRect.Top;
+            int pWindowWidth = pWindowRect.Width;
+            int width = (int)ActualWidth;
+            int pWindowLeft = pWindowRect.Left;
+            int pWindowHeight = pWindowRect.Height;
+            int height = (int)ActualHeight;
+            int pWindowTop = pWindowRect.Top;
         }
 
         private void FeedbackHubPage_Loaded(object sender, RoutedEventArgs e)
@@ -146,7 +148,7 @@ namespace UserCenter.Pages
                     LoadingGrid.Visibility = Visibility.Collapsed;
                     Window window = null;
 
-                    if(Star == 2)
+                    if(Star == FeedbackHubModel.STAR_GOOD)
                     {
                         window = MessageDialogCreator.Create2BtnDialog(this.m_Root.m_ThemeDelegator, (string)m_Model.GetDynamicMember("FeedbackHubSendSuccessMessage"),
                         (string)m_Model.GetDynamicMember("PostiveButtonContent"), (string)m_Model.GetDynamicMember("FeedbackRateUs"), String.Empty, Resources.Contains("GeneralSuccessImage") ? (BitmapImage)Resources["GeneralSuccessImage"] : null);
@@ -163,16 +165,16 @@ namespace UserCenter.Pages
                   
                     window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-                    m_Root.EventAppLoadingPageShowForChild((byte)2, String.Empty);
+                    m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX, String.Empty);
                
                     window.ShowDialog();
-                    m_Root.EventAppLoadingPageShowForChild((byte)0, String.Empty);
-                    var result = (BaseUI.Dialog.CustomizedAlertDialog)window;
-                    if (result.Result == MessageBoxResult.OK)
+                    m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE, String.Empty);
+                    var dialog = (BaseUI.Dialog.CustomizedAlertDialog)window;
+                    if (dialog.Result == MessageBoxResult.OK)
                     {
                         this.Close();
                     }
-                    else if (result.Result == MessageBoxResult.Cancel && Star == 2)
+                    else if (dialog.Result == MessageBoxResult.Cancel && Star == FeedbackHubModel.STAR_GOOD)
                     {
                         Process.Start("ms-windows-store://review/?ProductId=9N7R5S6B0ZZH");
                         this.Close();

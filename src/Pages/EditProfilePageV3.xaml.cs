@@ -17,6 +17,7 @@ using Newtonsoft.Json.Linq;
 
 using UserCenter.Utils;
 using UserCenter.ViewModel;
+using Briveria.Custom;
 
 namespace UserCenter.Pages
 {
@@ -219,9 +220,9 @@ namespace UserCenter.Pages
                 LanguageManager.GetDynamicMember(messageKey),
                 LanguageManager.GetDynamicMember(LanguageManager.TEXT_CENTER_POPUP_CONFIRM),
                 LanguageManager.GetDynamicMember(LanguageManager.TEXT_PROFILE_TITLE));
-            m_Root.EventAppLoadingPageShowForChild(2);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
             dialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
         }
 
         private void _BackToUserCenter()
@@ -275,9 +276,9 @@ namespace UserCenter.Pages
                     LanguageManager.GetDynamicMember(LanguageManager.TEXT_CENTER_POPUP_CONFIRM),
                     LanguageManager.GetDynamicMember(LanguageManager.TEXT_CENTER_POPUP_CANCEL),
                     LanguageManager.GetDynamicMember(LanguageManager.TEXT_PROFILE_TITLE));
-                m_Root.EventAppLoadingPageShowForChild(2);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
                 dialog.ShowDialog();
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
 
                 // OK: 儲存後離開 (儲存失敗則留下)；Cancel: 留在此頁
                 return dialog.Result == MessageBoxResult.OK && _SaveProfile();

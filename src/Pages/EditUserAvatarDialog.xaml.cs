@@ -224,10 +224,10 @@ namespace UserCenter.Pages
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                Point p2 = e.GetPosition(img);
-                Model.MoveX -= (this.MousePosition.X - p2.X);
-                Model.MoveY -= (this.MousePosition.Y - p2.Y);
-                this.MousePosition = p2;
+                Point currentPosition = e.GetPosition(img);
+                Model.MoveX -= (this.MousePosition.X - currentPosition.X);
+                Model.MoveY -= (this.MousePosition.Y - currentPosition.Y);
+                this.MousePosition = currentPosition;
             }
         }
 

@@ -20,6 +20,7 @@ using BriveriaApi.Api;
 using BriveriaApi.Api.WarrantyExtend;
 
 using ComboBoxItemInfo = UserCenter.ViewModel.ViewModelBase.ComboBoxItemInfo;
+using Briveria.Custom;
 
 namespace UserCenter.Pages
 {
@@ -127,7 +128,7 @@ namespace UserCenter.Pages
                 return;
             }
 
-            m_Root.EventAppLoadingPageShowForChild(1);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.ONLY_LOADING);
             try
             {
                 ExtendedWarrantyItem1 item = await ExtendedWarrantyUtilsV4.GetExtendedWarrantyStatus(product.SerialNo,
@@ -155,7 +156,7 @@ namespace UserCenter.Pages
             }
             finally
             {
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             }
         }
 
@@ -260,7 +261,7 @@ namespace UserCenter.Pages
             string promoteCode = m_Model.WarrantyPromoteCodeText.Trim();
             m_Model.WarrantyPromoteCodeTag = string.Empty;
 
-            m_Root.EventAppLoadingPageShowForChild(1);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.ONLY_LOADING);
             try
             {
                 GetProductFromMMResult result = await RefreshPaymentList(promoteCode);
@@ -277,7 +278,7 @@ namespace UserCenter.Pages
             }
             finally
             {
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             }
         }
 
@@ -313,7 +314,7 @@ namespace UserCenter.Pages
 
         private async void CheckTaxButton_Click(object sender, RoutedEventArgs e)
         {
-            m_Root.EventAppLoadingPageShowForChild(1);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.ONLY_LOADING);
             try
             {
                 await CheckTax();
@@ -324,7 +325,7 @@ namespace UserCenter.Pages
             }
             finally
             {
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             }
         }
 
@@ -631,9 +632,9 @@ namespace UserCenter.Pages
             {
                 WarrantySCPayNewConfirmDialog confirmDialog = new WarrantySCPayNewConfirmDialog(m_Root, SelectedProduct.ProductDesc);
                 confirmDialog.SetLanguage();
-                m_Root.EventAppLoadingPageShowForChild(2);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
                 bool? payNew = confirmDialog.ShowDialog();
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
                 if (payNew != true)
                 {
                     PayLastOrder();
@@ -643,7 +644,7 @@ namespace UserCenter.Pages
 
             string paymentUrl = null;
             bool formReady = true;
-            m_Root.EventAppLoadingPageShowForChild(1);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.ONLY_LOADING);
             try
             {
                 formReady = await CheckTax();
@@ -662,7 +663,7 @@ namespace UserCenter.Pages
             }
             finally
             {
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             }
 
             if (!formReady)
@@ -687,9 +688,9 @@ namespace UserCenter.Pages
                     LanguageManager.GetDynamicMember(isCN ? "WarrantySuccessMessage1Cn" : "WarrantySuccessMessage1") + " " + LanguageManager.GetDynamicMember("WarrantySuccessMessage2"),
                     LanguageManager.GetDynamicMember("WarrantySuccessButton"), LanguageManager.GetDynamicMember(isCN ? "WarrantySuccessMessageCn" : "WarrantySuccessMessage"));
             }
-            m_Root.EventAppLoadingPageShowForChild(2);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
             dialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
 
             await RefreshLastOrder();
         }
@@ -710,9 +711,9 @@ namespace UserCenter.Pages
             }
             WarrantySCPaynowDialog paynowDialog = new WarrantySCPaynowDialog(m_Root, m_LastOrder);
             paynowDialog.SetLanguage();
-            m_Root.EventAppLoadingPageShowForChild(2);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
             bool? pay = paynowDialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             if (pay == true)
             {
                 MiscUtils.StartProcess(m_LastOrder.PaymentUrl);

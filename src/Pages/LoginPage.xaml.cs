@@ -24,6 +24,7 @@ using MiscUtils = Win32Utils.MiscUtils;
 using UserCenter.Utils;
 using BRIVERIAPluginInterface.CustomControls.HyperlinkButton;
 using System.Windows.Media.Effects;
+using Briveria.Custom;
 
 namespace UserCenter.Pages
 {
@@ -120,17 +121,17 @@ namespace UserCenter.Pages
             // marshalled onto the dispatcher.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                m_Root.EventAppLoadingPageShowForChild(0, string.Empty);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE, string.Empty);
                 // Uses the GeneralCautionImage resource when the page has one and passes null
                 // otherwise.
-                Window Dialog = (Window)MessageDialogCreator.Create1BtnDialog(m_Root.m_ThemeDelegator, m_Model.GetDynamicMember("ServerNoResponse") as string, m_Model.GetDynamicMember("PostiveButtonContent") as string, string.Empty, this.Resources.Contains("GeneralCautionImage") ? ((BitmapImage)this.Resources["GeneralCautionImage"]) : null);
+                Window Dialog = MessageDialogCreator.Create1BtnDialog(m_Root.m_ThemeDelegator, m_Model.GetDynamicMember("ServerNoResponse") as string, m_Model.GetDynamicMember("PostiveButtonContent") as string, string.Empty, this.Resources.Contains("GeneralCautionImage") ? ((BitmapImage)this.Resources["GeneralCautionImage"]) : null);
                 Dialog.Owner = Application.Current.MainWindow;
                 Dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                m_Root.EventAppLoadingPageShowForChild(2, string.Empty);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX, string.Empty);
                 // Blocks until the user closes the dialog, so the call after it and the log entry
                 // run only afterwards.
                 Dialog.ShowDialog();
-                m_Root.EventAppLoadingPageShowForChild(0, "");
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE, "");
 
                 BriveriaApi.Utils.FileLogger3.WriteLog(BriveriaApi.Utils.FileLogger3.Module_Account, "Processing feedback " + id.ToString() + " error: " + message);
             });
@@ -155,7 +156,7 @@ namespace UserCenter.Pages
             BriveriaApi.MetroEventSource.Log.FunctionInner(ClassName, "Sent " + percent.ToString(), "FeedbackCompleteHandler");
             if (percent == 100)
             {
-                m_Root.EventAppLoadingPageShowForChild(0, string.Empty);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE, string.Empty);
             }
         }
         /// <summary>
@@ -232,7 +233,7 @@ namespace UserCenter.Pages
             BriveriaApi.MetroEventSource.Log.FunctionInAndOut(ClassName, BriveriaApi.InAndOut.InOnly, "FeedbackSendButton_Click");
             // Called before the content is checked. The text comes from the model's
             // FeedbackHubLoading member.
-            m_Root.EventAppLoadingPageShowForChild(2, m_Model.GetDynamicMember("FeedbackHubLoading") as string);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX, m_Model.GetDynamicMember("FeedbackHubLoading") as string);
             var feedbackInfo = e.FeedbackContent;
             // Only non-null content is passed on.
             if (feedbackInfo != null)
@@ -305,8 +306,8 @@ namespace UserCenter.Pages
                     m_Root.SetChildPluginDataForChild("NoLogin", getElementRect.ToString(), rects);
                     #endregion
 
-                    var w = rects.Value<double>("ActualWidth");
-                    var h = rects.Value<double>("ActualHeight");
+                    var buttonWidth = rects.Value<double>("ActualWidth");
+                    var buttonHeight = rects.Value<double>("ActualHeight");
 
                     // Button's top-left corner in this page's coordinates.
                     var targetPosition = LoginButton.TransformToAncestor(this).Transform(new Point(0, 0));
@@ -316,14 +317,14 @@ namespace UserCenter.Pages
                     // A tip wider than the button is shifted left by the difference so both right
                     // edges line up. For example, a tip 300 wide and a button 120 wide give extra
                     // 180, so left = X − 180. A narrower tip keeps its left edge at X.
-                    if (LoginQuickTip.Width > w)
+                    if (LoginQuickTip.Width > buttonWidth)
                     {
-                        double extra = LoginQuickTip.Width - w;
+                        double extra = LoginQuickTip.Width - buttonWidth;
                         left = left - extra;
                     }
                     Canvas.SetLeft(LoginQuickTip, left);
                     // Places the tip directly below the button.
-                    Canvas.SetTop(LoginQuickTip, targetPosition.Y + h);
+                    Canvas.SetTop(LoginQuickTip, targetPosition.Y + buttonHeight);
                 }
             }
             catch (Exception ex)

@@ -53,8 +53,8 @@ namespace UserCenter.Pages
             m_Model = UserCenterPluginModel.GetInstance();
             this.DataContext = m_Model;
 
-            CusId = m_Model.UserProfile.ContainsKey("CusId") ? (String)m_Model.UserProfile.Value<string>("CusId") : string.Empty;
-            Ticket = m_Model.UserProfile.ContainsKey("Ticket") ? (String)m_Model.UserProfile.Value<string>("Ticket") : string.Empty;
+            CusId = m_Model.UserProfile.ContainsKey("CusId") ? m_Model.UserProfile.Value<string>("CusId") : string.Empty;
+            Ticket = m_Model.UserProfile.ContainsKey("Ticket") ? m_Model.UserProfile.Value<string>("Ticket") : string.Empty;
 
             RedeemItemsControl.ItemsSource = AppRedeemList;
 
@@ -90,7 +90,7 @@ namespace UserCenter.Pages
                 {
                     JObject lastOrder = lastOrderResult.Value;
                     ProjectLastOrderDictionary.Add(appName, lastOrder);
-                    String lastOrderReceiptId = lastOrder != null && lastOrder.ContainsKey("OrderReceiptID") ? (String)lastOrder.Value<string>("OrderReceiptID") : string.Empty;
+                    String lastOrderReceiptId = lastOrder != null && lastOrder.ContainsKey("OrderReceiptID") ? lastOrder.Value<string>("OrderReceiptID") : string.Empty;
                     await RedeemUtils.SetLastOrderReceiptIdAsync(project, lastOrderReceiptId);
                 }
             }
@@ -153,7 +153,7 @@ namespace UserCenter.Pages
                 String lastOrderStartDateString = String.Empty;
                 if (lastOrderType != LastOrderType.LastOrderNo)
                 {
-                    lastOrderStartDateString = RedeemUtils.ConvertMillisecondToDateString((String)lastOrder.Value<string>("EffectiveDate"));
+                    lastOrderStartDateString = RedeemUtils.ConvertMillisecondToDateString(lastOrder.Value<string>("EffectiveDate"));
                 }
 
                 // get SN coupon list
@@ -165,15 +165,15 @@ namespace UserCenter.Pages
                     {
                         var redeemObject = (JObject)redeemToken;
                         RedeemItem item = new RedeemItem(
-                            (String)redeemObject.Value<string>("SN"),
-                            (String)redeemObject.Value<string>("Model"),
-                            (String)redeemObject.Value<string>("SkuName"),
-                            (String)redeemObject.Value<string>("EffectiveDate"),
-                            (String)redeemObject.Value<string>("UsagePeriod"),
-                            (String)"More Info",
-                            (String)"http://www.vendor.example/"
+                            redeemObject.Value<string>("SN"),
+                            redeemObject.Value<string>("Model"),
+                            redeemObject.Value<string>("SkuName"),
+                            redeemObject.Value<string>("EffectiveDate"),
+                            redeemObject.Value<string>("UsagePeriod"),
+                            "More Info",
+                            "http://www.vendor.example/"
                             );
-                            item.Redeemed = (bool)redeemObject.Value<bool>("UsedRedeem");
+                            item.Redeemed = redeemObject.Value<bool>("UsedRedeem");
 
                             item.LastValidOrderType = lastOrderType;
                             if(lastOrderType == LastOrderType.LastOrderNonCoupon)
@@ -184,7 +184,7 @@ namespace UserCenter.Pages
                             }
                             else if(lastOrderType == LastOrderType.LastOrderCoupon)
                             {
-                                item.IsLastValidOrder = (cusid + "_" + item.SN).Equals((String)lastOrder.Value<string>("OrderReceiptID"));
+                                item.IsLastValidOrder = (cusid + "_" + item.SN).Equals(lastOrder.Value<string>("OrderReceiptID"));
                                 item.RedeemToBeRemoved = item.Redeemed && (item.IsLastValidOrder == false);
                                 item.LastValidOrderStartDate = lastOrderStartDateString;
                             }
@@ -228,7 +228,7 @@ namespace UserCenter.Pages
             String lastOrderStartDateString = String.Empty;
             if (lastOrderType != LastOrderType.LastOrderNo)
             {
-                lastOrderStartDateString = RedeemUtils.ConvertMillisecondToDateString((String)lastOrder.Value<string>("EffectiveDate"));
+                lastOrderStartDateString = RedeemUtils.ConvertMillisecondToDateString(lastOrder.Value<string>("EffectiveDate"));
             }
 
             foreach (RedeemItem item in Redeems)
@@ -242,7 +242,7 @@ namespace UserCenter.Pages
                 }
                 else if(lastOrderType == LastOrderType.LastOrderCoupon)
                 {
-                    item.IsLastValidOrder = (CusId + "_" + item.SN).Equals((String)lastOrder.Value<string>("OrderReceiptID"));
+                    item.IsLastValidOrder = (CusId + "_" + item.SN).Equals(lastOrder.Value<string>("OrderReceiptID"));
                     item.RedeemToBeRemoved = item.Redeemed && (item.IsLastValidOrder == false);
                     item.LastValidOrderStartDate = lastOrderStartDateString;
                 }
@@ -270,8 +270,8 @@ namespace UserCenter.Pages
                 {
                     var lastOrder = lastOrderDict[projectName];
 
-                    int state = (int)((JObject)lastOrder).Value<int>("CurrentState");
-                    int pay = (int)((JObject)lastOrder).Value<int>("PaymentPlatform");
+                    int state = lastOrder.Value<int>("CurrentState");
+                    int pay = lastOrder.Value<int>("PaymentPlatform");
 
                     switch ((RedeemUtils.OrderState)state)
                     {
@@ -369,13 +369,13 @@ namespace UserCenter.Pages
                             }
                         }
 
-                        RedeemItem [] fillEmptySpace = { new RedeemItem("Empty", "http://www.vendor.example/") };
+                        RedeemItem emptyRedeem = new RedeemItem("Empty", "http://www.vendor.example/");
                         // no any removed redeem item
                         if(appRedeem.RedeemList.Count(redeemItem => !redeemItem.RedeemRemoved) == 0)
                         {
-                            fillEmptySpace[0].RedeemRemoved = false;
+                            emptyRedeem.RedeemRemoved = false;
                         }
-                        appRedeem.AddRedeem(fillEmptySpace[0]);
+                        appRedeem.AddRedeem(emptyRedeem);
 
                         AppRedeemList.Add(appRedeem);
                     }
@@ -539,16 +539,16 @@ namespace UserCenter.Pages
                 else
                 {
                     //定义程序的packageid
-                    string PFN = (string)redeemItem.PFN;
+                    string PFN = redeemItem.PFN;
 
                     String protocol = redeemItem.Protocol;
 
-                    bool detected = await Win32Utils.MiscUtils.CheckAppInstalled(PFN, (string)protocol);
+                    bool detected = await Win32Utils.MiscUtils.CheckAppInstalled(PFN, protocol);
                     if (detected)
                     {
                         try
                         {
-                            Process.Start((string)protocol);
+                            Process.Start(protocol);
                             m_Root.BISendEventForChild(
                                 BI_SUBJECTS.MYASUS_ACCOUNT_CENTER,
                                 "COUPON_" + redeemItem.AppName + "_Redeem_Action_Launch",
@@ -593,9 +593,9 @@ namespace UserCenter.Pages
                     JObject lastOrder = lastOrderResult.Value;
 
                     // update last receiptid to local file
-                    String lastOrderReceiptId = lastOrder != null && lastOrder.ContainsKey("OrderReceiptID") ? (String)lastOrder.Value<string>("OrderReceiptID") : string.Empty;
-                    int lastOrderPlatform = lastOrder != null && lastOrder.ContainsKey("PaymentPlatform") ? (int)lastOrder.Value<int>("PaymentPlatform") : (int)RedeemUtils.OrderPaymentPlatform.NoPlatform;
-                    int lastOrderState = lastOrder != null && lastOrder.ContainsKey("CurrentState") ? (int)lastOrder.Value<int>("CurrentState") : (int)RedeemUtils.OrderState.None;
+                    String lastOrderReceiptId = lastOrder != null && lastOrder.ContainsKey("OrderReceiptID") ? lastOrder.Value<string>("OrderReceiptID") : string.Empty;
+                    int lastOrderPlatform = lastOrder != null && lastOrder.ContainsKey("PaymentPlatform") ? lastOrder.Value<int>("PaymentPlatform") : (int)RedeemUtils.OrderPaymentPlatform.NoPlatform;
+                    int lastOrderState = lastOrder != null && lastOrder.ContainsKey("CurrentState") ? lastOrder.Value<int>("CurrentState") : (int)RedeemUtils.OrderState.None;
                     MiscUtils.WriteAccountLog("coupon: last " + lastOrderPlatform + ", " + lastOrderState, "RedeemButton_Click");
 
                     {
@@ -657,13 +657,13 @@ namespace UserCenter.Pages
                     {
                         plan = StaticStringUtils.RedeemUltra;
                     }
-                    String message_2 = StaticStringUtils.RedeemGlidexOneYearTrial.Replace("<%plan%>", plan);
+                    String subTitle = StaticStringUtils.RedeemGlidexOneYearTrial.Replace("<%plan%>", plan);
                     CustomizedAlertDialogWithSubtitle dialog = MessageDialogCreator.CreateBtnDialog(m_Root.m_ThemeDelegator,
                             StaticStringUtils.RedeemHaveBriveriaPcFriendCoupon + "\n" + StaticStringUtils.RedeemValidityPeriod + startDate + " - " + endDate,
                             StaticStringUtils.RedeemActivate,
                             StaticStringUtils.RedeemNotNow,
                             StaticStringUtils.RedeemActivateBriveriaPcFriendCoupon,
-                            message_2,
+                            subTitle,
                             (BitmapImage)this.Resources[(m_Root.m_ThemeDelegator.Theme == 0 ? "RedeemTitleImageLight" : "RedeemTitleImageDark")]);
                     dialog.ShowDialog();
                     if (dialog.Result == MessageBoxResult.OK)
@@ -676,7 +676,7 @@ namespace UserCenter.Pages
                         // process the result
                         if (applyResult.Key)
                         {
-                            redeemItem.RedeemEffectiveDate = (String)applyResult.Value.Value<string>("EffectiveDate");
+                            redeemItem.RedeemEffectiveDate = applyResult.Value.Value<string>("EffectiveDate");
                             redeemItem.Redeemed = true;
 
                             try
@@ -819,8 +819,8 @@ namespace UserCenter.Pages
         {
             try
             {
-                String lastOrderReceiptId = (String)lastOrder.Value<string>("OrderReceiptID");
-                String lastOrderStart = RedeemUtils.ConvertMillisecondToDateString((String)lastOrder.Value<string>("EffectiveDate"));
+                String lastOrderReceiptId = lastOrder.Value<string>("OrderReceiptID");
+                String lastOrderStart = RedeemUtils.ConvertMillisecondToDateString(lastOrder.Value<string>("EffectiveDate"));
                 foreach (RedeemItem redeem in redeemList)
                 {
                     if ((CusId + "_" + redeem.SN).Equals(lastOrderReceiptId))

@@ -26,6 +26,7 @@ using Win32Utils;
 using MiscUtils = Win32Utils.MiscUtils;
 using BaseUI.Dialog;
 using BI.Event.Defines;
+using Briveria.Custom;
 
 namespace UserCenter.Pages
 {
@@ -355,16 +356,16 @@ namespace UserCenter.Pages
             // Local设备未鉴别，重新鉴别
             if (m_Model.LocalDeviceRegistered == UserCenterPluginModel.DeviceRegisterStatus.DeviceUnknown)
             {
-                m_Root.EventAppLoadingPageShowForChild(1);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.ONLY_LOADING);
                 await m_Model.CheckLocalDeviceRegistered();
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             }
 
             // 设备已经被注册, 且是本人注册
             if (m_Model.LocalDeviceRegistered == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegistered)
             {
                 // 如果还没有取得Adobe Url，则读取1次
-                m_Root.EventAppLoadingPageShowForChild(1);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.ONLY_LOADING);
 
                 if (string.IsNullOrWhiteSpace(m_Model.AdobeRedemptionUrl))
                 {
@@ -383,7 +384,7 @@ namespace UserCenter.Pages
                         }
                     }
                 }
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
 
                 if (!string.IsNullOrWhiteSpace(m_Model.AdobeRedemptionUrl))
                 {
@@ -395,7 +396,7 @@ namespace UserCenter.Pages
                         (string)m_Model.GetDynamicMember("PostiveButtonContent"),
                         (string)m_Model.GetDynamicMember("AdobeRedemptNow"),
                         null);
-                    m_Root.EventAppLoadingPageShowForChild(2);
+                    m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
 
                     new System.Threading.Thread(() =>
                     {
@@ -403,7 +404,7 @@ namespace UserCenter.Pages
                     }).Start();
 
                     dialog.ShowDialog();
-                    m_Root.EventAppLoadingPageShowForChild(0);
+                    m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
                 }
                 else
                 {
@@ -414,9 +415,9 @@ namespace UserCenter.Pages
                         (string)m_Model.GetDynamicMember("PostiveButtonContent"),
                         string.Empty,
                         (this.Resources.Contains("GeneralCautionImage")) ? (BitmapImage)this.Resources["GeneralCautionImage"] : null);
-                    m_Root.EventAppLoadingPageShowForChild(2);
+                    m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
                     dialog.ShowDialog();
-                    m_Root.EventAppLoadingPageShowForChild(0);
+                    m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
                 }
             }
             else if (m_Model.LocalDeviceRegistered == UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther)
@@ -428,9 +429,9 @@ namespace UserCenter.Pages
                     (string)m_Model.GetDynamicMember("AdobeAlertDialogCancel"),
                     string.Empty,
                     (this.Resources.Contains("GeneralCautionImage")) ? (BitmapImage)this.Resources["GeneralCautionImage"] : null);
-                m_Root.EventAppLoadingPageShowForChild(2);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
                 dialog.ShowDialog();
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
                 if (dialog.Result == MessageBoxResult.Cancel)
                 {
                     MetroEventSource.Log.FunctionInner(ClassName, "Now to logout", "_HandleAdobeRedemption");
@@ -563,7 +564,7 @@ namespace UserCenter.Pages
             if (percent == 100)
             {
                 // 隐藏加载动画
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             }
         }
 
@@ -572,7 +573,7 @@ namespace UserCenter.Pages
             // 取消显示
             Application.Current.Dispatcher.Invoke(new System.Action(() =>
             {
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
 
                 //通知客户反馈发送失败
                 Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -586,9 +587,9 @@ namespace UserCenter.Pages
                        (this.Resources.Contains("GeneralCautionImage")) ? (BitmapImage)this.Resources["GeneralCautionImage"] : null); ;
                     dialog.Owner = Application.Current.MainWindow;
                     dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                    m_Root.EventAppLoadingPageShowForChild(2);
+                    m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
                     dialog.ShowDialog();
-                    m_Root.EventAppLoadingPageShowForChild(0);
+                    m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
 
                 }));
                 FileLogger3.WriteLog(FileLogger3.Module_Account, "Processing feedback " + id.ToString() + " error: " + message);
@@ -628,8 +629,7 @@ namespace UserCenter.Pages
         {
             if (e.WidthChanged)
             {
-                double mainWidth = e.NewSize.Width;
-                ResetLayout(mainWidth);
+                ResetLayout(e.NewSize.Width);
             }
         }
 
@@ -667,9 +667,9 @@ namespace UserCenter.Pages
             TransparentGrid.Visibility = Visibility.Visible;
             Window dialog = new ChangePasswordDialogV3(m_Root);
             dialog.Owner = Application.Current.MainWindow;
-            m_Root.EventAppLoadingPageShowForChild(2);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
             dialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             TransparentGrid.Visibility = Visibility.Collapsed;
         }
 
@@ -701,9 +701,9 @@ namespace UserCenter.Pages
             TransparentGrid.Visibility = Visibility.Visible;
             LogoutDialogV3 dialog = new LogoutDialogV3(m_Root);
             dialog.Owner = Application.Current.MainWindow;
-            m_Root.EventAppLoadingPageShowForChild(2);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
             dialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             TransparentGrid.Visibility = Visibility.Collapsed;
 
             if (dialog.Result == MessageBoxResult.OK)
@@ -745,9 +745,9 @@ namespace UserCenter.Pages
             }
 
             dialog.Owner = Application.Current.MainWindow;
-            m_Root.EventAppLoadingPageShowForChild(2);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
             dialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
 
             if (dialog.Result == MessageBoxResult.OK)
             {
@@ -773,8 +773,7 @@ namespace UserCenter.Pages
                     relativePath += "?Result=1&ErrMessage=" + dialog.ErrorMessage;
                 }
 
-                string commPath = "";
-                m_Root.NavigateToPageForChild(relativePath, commPath);
+                m_Root.NavigateToPageForChild(relativePath, "");
                 BackPath = string.Empty;
             }
 
@@ -898,7 +897,7 @@ namespace UserCenter.Pages
         {
             MetroEventSource.Log.FunctionInAndOut(ClassName, InAndOut.In, "FeedbackSendButton_Click");
 
-            m_Root.EventAppLoadingPageShowForChild(2, (string)m_Model.GetDynamicMember("FeedbackHubLoading"));
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX, (string)m_Model.GetDynamicMember("FeedbackHubLoading"));
 
             FeedbackHubManager.FeedbackInformationObject bo = e.FeedbackContent;
             if (bo != null)
@@ -1229,9 +1228,9 @@ namespace UserCenter.Pages
             TransparentGrid.Visibility = Visibility.Visible;
             Window dialog = new RedeemDialog(m_Root);
             dialog.Owner = Application.Current.MainWindow;
-            m_Root.EventAppLoadingPageShowForChild(2);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX);
             dialog.ShowDialog();
-            m_Root.EventAppLoadingPageShowForChild(0);
+            m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             TransparentGrid.Visibility = Visibility.Collapsed;
             MetroEventSource.Log.FunctionInAndOut(ClassName, InAndOut.Out, "_RedeemButton_Click");
         }
@@ -1328,7 +1327,7 @@ namespace UserCenter.Pages
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Action(() =>
             {
                 //响应App最外层画面
-                m_Root.EventAppLoadingPageShowForChild(1);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.ONLY_LOADING);
 
                 SsoManagerUserControl.SsoAccountManageDialog dialog = new SsoManagerUserControl.SsoAccountManageDialog(
                     item,
@@ -1340,7 +1339,7 @@ namespace UserCenter.Pages
                 dialog.ShowDialog();
                 dialog.LogoutAllNoHandler -= Dialog_LogoutAllNoHandler;
                 dialog.LogoutAllYesHandler -= Dialog_LogoutAllYesHandler;
-                m_Root.EventAppLoadingPageShowForChild(0);
+                m_Root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE);
             }));
         }
 

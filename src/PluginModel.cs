@@ -349,7 +349,7 @@ namespace UserCenter
         #endregion
 
         #region Plugin Status
-        private int _PluginStatus = (int)PluginStatusDefines.Unknown;
+        private int _PluginStatus = PluginStatusDefines.Unknown;
         public int PluginStatus
         {
             get { return _PluginStatus; }
@@ -360,7 +360,7 @@ namespace UserCenter
 
                 NotifyPropertyChanged("PluginStatus");
                 var statusChange = ChangedPluginStatus(value);
-                if (statusChange != (int)PluginStatusDefines.Unknown)
+                if (statusChange != PluginStatusDefines.Unknown)
                 {
                     ResetSpecificPluginStatusChanged(statusChange);
                 }
@@ -370,7 +370,7 @@ namespace UserCenter
         public void SetPluginStatus(int status)
         {
             PluginStatusSemaphoreSlim.Wait();
-            if (status == (int)PluginStatusDefines.ASR || status == (int)PluginStatusDefines.Device || status == (int)PluginStatusDefines.LocalReg || status == (int)PluginStatusDefines.DetectOwn)
+            if (status == PluginStatusDefines.ASR || status == PluginStatusDefines.Device || status == PluginStatusDefines.LocalReg || status == PluginStatusDefines.DetectOwn)
             {
                 PluginStatus |= (status | (status << 1));
             }
@@ -384,40 +384,40 @@ namespace UserCenter
 
         public int ChangedPluginStatus(int status)
         {
-            int changedStatus = (int)PluginStatusDefines.Unknown;
-            if (CheckSpecificPluginStatusChange((int)PluginStatusDefines.Device))
+            int changedStatus = PluginStatusDefines.Unknown;
+            if (CheckSpecificPluginStatusChange(PluginStatusDefines.Device))
             {
-                changedStatus = (int)PluginStatusDefines.Device;
+                changedStatus = PluginStatusDefines.Device;
             }
-            else if (CheckSpecificPluginStatusChange((int)PluginStatusDefines.LocalReg))
+            else if (CheckSpecificPluginStatusChange(PluginStatusDefines.LocalReg))
             {
-                changedStatus = (int)PluginStatusDefines.LocalReg;
+                changedStatus = PluginStatusDefines.LocalReg;
             }
-            else if (CheckSpecificPluginStatusChange((int)PluginStatusDefines.ASR))
+            else if (CheckSpecificPluginStatusChange(PluginStatusDefines.ASR))
             {
-                changedStatus = (int)PluginStatusDefines.ASR;
+                changedStatus = PluginStatusDefines.ASR;
             }
-            else if (CheckSpecificPluginStatusChange((int)PluginStatusDefines.DetectOwn))
+            else if (CheckSpecificPluginStatusChange(PluginStatusDefines.DetectOwn))
             {
-                changedStatus = (int)PluginStatusDefines.DetectOwn;
+                changedStatus = PluginStatusDefines.DetectOwn;
             }
             return changedStatus;
         }
 
         public void ResetSpecificPluginStatusChanged(int status)
         {
-            if (status == (int)PluginStatusDefines.ASR || status == (int)PluginStatusDefines.Device)
+            if (status == PluginStatusDefines.ASR || status == PluginStatusDefines.Device)
             {
                 _PluginStatus &= ~(status << 1);
                 return;
             }
 
-            if (status == (int)PluginStatusDefines.DetectOwn || status == (int)PluginStatusDefines.LocalReg)
+            if (status == PluginStatusDefines.DetectOwn || status == PluginStatusDefines.LocalReg)
             {
-                if ((_PluginStatus & (int)PluginStatusDefines.LocalReg) != (int)PluginStatusDefines.Unknown &&
-                   (_PluginStatus & (int)PluginStatusDefines.DetectOwn) != (int)PluginStatusDefines.Unknown)
+                if ((_PluginStatus & PluginStatusDefines.LocalReg) != PluginStatusDefines.Unknown &&
+                   (_PluginStatus & PluginStatusDefines.DetectOwn) != PluginStatusDefines.Unknown)
                 {
-                    PluginStatus = (int)PluginStatusDefines.OwnCheckDone;
+                    PluginStatus = PluginStatusDefines.OwnCheckDone;
                     return;
                 }
                 _PluginStatus &= ~(status << 1);
@@ -428,9 +428,9 @@ namespace UserCenter
         {
             bool ret = false;
 
-            if (status == (int)PluginStatusDefines.ASR || status == (int)PluginStatusDefines.Device || status == (int)PluginStatusDefines.LocalReg || status == (int)PluginStatusDefines.DetectOwn)
+            if (status == PluginStatusDefines.ASR || status == PluginStatusDefines.Device || status == PluginStatusDefines.LocalReg || status == PluginStatusDefines.DetectOwn)
             {
-                ret = (_PluginStatus & (status << 1)) != (int)PluginStatusDefines.Unknown;
+                ret = (_PluginStatus & (status << 1)) != PluginStatusDefines.Unknown;
             }
 
             return ret;
@@ -440,9 +440,9 @@ namespace UserCenter
         {
             bool ret = false;
 
-            if (status == (int)PluginStatusDefines.ASR || status == (int)PluginStatusDefines.Device || status == (int)PluginStatusDefines.LocalReg || status == (int)PluginStatusDefines.DetectOwn)
+            if (status == PluginStatusDefines.ASR || status == PluginStatusDefines.Device || status == PluginStatusDefines.LocalReg || status == PluginStatusDefines.DetectOwn)
             {
-                ret = (_PluginStatus & (status)) != (int)PluginStatusDefines.Unknown;
+                ret = (_PluginStatus & (status)) != PluginStatusDefines.Unknown;
             }
 
             return ret;
@@ -676,8 +676,8 @@ namespace UserCenter
                 if (string.IsNullOrWhiteSpace(LocalDeviceShipOutCountry))
                 {
                     LocalDeviceShipOutCountry = string.Empty;
-                    JObject _UserProfileData = await Win32Utils.ApiUtils.AscGetSsnInfo(CurrentDeviceSN);
-                    LocalDeviceShipOutCountry = _UserProfileData.Value<JArray>("DATA_1").ElementAt(0).Value<string>("SO_SHIP_TO_COUNTRY");
+                    JObject ssnInfo = await Win32Utils.ApiUtils.AscGetSsnInfo(CurrentDeviceSN);
+                    LocalDeviceShipOutCountry = ssnInfo.Value<JArray>("DATA_1").ElementAt(0).Value<string>("SO_SHIP_TO_COUNTRY");
                     Win32Utils.MiscUtils.SetLocalSettingValue("LocalDeviceShipOutCountry", LocalDeviceShipOutCountry);
                     WriteDebugLog("Get Local device shipout: " + LocalDeviceShipOutCountry);
                 }
@@ -761,7 +761,7 @@ namespace UserCenter
             BitmapImage image = (BitmapImage)sender;
             image.DownloadCompleted -= Image_DownloadCompleted;
             image.DownloadFailed -= Image_DownloadFailed;
-            this.UserImage = (BitmapImage)sender;
+            this.UserImage = image;
             UserImageDownRetry = GET_USER_IMAGE_RETRY;
         }
 
@@ -1075,7 +1075,7 @@ namespace UserCenter
         public const string NAVIGATION_SOURCE_PATH_OTHER = "OtherPlugin";
         public const string NAVIGATION_SOURCE_URI = "URI";
         // Last Status of Plugin Good for Current Page
-        public int ReadyPluginStatus = (int)PluginStatusDefines.OwnCheckDone;
+        public int ReadyPluginStatus = PluginStatusDefines.OwnCheckDone;
         public string NavigationSource = NAVIGATION_SOURCE_NONE;
         public string RelativePath = string.Empty;
         public Dictionary<string, string> Parameters = new Dictionary<string, string>();

@@ -19,6 +19,7 @@ using System.Diagnostics;
 using UserDataCacheHelper = BriveriaApi.Utils.UserDataCacheHelper;
 
 using System.Windows.Media;
+using Briveria.Custom;
 
 namespace UserCenter
 {
@@ -59,28 +60,28 @@ namespace UserCenter
                 WriteLog($"PS = 0x{PluginModel.PluginStatus:X}");
                 switch (PluginModel.PluginStatus)
                 {
-                    case 512:
+                    case UserCenterPluginStatus.LoginStatusChanged:
                         {
                             NotifyUserProfileChanged(null);
                             NotifyProductsChanged();
                         }
                         break;
-                    case 4096:
+                    case UserCenterPluginStatus.Closed:
                         {
                             PluginModel.PropertyChanged -= PluginModel_PropertyChanged;
                         }
                         break;
-                    case 0:
+                    case UserCenterPluginStatus.Loaded:
                         {
 
                         }
                         break;
-                    case 1024:
+                    case UserCenterPluginStatus.Running:
                         {
 
                         }
                         break;
-                    case 2048:
+                    case UserCenterPluginStatus.Closing:
                         {
 
                         }
@@ -88,19 +89,19 @@ namespace UserCenter
                     default:
                         {
                             // 多个动作同时发生，只能判断特定情况
-                            if (PluginModel.CheckSpecificPluginStatusChange(1))
+                            if (PluginModel.CheckSpecificPluginStatusChange(UserCenterPluginStatus.LocalProfileSynced))
                             {
                                 NotifyUserProfileChanged(null);
                             }
-                            else if (PluginModel.CheckSpecificPluginStatusChange(4))
+                            else if (PluginModel.CheckSpecificPluginStatusChange(UserCenterPluginStatus.ProfileSynced))
                             {
                                 NotifyUserProfileChanged(null);
                             }
-                            else if (PluginModel.CheckSpecificPluginStatusChange(16))
+                            else if (PluginModel.CheckSpecificPluginStatusChange(UserCenterPluginStatus.LocalProductsSynced))
                             {
                                 NotifyProductsChanged();
                             }
-                            else if (PluginModel.CheckSpecificPluginStatusChange(64))
+                            else if (PluginModel.CheckSpecificPluginStatusChange(UserCenterPluginStatus.ProductsSynced))
                             {
                                 NotifyProductsChanged();
                             }
@@ -149,8 +150,8 @@ namespace UserCenter
         #region IASUSPlugin Members
         private void Current_Exit(object sender, ExitEventArgs e)
         {
-            PluginModel.SetPluginStatus(2048);
-            PluginModel.SetPluginStatus(4096);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.Closing);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.Closed);
         }
 
         public event EventHandlerReceivePluginData EventReceivePluginData;
@@ -245,8 +246,8 @@ namespace UserCenter
                     if (getProductServiceTask.Status == TaskStatus.RanToCompletion)
                     {
                         var keyValuePair = getProductServiceTask.Result;
-                        JObject data2 = (JObject)keyValuePair.Value["productService"];
-                        var warrantyEnd = System.Text.RegularExpressions.Regex.Replace(data2.Value<string>("warrantyEnd"), @"\(.*\)", "").Trim();
+                        JObject productService = (JObject)keyValuePair.Value["productService"];
+                        var warrantyEnd = System.Text.RegularExpressions.Regex.Replace(productService.Value<string>("warrantyEnd"), @"\(.*\)", "").Trim();
                         message["WarrantyEnd"] = warrantyEnd;
                     }
                     else
@@ -482,8 +483,7 @@ namespace UserCenter
             {
                 JObject itemObject = new JObject();
                 itemObject.Add("IsIgnoreBackButton", PluginModel.IgnoreBackButton);
-                JObject item = itemObject;
-                JArray arrayArgument = new JArray { item };
+                JArray arrayArgument = new JArray { itemObject };
                 data["Parameters"] = arrayArgument;
                 responseObject = data;
             }
@@ -580,7 +580,7 @@ namespace UserCenter
 
         public void Initial()
         {
-            PluginModel.SetPluginStatus(256);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.Starting);
 
             PluginModel.PropertyChanged += PluginModel_PropertyChanged;
             PluginModel.Initial();
@@ -636,7 +636,7 @@ namespace UserCenter
 
                             if (string.IsNullOrWhiteSpace(PluginModel.WebApiRegion))
                             {
-                                Task sst2 = Task.Run(async () =>
+                                Task ssoInitTask = Task.Run(async () =>
                                 {
                                     try
                                     {
@@ -658,7 +658,7 @@ namespace UserCenter
                                     }
                                 });
 
-                                WriteDebugLog(String.Format("Run SsoInitialUser using thread {0}", sst2.Id));
+                                WriteDebugLog(String.Format("Run SsoInitialUser using thread {0}", ssoInitTask.Id));
                             }
                             else if (PluginModel.WebApiRegion != webApiRegion
                                 || (webApiRegion == "CN" && PluginModel.SsoTicketRegion != "CHN")
@@ -975,8 +975,8 @@ namespace UserCenter
             }
             SaveUserProfile(PluginModel.UserProfile.Value<string>("CusId"));
 
-            PluginModel.SetPluginStatus(4);
-            PluginModel.SetPluginStatus(1024);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.ProfileSynced);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.Running);
         }
 
         private void M_LoginManager_TicketRefreshedEvent(object sender, string ticket)
@@ -1019,8 +1019,8 @@ namespace UserCenter
             
             NotifyPluginIconChanged(); // in SSO, call this only when actually refresh image, plugin need to call this API each time in case during refreshing.
 
-            PluginModel.SetPluginStatus(512);
-            PluginModel.SetPluginStatus(1024);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.LoginStatusChanged);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.Running);
 
             // Cancel some ongoing task
             RedeemUtils.SetAutoRenewFirstCall(true);
@@ -1073,15 +1073,15 @@ namespace UserCenter
                     PluginModel.UserExtraData.RegionFullName = PluginModel.UserProfileData.Country;
                 }
 
-                PluginModel.SetPluginStatus(512);
+                PluginModel.SetPluginStatus(UserCenterPluginStatus.LoginStatusChanged);
 
                 SaveUserProfile(cusid);
 
-                PluginModel.SetPluginStatus(1);
+                PluginModel.SetPluginStatus(UserCenterPluginStatus.LocalProfileSynced);
                 NotifyPluginIconChanged();
 
                 // 启动时，从缓存中读取头像图片
-                PluginModel.SetPluginStatus(4);
+                PluginModel.SetPluginStatus(UserCenterPluginStatus.ProfileSynced);
                 LoadUserImage(cusid);
                 RefreshUserImageAsync(cusid, PluginModel.UserProfileData.Picture);
 
@@ -1094,7 +1094,7 @@ namespace UserCenter
                         : UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther;
                 }
 
-                PluginModel.SetPluginStatus(16);
+                PluginModel.SetPluginStatus(UserCenterPluginStatus.LocalProductsSynced);
 
                 PluginModel.LoginSuccessDialogClosed = true;
 
@@ -1156,11 +1156,11 @@ namespace UserCenter
                 WriteLog("Check Account count: " + i);
                 try
                 {
-                    var task = await PluginModel.LoginManager.GetCurrentLoginAccountJson(PluginModel.SsoTicketRegion);
+                    var accountJson = await PluginModel.LoginManager.GetCurrentLoginAccountJson(PluginModel.SsoTicketRegion);
                     WriteLog("Check Account OK");
-                    cusid = task.Value<string>("CUSID");
-                    token = task.Value<string>("Ticket");
-                    ticket_region = task.Value<string>("Ticket_Region");
+                    cusid = accountJson.Value<string>("CUSID");
+                    token = accountJson.Value<string>("Ticket");
+                    ticket_region = accountJson.Value<string>("Ticket_Region");
                 }
                 catch (IncorrectResponseStatusException exp)
                 {
@@ -1209,12 +1209,12 @@ namespace UserCenter
                     }
                     WriteDebugLog("Set SsoAccountInitialized");
                     SsoAccountInitialized = true;
-                    PluginModel.SetPluginStatus(512);
-                    PluginModel.SetPluginStatus(1024);
+                    PluginModel.SetPluginStatus(UserCenterPluginStatus.LoginStatusChanged);
+                    PluginModel.SetPluginStatus(UserCenterPluginStatus.Running);
                 }
                 else
                 {
-                    PluginModel.SetPluginStatus(512);
+                    PluginModel.SetPluginStatus(UserCenterPluginStatus.LoginStatusChanged);
                     try
                     {
 
@@ -1248,8 +1248,8 @@ namespace UserCenter
 
                 WriteDebugLog("Set SsoAccountInitialized");
                 SsoAccountInitialized = true;
-                PluginModel.SetPluginStatus(512);
-                PluginModel.SetPluginStatus(1024);
+                PluginModel.SetPluginStatus(UserCenterPluginStatus.LoginStatusChanged);
+                PluginModel.SetPluginStatus(UserCenterPluginStatus.Running);
             }
         }
 
@@ -1275,13 +1275,13 @@ namespace UserCenter
                         PluginModel.LoginManager.SetUserData(cusid, ticket, PluginModel.UserProfileData.ToSso4());
                     }
 
-                    PluginModel.SetPluginStatus(1);
+                    PluginModel.SetPluginStatus(UserCenterPluginStatus.LocalProfileSynced);
                     NotifyUserProfileChanged();
                     LoadUserImage(cusid);
                     NotifyPluginIconChanged(); // Must? Yes, plugin needs to call this API
                     LoadUserProducts(cusid);
 
-                    PluginModel.SetPluginStatus(16);
+                    PluginModel.SetPluginStatus(UserCenterPluginStatus.LocalProductsSynced);
                 }
 
                 // refresh all
@@ -1379,21 +1379,21 @@ namespace UserCenter
 
         private void LoadUserProfile(string cusid)
         {
-            string iconPath = Path.Combine(PluginModel.UserPath, UserDataCacheHelper.GetUserProfileExtraFileName(cusid));
-            var data1 = _LoadEncryptedTextFile<UserProfileExtraData>(cusid, iconPath);
-            if (data1 != null)
+            string extraPath = Path.Combine(PluginModel.UserPath, UserDataCacheHelper.GetUserProfileExtraFileName(cusid));
+            var extraData = _LoadEncryptedTextFile<UserProfileExtraData>(cusid, extraPath);
+            if (extraData != null)
             {
-                WriteDebugLog(string.Format("Saved extradata = {0}", JObject.FromObject(data1)));
-                PluginModel.UserExtraData = data1;
-                PluginModel.HasPassword = data1.HasPassword;
+                WriteDebugLog(string.Format("Saved extradata = {0}", JObject.FromObject(extraData)));
+                PluginModel.UserExtraData = extraData;
+                PluginModel.HasPassword = extraData.HasPassword;
             }
 
             string profilePath = Path.Combine(PluginModel.UserPath, UserDataCacheHelper.GetUserProfileFileName(cusid));
-            var data2 = _LoadEncryptedTextFile<UserProfileData>(cusid, profilePath);
-            if (data2 != null)
+            var profileData = _LoadEncryptedTextFile<UserProfileData>(cusid, profilePath);
+            if (profileData != null)
             {
-                WriteDebugLog(string.Format("Saved Data = {0}", JObject.FromObject(data2)));
-                PluginModel.SetUserProfileData(data2);
+                WriteDebugLog(string.Format("Saved Data = {0}", JObject.FromObject(profileData)));
+                PluginModel.SetUserProfileData(profileData);
             }
         }
 
@@ -1438,9 +1438,9 @@ namespace UserCenter
 
         public void SaveUserProfileExtra(string cusid)
         {
-            var profilePath = Path.Combine(PluginModel.UserPath, UserDataCacheHelper.GetUserProfileExtraFileName(cusid));
-            string pdStr = JObject.FromObject(PluginModel.UserExtraData).ToString();
-            UserDataCacheHelper.WriteStringUserData(cusid, pdStr, profilePath);
+            var extraPath = Path.Combine(PluginModel.UserPath, UserDataCacheHelper.GetUserProfileExtraFileName(cusid));
+            string extraStr = JObject.FromObject(PluginModel.UserExtraData).ToString();
+            UserDataCacheHelper.WriteStringUserData(cusid, extraStr, extraPath);
         }
 
         private void LoadUserProducts(string cusid)
@@ -1565,23 +1565,23 @@ namespace UserCenter
                             MiscUtils.WriteErrorCode(4195075, "Download user image: " + ex.Message);
                        }
 
-                       bool imageDataTobeSaved = false;
+                       bool useDefaultAvatar = false;
                        if (imageBytes != null) // Download image success
                        {
                             if (imageIndex != -1)
                             {
                                 imageBytes = PluginModel.DefaultUserAvatarData;
-                                imageDataTobeSaved = true;
+                                useDefaultAvatar = true;
                             }
                             else
                             {
-                                imageDataTobeSaved = false;
+                                useDefaultAvatar = false;
                             }
                         }
                         else
                         {
                             imageBytes = PluginModel.DefaultUserAvatarData;
-                            imageDataTobeSaved = true;
+                            useDefaultAvatar = true;
                         }
 
                         Application.Current.Dispatcher.Invoke(() =>
@@ -1596,7 +1596,7 @@ namespace UserCenter
 
                         File.WriteAllBytes(imgSavePath, imageBytes);
 
-                       if (!imageDataTobeSaved)
+                       if (!useDefaultAvatar)
                        { // Download image success
                            // 裁切为圆形
                            if (!string.IsNullOrWhiteSpace(imgSavePath)
@@ -1676,8 +1676,7 @@ namespace UserCenter
                 string data = UserDataCacheHelper.ReadStringUserData(cusid, filePath);
                 WriteDebugLog("Read " + data);
 
-                T result = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(data);
-                return result;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(data);
             }
             catch (Exception ex)
             {
@@ -1780,7 +1779,7 @@ namespace UserCenter
         private object RefreshUserProfileDone(object obj)
         {
             WriteLog("End RefreshUserProfileDone: " + PluginModel.RefreshUserProfileTicketValid);
-            PluginModel.SetPluginStatus(4);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.ProfileSynced);
 
             if(!PluginModel.RefreshUserProfileTicketValid)
             {
@@ -1805,9 +1804,9 @@ namespace UserCenter
                     var dlg = MessageDialogCreator.Create1BtnDialog(root.m_ThemeDelegator, LanguageManager.GetDynamicMember("ReLoginMessage"), LanguageManager.GetDynamicMember("PostiveButtonContent"),
                         null, (System.Windows.Media.Imaging.BitmapImage)PluginModel.GenericImages["GeneralDialogCautionImage"]);
                     // 显示loading
-                    root.EventAppLoadingPageShowForChild(2, string.Empty);
+                    root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.NEXT_MSG_BOX, string.Empty);
                     dlg.ShowDialog();
-                    root.EventAppLoadingPageShowForChild(0, string.Empty);
+                    root.EventAppLoadingPageShowForChild((int)EA.LOADING_PAGE_STYLE.HIDE, string.Empty);
                 }));
 
             }
@@ -1960,7 +1959,7 @@ namespace UserCenter
                     : UserCenterPluginModel.DeviceRegisterStatus.DeviceRegisteredOther;
             }
 
-            PluginModel.SetPluginStatus(64);
+            PluginModel.SetPluginStatus(UserCenterPluginStatus.ProductsSynced);
             WriteLog("End RefreshProductDone");
 
             return obj;
@@ -2049,12 +2048,12 @@ namespace UserCenter
 
         public void NotifyPluginIconChanged()
         {
-            JObject getUserProfile = new JObject();
-            getUserProfile.Add("Command", "ChangeIconImage");
-            getUserProfile.Add("Version", "1.0.0.0");
+            JObject message = new JObject();
+            message.Add("Command", "ChangeIconImage");
+            message.Add("Version", "1.0.0.0");
             JArray arrayArgument = new JArray();
-            getUserProfile.Add("Parameters", arrayArgument);
-            RequestPluginDataInternal(PluginId, "MainWindow", getUserProfile, null);
+            message.Add("Parameters", arrayArgument);
+            RequestPluginDataInternal(PluginId, "MainWindow", message, null);
         }
 
         public void NotifyProductsChanged()
@@ -2065,16 +2064,16 @@ namespace UserCenter
                 {
                     try
                     {
-                        JObject getUserProfile = new JObject();
-                        getUserProfile.Add("Command", callback.Command);
-                        getUserProfile.Add("Version", callback.Version);
+                        JObject message = new JObject();
+                        message.Add("Command", callback.Command);
+                        message.Add("Version", callback.Version);
                         JArray productArray = new JArray();
                         foreach (ProductInfoItem item in PluginModel._RawProducts)
                         {
                             productArray.Add(item.ToJObject());
                         }
-                        getUserProfile.Add("Parameters", productArray);
-                        RequestPluginDataInternal(PluginId, callback.CommPath, getUserProfile, EventReceivePluginData, PluginModel._RawProducts.Count.ToString());
+                        message.Add("Parameters", productArray);
+                        RequestPluginDataInternal(PluginId, callback.CommPath, message, EventReceivePluginData, PluginModel._RawProducts.Count.ToString());
                     }
                     catch (Exception ex)
                     {
@@ -2149,15 +2148,14 @@ namespace UserCenter
                    + " label: " + label
                    + " count: " + count);
 
-                JObject biInfoo = new JObject();
-                biInfoo.Add("Subject", (int)subject);
-                biInfoo.Add("Category", category);
-                biInfoo.Add("Page", (int)page);
-                biInfoo.Add("Action", (int)action);
-                biInfoo.Add("Count", (int)count);
+                JObject biInfo = new JObject();
+                biInfo.Add("Subject", (int)subject);
+                biInfo.Add("Category", category);
+                biInfo.Add("Page", (int)page);
+                biInfo.Add("Action", (int)action);
+                biInfo.Add("Count", (int)count);
 
-                JObject argInfo = biInfoo;
-                JArray parameter = new JArray { argInfo };
+                JArray parameter = new JArray { biInfo };
 
                 JObject message = new JObject();
                 message.Add("Command", "SendBIEvent");
@@ -2189,9 +2187,9 @@ namespace UserCenter
         private static void WriteStackTraceLog(string message, StackTrace stackTrace, [CallerMemberName]string caller = "")
         {
             string stackTraceString = String.Empty;
-            foreach (var meth in stackTrace.GetFrames())
+            foreach (var frame in stackTrace.GetFrames())
             {
-                stackTraceString += meth.GetMethod().Name + "," + meth.GetFileName() + ":" + meth.GetFileLineNumber() + "\n";
+                stackTraceString += frame.GetMethod().Name + "," + frame.GetFileName() + ":" + frame.GetFileLineNumber() + "\n";
             }
 
             MiscUtils.WriteAccountDebugLog(message + $" at \n{stackTraceString}", $"Plugin.{caller}");

@@ -1464,7 +1464,7 @@ namespace UserCenter
 
         public string GetPluginData(int senderID, string jsonArg)
         {
-            string sha512String = jsonArg;
+            string returnString = jsonArg;
             JObject receiveDataJsonObject = JObject.Parse(jsonArg);
             string command = receiveDataJsonObject.Value<string>("Command");
             JArray parameters = receiveDataJsonObject.ContainsKey("Parameters") ? receiveDataJsonObject.Value<JArray>("Parameters") : null;
@@ -1484,7 +1484,7 @@ namespace UserCenter
                 };
                 receiveDataJsonObject["Parameters"] = jArrayParameters;
 
-                sha512String = receiveDataJsonObject.ToString();
+                returnString = receiveDataJsonObject.ToString();
             }
             else if (command == "GetDeviceSnById")
             {
@@ -1524,7 +1524,7 @@ namespace UserCenter
                 };
                 receiveDataJsonObject["Parameters"] = jArrayParameters;
 
-                sha512String = receiveDataJsonObject.ToString();
+                returnString = receiveDataJsonObject.ToString();
             }
             else if (command == "GetDeviceWarrantyEnd")
             {
@@ -1576,7 +1576,7 @@ namespace UserCenter
                 };
                 receiveDataJsonObject["Parameters"] = jArrayParameters;
 
-                sha512String = receiveDataJsonObject.ToString();
+                returnString = receiveDataJsonObject.ToString();
             }
             else if (command == "GetRegisteredDevice")
             {
@@ -1597,7 +1597,7 @@ namespace UserCenter
                     products.Add(device);
                 }
                 receiveDataJsonObject["Parameters"] = products;
-                sha512String = receiveDataJsonObject.ToString();
+                returnString = receiveDataJsonObject.ToString();
             }
             else if (command == "GetDeviceRegistryStatus")
             {
@@ -1679,8 +1679,8 @@ namespace UserCenter
                 };
                 receiveDataJsonObject["Parameters"] = param;
 
-                sha512String = receiveDataJsonObject.ToString();
-                FileLogger3.WriteLog(FileLogger3.Module_Account, "returnString = " + sha512String);
+                returnString = receiveDataJsonObject.ToString();
+                FileLogger3.WriteLog(FileLogger3.Module_Account, "returnString = " + returnString);
             }
             else if (command == "SetCustomData")
             {
@@ -1770,8 +1770,8 @@ namespace UserCenter
                 {
                     jsonParameter
                 };
-                sha512String = receiveDataJsonObject.ToString();
-                FileLogger3.WriteLog(FileLogger3.Module_Account, "RegisterDevice returnString = " + sha512String);
+                returnString = receiveDataJsonObject.ToString();
+                FileLogger3.WriteLog(FileLogger3.Module_Account, "RegisterDevice returnString = " + returnString);
             }
             else if (command == REGISTER_DATA_COMMAND)
             {
@@ -1790,9 +1790,9 @@ namespace UserCenter
                     param
                 };
                 receiveDataJsonObject["Parameters"] = jArrayParameters;
-                sha512String = receiveDataJsonObject.ToString();
+                returnString = receiveDataJsonObject.ToString();
             }
-            return sha512String;
+            return returnString;
         }
 
         public string GetChildPluginPath()
@@ -2049,14 +2049,14 @@ namespace UserCenter
             }
         }
 
-        private void SetNoLoginCrmMode(bool pagemode)
+        private void SetNoLoginCrmMode(bool crmMode)
         {
             try
             {
                 var nologinPlugin = m_ChildPlugins["NoLogin"].Plugin;
                 JArray jArrayParameters = new JArray
                     {
-                        new JObject(new JProperty("CrmMode", pagemode))
+                        new JObject(new JProperty("CrmMode", crmMode))
                     };
                 JObject jsonObject = new JObject
                     {
@@ -2075,12 +2075,12 @@ namespace UserCenter
         public void LanguageChangeCallback(object sender, string languageCode)
         {
             MetroEventSource.Log.FunctionInAndOut(ClassName, InAndOut.In, nameof(LanguageChangeCallback));
-            string pc = m_Model.CurrentBcp47Code;
+            string oldBcp47Code = m_Model.CurrentBcp47Code;
             string NewBcp47Code = MiscUtils.GetFirstLanguageCode(languageCode);
             if (NewBcp47Code != m_Model.CurrentBcp47Code)
             {
                 m_Model.ChangeLanguage(NewBcp47Code);
-                EventLanguageChanged?.Invoke(pc, NewBcp47Code);
+                EventLanguageChanged?.Invoke(oldBcp47Code, NewBcp47Code);
             }
             MetroEventSource.Log.FunctionInAndOut(ClassName, InAndOut.Out, nameof(LanguageChangeCallback));
         }
@@ -2552,7 +2552,6 @@ namespace UserCenter
                             "3",
                             string.Empty, 1);
                         _SwitchMeToMainUI();
-                        var childPlugin = m_ChildPlugins["NoLogin"].Plugin;
                         SetNoLoginCrmMode(true);
                     }
                 }
@@ -2718,8 +2717,8 @@ namespace UserCenter
                         || "ToCoupon".Equals(pluginPath)
                         )
                     {
-                        JObject jsonObject2 = MiscUtils.CreateCommandObject("SwitchMainUI", "1.0.0.0");
-                        RequestPluginDataInternal(m_PluginId, "MainWindow", jsonObject2.ToString(), EventReceivePluginData);
+                        JObject jsonObject = MiscUtils.CreateCommandObject("SwitchMainUI", "1.0.0.0");
+                        RequestPluginDataInternal(m_PluginId, "MainWindow", jsonObject.ToString(), EventReceivePluginData);
                     }
                 }
             }

@@ -163,8 +163,8 @@ namespace UserCenter
             {
                 // Formats the committed date with the thread's current culture rather than
                 // cultureInfoName, so its language can differ from the button text.
-                DateTime now = new DateTime(this.OriginalSelectedYear, this.OriginalSelectedMonth, this.OriginalSelectedDate);
-                return now.ToString("yyyy MMMM dd");
+                DateTime date = new DateTime(this.OriginalSelectedYear, this.OriginalSelectedMonth, this.OriginalSelectedDate);
+                return date.ToString("yyyy MMMM dd");
             }
         }
 
@@ -233,7 +233,7 @@ namespace UserCenter
             // The first day of the current year anchors all three lists: years count back from it,
             // months are it plus i months, and day labels are it plus i days, which stay inside a
             // 31-day January, so i = 30 is labelled 31.
-            DateTime now = new DateTime(DateTime.Now.Year, 1, 1);
+            DateTime firstDayOfYear = new DateTime(DateTime.Now.Year, 1, 1);
 
             m_YearList.Clear();
 
@@ -248,7 +248,7 @@ namespace UserCenter
             // 107-item list.
             for (int i = 0; i <= YEAR_NUMBER_DISPLAY; ++i)
             {
-                DateTime tmp = now.AddYears(i - YEAR_NUMBER_DISPLAY);
+                DateTime tmp = firstDayOfYear.AddYears(i - YEAR_NUMBER_DISPLAY);
 
                 m_YearList.Add(new DateSelectorItem(tmp.Year, tmp.ToString("yyyy", new CultureInfo(cultureInfoName))));
             }
@@ -282,7 +282,7 @@ namespace UserCenter
             // Nums 1 to 12 match DateTime months; the labels are month names in cultureInfoName.
             for (int i = 0; i < 12; ++i)
             {
-                m_MonthList.Add(new DateSelectorItem(i + 1, now.AddMonths(i).ToString("MMMM", new CultureInfo(cultureInfoName))));
+                m_MonthList.Add(new DateSelectorItem(i + 1, firstDayOfYear.AddMonths(i).ToString("MMMM", new CultureInfo(cultureInfoName))));
             }
 
             for (int i = 0; i < EMPTY_ITEM_NUMBER; ++i)
@@ -312,7 +312,7 @@ namespace UserCenter
 
             for (int i = 0; i < days; ++i)
             {
-                m_DateList.Add(new DateSelectorItem(i + 1, now.AddDays(i).ToString("dd", new CultureInfo(cultureInfoName))));
+                m_DateList.Add(new DateSelectorItem(i + 1, firstDayOfYear.AddDays(i).ToString("dd", new CultureInfo(cultureInfoName))));
             }
 
             for (int i = 0; i < EMPTY_ITEM_NUMBER; ++i)
@@ -384,8 +384,7 @@ namespace UserCenter
             get {
                 // Reads the committed fields, not SelectedDateValueProperty, so the value reflects
                 // only confirmed choices.
-                DateTime now = new DateTime(this.OriginalSelectedYear, this.OriginalSelectedMonth, this.OriginalSelectedDate);
-                return now;
+                return new DateTime(this.OriginalSelectedYear, this.OriginalSelectedMonth, this.OriginalSelectedDate);
             }
             set
             {
@@ -474,11 +473,11 @@ namespace UserCenter
         private void _RefreshPopupButtonString(int year, int month, int date)
         {
             // refresh button string of PopupButton
-            DateTime now = new DateTime(year, month, date);
+            DateTime dateValue = new DateTime(year, month, date);
             CultureInfo culture = new CultureInfo(this.cultureInfoName);
-            this.SelectedYearString = now.ToString("yyyy", culture);
-            this.SelectedMonthString = now.ToString("MMMM", culture);
-            this.SelectedDateString = now.ToString("dd", culture);
+            this.SelectedYearString = dateValue.ToString("yyyy", culture);
+            this.SelectedMonthString = dateValue.ToString("MMMM", culture);
+            this.SelectedDateString = dateValue.ToString("dd", culture);
         }
 
         private void YesButton_Click(object sender, RoutedEventArgs e)
@@ -599,11 +598,10 @@ namespace UserCenter
         /// </summary>
         /// <param name="listBox"></param>
         /// <param name="list"></param>
-        /// <param name="currentOffset">Current offset of the listBox</param>
+        /// <param name="offset">Current offset of the listBox</param>
         /// <param name="item">Item that the listBox shal scroll to.</param>
-        private void ListBox_ScrollToItem(System.Windows.Controls.ListBox listBox, List<DateSelectorItem> list, Int32 currentOffset, DateSelectorItem item)
+        private void ListBox_ScrollToItem(System.Windows.Controls.ListBox listBox, List<DateSelectorItem> list, Int32 offset, DateSelectorItem item)
         {
-            Int32 offset = currentOffset;
             // The lookup is by num, not by reference, so any DateSelectorItem with a matching num
             // works; the distinct negative nums keep blank rows apart.
             int itemIndex = list.FindIndex(enumItem => enumItem.num == item.num);
@@ -842,11 +840,11 @@ namespace UserCenter
 
                 // Labels are taken from the first of the pending month plus i days, so i = 0 shows
                 // the first day in two-digit form.
-                DateTime now = new DateTime(this.SelectedYear, this.SelectedMonth, 1);
+                DateTime firstDayOfMonth = new DateTime(this.SelectedYear, this.SelectedMonth, 1);
 
                 for (int i = 0; i < days; ++i)
                 {
-                    m_DateList.Add(new DateSelectorItem(i + 1, now.AddDays(i).ToString("dd", new CultureInfo(cultureInfoName))));
+                    m_DateList.Add(new DateSelectorItem(i + 1, firstDayOfMonth.AddDays(i).ToString("dd", new CultureInfo(cultureInfoName))));
                 }
 
                 for (int i = 0; i < EMPTY_ITEM_NUMBER; ++i)

@@ -2,10 +2,10 @@ namespace UserCenter
 {
     public class DateSelectorItem
     {
-        public DateSelectorItem(int n, string d)
+        public DateSelectorItem(int num, string displayText)
         {
-            num = n;
-            displayText = d;
+            this.num = num;
+            this.displayText = displayText;
         }
         public int num { get; set; }
         public string displayText { get; set; }

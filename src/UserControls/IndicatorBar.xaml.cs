@@ -207,7 +207,7 @@ namespace UserCenter.UserControls
                 {
                     // A kept index past the dots of a lowered IndicatorCount counts as none.
                     PreviousIndicatorIndex = (preIndex == -1 || preIndex >= IndicatorCount) ? -1 : ((Indicator)IndicatoreContainer.Children[preIndex]).GroupIndex,
-                    IndicatorIndex = ((Indicator)curIndicator).GroupIndex
+                    IndicatorIndex = curIndicator.GroupIndex
                 };
 
                 if (IndicatorIndexChangedEvent != null)

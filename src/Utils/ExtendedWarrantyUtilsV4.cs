@@ -230,9 +230,7 @@ namespace UserCenter.Utils
 
         public static async Task<GetBriveriaProductFromMMResponseObject> GetPaymentList(GetBriveriaProductFromMMRequestObject requestObject)
         {
-            GetBriveriaProductFromMMResponseObject responseObject = await ApiUtils.GetBriveriaProductsFromMMSegment(requestObject);
-
-            return responseObject;
+            return await ApiUtils.GetBriveriaProductsFromMMSegment(requestObject);
         }
 
         public static async Task<GetBriveriaProductFromMMResponseObject> GetPaymentList(ExtendedWarrantyItem1 item, string promoteCode)

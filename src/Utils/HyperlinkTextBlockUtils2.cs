@@ -27,8 +27,8 @@ namespace UserCenter.Utils
                     int replaceIndex = tempString.IndexOf(repalceStrList[i]);
                     if (replaceIndex >= 0)
                     {
-                        string linkText = tempString.Substring(0, replaceIndex);
-                        textBlock.Inlines.Add(linkText);
+                        string textBeforeLink = tempString.Substring(0, replaceIndex);
+                        textBlock.Inlines.Add(textBeforeLink);
 
                         foreach (Hyperlink link in hyperlinkList)
                         {

@@ -3,7 +3,7 @@
  * WPF string table per language, and serves texts from it. GetStringResourceDictionary turns a
  * language code into a relative pack URI and loads the matching XAML table. SetLanguageDictionary
  * can pass the table's values through a preprocessor, then stores the table in the static
- * prevLangDict, which GetCurrentLanguageDictionary and GetDynamicMember read. If GetDynamicMember
+ * currentLangDict, which GetCurrentLanguageDictionary and GetDynamicMember read. If GetDynamicMember
  * runs before any table has been set, it loads the English table itself. ModifyAppName is a
  * separate text step that swaps app-name placeholders for plain or Chinese names, adding direction
  * marks for right-to-left layouts when asked.
@@ -28,7 +28,7 @@ namespace UserCenter.Utils
         /// is still empty. Because the field is static, one language applies to the whole process
         /// at a time.
         /// </summary>
-        private static ResourceDictionary prevLangDict = new ResourceDictionary();
+        private static ResourceDictionary currentLangDict = new ResourceDictionary();
 
         #region Key Name 定義
 
@@ -1917,19 +1917,19 @@ namespace UserCenter.Utils
                         // not a string makes the cast throw InvalidCastException, which the catch
                         // logs, leaving that entry as it was.
                         dic[key] = value != null ? stringPreprocesser((string)value) : "";
-                    } catch(Exception shit)
+                    } catch(Exception ex)
                     {
                         // The exception is written to the account exception log through MiscUtils
                         // and then swallowed. The caller is not told which keys failed beyond what
                         // that log records.
-                        MiscUtils.WriteAccountExceptionLog(shit);
+                        MiscUtils.WriteAccountExceptionLog(ex);
                     }
                 }
             }
-            // The table replaces prevLangDict as a whole. References handed out earlier by
+            // The table replaces currentLangDict as a whole. References handed out earlier by
             // GetCurrentLanguageDictionary still point to the old table and do not see the new
             // language.
-            prevLangDict = dic;
+            currentLangDict = dic;
         }
 
         #endregion 產生目前語系檔
@@ -1946,7 +1946,7 @@ namespace UserCenter.Utils
             // GetDynamicMember returns. Before any call to SetLanguageDictionary or
             // GetDynamicMember, this is the empty initial dictionary, because this method does not
             // apply the English fallback.
-            return prevLangDict;
+            return currentLangDict;
         }
 
         #endregion 取得程式中目前語系檔
@@ -1962,21 +1962,21 @@ namespace UserCenter.Utils
         {
             // A count of zero is taken to mean that no language has been set yet. It also triggers
             // if a table that was set held no entries, in which case English replaces that table.
-            if (prevLangDict.Count == 0)
+            if (currentLangDict.Count == 0)
             {
                 // The English fallback is stored without any preprocessor, so text that
                 // SetLanguageDictionary's preprocessor would have changed reaches callers
                 // unchanged. It stays in place until SetLanguageDictionary is called.
-                prevLangDict = GetStringResourceDictionary("en-US");
+                currentLangDict = GetStringResourceDictionary("en-US");
             }
 
             // Contains is checked first, so a missing key yields a logged empty string rather than
             // the null that the ResourceDictionary indexer returns for an absent key.
-            if (prevLangDict.Contains(key))
+            if (currentLangDict.Contains(key))
             {
                 // The cast requires string values. An entry of another type would throw
                 // InvalidCastException here, and this method does not catch it.
-                return (string)prevLangDict[key];
+                return (string)currentLangDict[key];
             }
             else
             {

@@ -13,8 +13,7 @@ namespace UserCenter.Utils
         {
             try
             {
-                string owner = btnText;
-                var dialog = new CustomizedAlertDialog(themeDelegator, "OneButton", title, message, owner);
+                var dialog = new CustomizedAlertDialog(themeDelegator, "OneButton", title, message, btnText);
                 dialog.ResizeMode = System.Windows.ResizeMode.NoResize;
                 dialog.Show();
             }
@@ -44,16 +43,15 @@ namespace UserCenter.Utils
         public static CustomizedAlertDialog Create1BtnDialog(ThemeDelegator themeDelegator, string message, string YesBtnTxt, string title, System.Windows.Media.Imaging.BitmapImage customImage = null)
         {
             BriveriaApi.MetroEventSource.Log.FunctionInAndOut(className, BriveriaApi.InAndOut.IN, "Create1BtnDialog");
-            string owner = YesBtnTxt;
             if (customImage != null)
             {
-                var dialog = new CustomizedAlertDialog(themeDelegator, "OneButton", title, message, owner, null, CustomizedAlertDialog.DialogIconType.CustomizeImage, customImage);
+                var dialog = new CustomizedAlertDialog(themeDelegator, "OneButton", title, message, YesBtnTxt, null, CustomizedAlertDialog.DialogIconType.CustomizeImage, customImage);
                 dialog.ResizeMode = System.Windows.ResizeMode.NoResize;
                 return dialog;
             }
             else
             {
-                var dialog = new CustomizedAlertDialog(themeDelegator, "OneButton", title, message, owner);
+                var dialog = new CustomizedAlertDialog(themeDelegator, "OneButton", title, message, YesBtnTxt);
                 dialog.ResizeMode = System.Windows.ResizeMode.NoResize;
                 return dialog;
             }

@@ -21,10 +21,6 @@ namespace UserCenter.Utils
 
             var baseColor = (Color)ColorConverter.ConvertFromString(parameter.ToString());
 
-            int r = baseColor.R;
-            int g = baseColor.G;
-            int b = baseColor.B;
-
             Double opacity = 0.5;
 
             var mod = (int)values[1];
@@ -50,7 +46,7 @@ namespace UserCenter.Utils
                     opacity = (mod == 0) ? 0.05 : 0.60;
                 }
             }
-            return new SolidColorBrush(Color.FromArgb((byte)Math.Round(opacity * 255), (byte)r, (byte)g, (byte)b));
+            return new SolidColorBrush(Color.FromArgb((byte)Math.Round(opacity * 255), baseColor.R, baseColor.G, baseColor.B));
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

@@ -56,7 +56,7 @@ namespace UserCenter.Utils
         public WepPayerItem( ProductInfoItem productInfoItem, ExtendedWarrantyItem1 extendedWarrantyItem, ExtendedWarrantyPaymentItem paymentItem,
                              JObject memberInfo )
         {
-            string[] strings = memberInfo.Value<string>( "Address" ).SplitStrByLength( 50 ).ToArray();
+            string[] addressParts = memberInfo.Value<string>( "Address" ).SplitStrByLength( 50 ).ToArray();
 
             Price = paymentItem.PRICE;
             Currency = paymentItem.CURRENCY;
@@ -67,8 +67,8 @@ namespace UserCenter.Utils
             LangCode = BriveriaApi.Params.CountryParams.RegionCode.CurrentRegion.LangFour.ToLower();
             Account = memberInfo.Value<string>( "Account" );
             BuyerFullName = memberInfo.Value<string>( "FirstName" ) + " " + memberInfo.Value<string>( "LastName" );
-            Address1 = strings.Length > 0 ? strings[ 0 ] : "" ;
-            Address2 = strings.Length > 1 ? strings[ 1 ] : ""; ;
+            Address1 = addressParts.Length > 0 ? addressParts[ 0 ] : "" ;
+            Address2 = addressParts.Length > 1 ? addressParts[ 1 ] : ""; ;
             State = memberInfo.Value<string>( "State" );
             City = memberInfo.Value<string>( "City" );
             ZipCode = memberInfo.Value<string>( "Zipcode" );
@@ -84,9 +84,9 @@ namespace UserCenter.Utils
 
         }
 
-        public void SetPayerName( string f, string l )
+        public void SetPayerName( string firstName, string lastName )
         {
-            PayerFullName = GetAppendName( f, l );
+            PayerFullName = GetAppendName( firstName, lastName );
         }
 
         public void setMemberCountry()

@@ -153,8 +153,8 @@ namespace UserCenter.ViewModel {
             string lang_code = _GetLangCodeForProfile(bcp47Code);
 
             List<EducationItem> edu_list = m_BasicParameterManager.GetEducationList(lang_code);
-            edu_list.ForEach(jt => {
-                ComboBoxItemInfo item = new ComboBoxItemInfo(jt.school, jt.sort.ToString(), "", "");
+            edu_list.ForEach(edu => {
+                ComboBoxItemInfo item = new ComboBoxItemInfo(edu.school, edu.sort.ToString(), "", "");
                 result.Add(item);
             });
 
@@ -187,8 +187,8 @@ namespace UserCenter.ViewModel {
             string lang_code = _GetLangCodeForProfile(bcp47Code);
 
             List<ProfessionItem> prof_list = m_BasicParameterManager.GetProfessionList(lang_code);
-            prof_list.ForEach(jt => {
-                ComboBoxItemInfo item = new ComboBoxItemInfo(jt.profession, jt.p_id.ToString(), "", "");
+            prof_list.ForEach(prof => {
+                ComboBoxItemInfo item = new ComboBoxItemInfo(prof.profession, prof.p_id.ToString(), "", "");
                 result.Add(item);
             });
 

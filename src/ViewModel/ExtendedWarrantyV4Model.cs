@@ -1134,18 +1134,18 @@ namespace UserCenter.ViewModel
 
         private List<CityInfo> _GetFullCityList(string cultureInfoName)
         {
-            List<CityInfo> xco = new List<CityInfo>();
+            List<CityInfo> cityList = new List<CityInfo>();
 
             if (cultureInfoName == "zh-Hans-CN")
             {
-                xco = _GetFullCnCityInfoList();
+                cityList = _GetFullCnCityInfoList();
             }
             if (cultureInfoName == "zh-Hant-TW")
             {
-                xco = _GetFullTwCityInfoList();
+                cityList = _GetFullTwCityInfoList();
             }
 
-            return xco;
+            return cityList;
         }
 
         public List<CityInfo> CurrentCityInfoList
@@ -1198,8 +1198,8 @@ namespace UserCenter.ViewModel
         {
             bool isCN = bcp47Code == "zh-Hans-CN";
             List<ComboBoxItemInfo> result = new List<ComboBoxItemInfo>();
-            var xco = isCN ? _FullCnRegionInfoList : _FullWwRegionInfoList;
-            xco.ForEach(item =>
+            var regionInfoList = isCN ? _FullCnRegionInfoList : _FullWwRegionInfoList;
+            regionInfoList.ForEach(item =>
             {
                 ComboBoxItemInfo cbItem = new ComboBoxItemInfo(
                     item.country + (string.IsNullOrWhiteSpace(item.country_local) ? "" : "(" + item.country_local + ")"),

@@ -515,14 +515,14 @@ namespace UserCenter
         /// <summary>
         /// Scroll up to comfirm the default value.
         /// If listBox exceeds its maximum offset, do nothing.
-        /// Else automatically set the defalutSelectedValue.
+        /// Else automatically set the defaultSelectedValue.
         /// </summary>
         /// <param name="listBox">ListBox object of which needs mor info.</param>
         /// <param name="list">List object of the ListBox that supplies source data.</param>
         /// <param name="offset">Current offset of the listBox.</param>
-        /// <param name="defalutSelectedValue">The value that shall be selected after the scrolling.</param>
+        /// <param name="defaultSelectedValue">The value that shall be selected after the scrolling.</param>
         /// <returns>Value of the num of Selected item.</returns>
-        private Int32 _UpArraw_Click(System.Windows.Controls.ListBox listBox, List<DateSelectorItem> list, Int32 offset, Int32 defalutSelectedValue)
+        private Int32 _UpArraw_Click(System.Windows.Controls.ListBox listBox, List<DateSelectorItem> list, Int32 offset, Int32 defaultSelectedValue)
         {
             // At offset 0 the blank rows already fill the top and the first real item is centred,
             // so the current value is returned unchanged.
@@ -537,20 +537,20 @@ namespace UserCenter
                 return list[offset + EMPTY_ITEM_NUMBER - 1].num;
             }
 
-            return defalutSelectedValue;
+            return defaultSelectedValue;
         }
 
         /// <summary>
         /// Scroll down to comfirm the default value.
         /// If listBox exceeds its maximum offset, do nothing.
-        /// Else automatically set the defalutSelectedValue.
+        /// Else automatically set the defaultSelectedValue.
         /// </summary>
         /// <param name="listBox">ListBox object of which needs mor info.</param>
         /// <param name="list">List object of the ListBox that supplies source data.</param>
         /// <param name="offset">Current offset of the listBox.</param>
-        /// <param name="defalutSelectedValue">The value that shall be selected after the scrolling.</param>
+        /// <param name="defaultSelectedValue">The value that shall be selected after the scrolling.</param>
         /// <returns>Value of the num of Selected item.</returns>
-        private Int32 _DownArraw_Click(System.Windows.Controls.ListBox listBox, List<DateSelectorItem> list, Int32 offset, Int32 defalutSelectedValue)
+        private Int32 _DownArraw_Click(System.Windows.Controls.ListBox listBox, List<DateSelectorItem> list, Int32 offset, Int32 defaultSelectedValue)
         {
             // The largest allowed top-row index is list.Count - 1 - 2 * EMPTY_ITEM_NUMBER, where
             // the last real item is centred; for the 107-item year list that is 100, which centres
@@ -565,7 +565,7 @@ namespace UserCenter
                 return list[offset + EMPTY_ITEM_NUMBER + 1].num;
             }
 
-            return defalutSelectedValue;
+            return defaultSelectedValue;
         }
 
         /// <summary>

@@ -22,8 +22,8 @@ namespace UserCenter
         /// <summary>
         /// 自訂宣告的事件委派EventHandler
         /// </summary>
-        /// <param name="navigationParamter"></param>
-        public delegate NavigationHandleStatus EventNavigationHandler(NavigationParameter navigationParamter);
+        /// <param name="navigationParameter"></param>
+        public delegate NavigationHandleStatus EventNavigationHandler(NavigationParameter navigationParameter);
         #endregion
     }
 }

@@ -90,7 +90,7 @@ namespace UserCenter
 
         private bool UserInfoInitialized;
         private bool UserProductInitialized;
-        private bool LocalDeviceInititlizaed;
+        private bool LocalDeviceInitialized;
 
         private FeedbackHubManager m_FeedbackManager = FeedbackHubManager.GetInstance();
 
@@ -135,7 +135,7 @@ namespace UserCenter
             m_FeedbackManager.FeedbackCompleteHandler += FeedbackCompleteHandler;
             m_FeedbackManager.FeedbackSuspendHandler += FeedbackSuspendHandler;
 
-            m_NetworkDetector.ChangedEvent += NetworkDetecor_NetworkChanged;
+            m_NetworkDetector.ChangedEvent += NetworkDetector_NetworkChanged;
 
             m_PluginCallbacks = new Dictionary<string, List<PluginCallback>>();
             m_PluginCallbacks.Add(REGISTER_DATA_USERPROFILE, new List<UserCenterRootV3.PluginCallback>());
@@ -157,7 +157,7 @@ namespace UserCenter
             m_Model.UserProfile["Ticket"] = ticket;
         }
 
-        private void NetworkDetecor_NetworkChanged(bool connected)
+        private void NetworkDetector_NetworkChanged(bool connected)
         {
             if (connected && m_Model.FeedbackIds.Count > 0)
             {
@@ -248,7 +248,7 @@ namespace UserCenter
 
         private void FeedbackFailHandler(int id, string message)
         {
-            // kept while the network is down: NetworkDetecor_NetworkChanged starts it again when it is back
+            // kept while the network is down: NetworkDetector_NetworkChanged starts it again when it is back
             if (m_Model.FeedbackIds.Contains(id) && m_NetworkDetector.IsConnected())
             {
                 m_Model.FeedbackIds.Remove(id);
@@ -735,8 +735,8 @@ namespace UserCenter
         private bool CheckUserImageChanged(string cusid, string pic)
         {
             string path = Path.Combine(m_Model.UserPath, DataCoder.Coder("UserProfile", cusid, false) + ".bin");
-            var userprogfiledata = _LoadEncryptedTextFile<UserProfileData>(cusid, path);
-            return userprogfiledata.Picture != pic;
+            var userProfileData = _LoadEncryptedTextFile<UserProfileData>(cusid, path);
+            return userProfileData.Picture != pic;
         }
 
         private void LoadUserProfile(string cusid)

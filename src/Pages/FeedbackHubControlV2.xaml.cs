@@ -716,7 +716,7 @@ namespace UserCenter.Pages
                     otherRemarks["reportCode"] = ReportCode;
                 }
 
-                UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject fio = CreateFeedbackbInformationObject(Star, otherRemarks);
+                UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject fio = CreateFeedbackInformationObject(Star, otherRemarks);
                 CaseType = fio.CaseType;
 
                 FeedbackEventArgs args = new FeedbackEventArgs(fio);
@@ -1158,7 +1158,7 @@ namespace UserCenter.Pages
             CancelClick?.Invoke(sender, e);
         }
 
-        private UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject CreateFeedbackbInformationObject(int star, Dictionary<string, string> otherRemarks)
+        private UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject CreateFeedbackInformationObject(int star, Dictionary<string, string> otherRemarks)
         {
             string caseType = string.Empty;
             string caseData = string.Empty;
@@ -1256,7 +1256,7 @@ namespace UserCenter.Pages
          
             FeedbackHappySendButton.IsEnabled = false;
 
-            UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject fio = CreateFeedbackbInformationObject(Star, new Dictionary<string, string>());
+            UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject fio = CreateFeedbackInformationObject(Star, new Dictionary<string, string>());
             CaseType = fio.CaseType;
 
             FeedbackEventArgs args = new FeedbackEventArgs(fio);
@@ -1310,7 +1310,7 @@ namespace UserCenter.Pages
                 return;
             }
 
-            UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject fio = CreateReportCodeFeedbackbInformationObject();
+            UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject fio = CreateReportCodeFeedbackInformationObject();
             CaseType = fio.CaseType;
 
             FeedbackEventArgs args = new FeedbackEventArgs(fio);
@@ -1329,7 +1329,7 @@ namespace UserCenter.Pages
             m_FeedbackManager.StartFeedback(id);
         }
 
-        private UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject CreateReportCodeFeedbackbInformationObject()
+        private UserCenter.Utils.FeedbackHubManager.FeedbackInformationObject CreateReportCodeFeedbackInformationObject()
         {
             string caseType = CASE_TYPE_LINK_REPORT_CODE;
             string caseData = CASE_TYPE_LINK_REPORT_CODE;

@@ -21,11 +21,11 @@ namespace UserCenter.Pages
     public abstract class PageBase : Page, IPageContext
     {
         /// <summary>
-        /// The keys match the entries of AccessibitlyGroupNameList, and each list keeps elements in
+        /// The keys match the entries of AccessibilityGroupNameList, and each list keeps elements in
         /// the order they were added.
         /// </summary>
         protected Dictionary<string, List<UIElement>> AccessibilityGroupDict = null;
-        protected List<string> AccessibitlyGroupNameList = null;
+        protected List<string> AccessibilityGroupNameList = null;
 
         protected string ClassName = "PageBase";
 
@@ -33,16 +33,16 @@ namespace UserCenter.Pages
 
         public PageBase()
         {
-            AccessibitlyGroupNameList = new List<string>();
+            AccessibilityGroupNameList = new List<string>();
             AccessibilityGroupDict = new Dictionary<string, List<UIElement>>();
         }
 
         protected void AddAccessibilityGroup(string groupName)
         {
             // A duplicate name is ignored, so an existing group keeps its elements.
-            if (!AccessibitlyGroupNameList.Contains(groupName))
+            if (!AccessibilityGroupNameList.Contains(groupName))
             {
-                AccessibitlyGroupNameList.Add(groupName);
+                AccessibilityGroupNameList.Add(groupName);
                 AccessibilityGroupDict.Add(groupName, new List<UIElement>());
             }
         }
@@ -114,7 +114,7 @@ namespace UserCenter.Pages
 
         protected UIElement GetNextVisibleElement(string groupName, UIElement current, bool checkEnable = true)
         {
-            UIElement nextElemebt = null;
+            UIElement nextElement = null;
 
             try
             {
@@ -126,7 +126,7 @@ namespace UserCenter.Pages
                 {
                     if (list[i].Visibility == Visibility.Visible && (!checkEnable || list[i].IsEnabled))
                     {
-                        nextElemebt = list[i];
+                        nextElement = list[i];
                         break;
                     }
                 }
@@ -136,7 +136,7 @@ namespace UserCenter.Pages
                 this.WriteExceptionLog(ex);
             }
 
-            return nextElemebt;
+            return nextElement;
         }
 
         #endregion Public Methods

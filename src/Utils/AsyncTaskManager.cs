@@ -135,7 +135,7 @@ namespace UserCenter.Utils
             /// </summary>
             static int counter = 0;
             private const string ClassName = nameof(AsyncTaskItem);
-            private TaskStatus m_TastStatus = TaskStatus.Initial;
+            private TaskStatus m_TaskStatus = TaskStatus.Initial;
             /// <summary>
             /// Counts Do calls that arrived while the job was Doing; each one buys a single extra
             /// attempt after a failure.
@@ -151,7 +151,7 @@ namespace UserCenter.Utils
 
             public AsyncTaskItem(TaskFunction taskFunction, object taskParameter,
                                    DoneFunction doneFunction, object doneParameter, object userObject,
-                                   AsyncTaskTrigger trigger, object triggerParameter, DoneFunction internalDoneFucntion,
+                                   AsyncTaskTrigger trigger, object triggerParameter, DoneFunction internalDoneFunction,
                                    string name)
             {
                 m_TaskFunction = taskFunction;
@@ -162,7 +162,7 @@ namespace UserCenter.Utils
                 m_Trigger = trigger;
 
                 m_TriggerParameter = triggerParameter;
-                m_InternalDoneFunction = internalDoneFucntion;
+                m_InternalDoneFunction = internalDoneFunction;
                 TaskId = System.Threading.Interlocked.Increment(ref counter);
                 TaskName = name;
             }
@@ -192,7 +192,7 @@ namespace UserCenter.Utils
                     if (m_TaskFunction.Invoke(m_TaskParameter))
                     {
                         m_Semaphore.Wait();
-                        m_TastStatus = TaskStatus.Done;
+                        m_TaskStatus = TaskStatus.Done;
                         m_RetryCounter = 0;
                         m_Semaphore.Release();
                         // The semaphore is released first, so the done callback runs without
@@ -212,7 +212,7 @@ namespace UserCenter.Utils
                         }
                         else
                         {
-                            m_TastStatus = TaskStatus.Initial;
+                            m_TaskStatus = TaskStatus.Initial;
                             m_Semaphore.Release();
                         }
                     }
@@ -229,9 +229,9 @@ namespace UserCenter.Utils
                     }
                     else
                     {
-                        if (m_TastStatus == TaskStatus.Doing)
+                        if (m_TaskStatus == TaskStatus.Doing)
                         {
-                            m_TastStatus = TaskStatus.Initial;
+                            m_TaskStatus = TaskStatus.Initial;
                         }
                         m_Semaphore.Release();
                     }
@@ -247,15 +247,15 @@ namespace UserCenter.Utils
             {
                 object returnObject = null;
                 await m_Semaphore.WaitAsync();
-                if (m_TastStatus == TaskStatus.Initial)
+                if (m_TaskStatus == TaskStatus.Initial)
                 {
-                    m_TastStatus = TaskStatus.Doing;
+                    m_TaskStatus = TaskStatus.Doing;
                     m_Semaphore.Release();
                     // The lock is dropped before running, so a concurrent Do sees Doing and adds a
                     // retry instead of waiting.
                     _DoFunction();
                 }
-                else if (m_TastStatus == TaskStatus.Done)
+                else if (m_TaskStatus == TaskStatus.Done)
                 {
                     // Here the done callback runs a second time and its result becomes DoItem's
                     // return value; the internal callback receives TaskId and removes the item
@@ -271,7 +271,7 @@ namespace UserCenter.Utils
                     m_InternalDoneFunction.Invoke(TaskId);
                     m_Semaphore.Release();
                 }
-                else if (m_TastStatus == TaskStatus.Doing)
+                else if (m_TaskStatus == TaskStatus.Doing)
                 {
                     m_RetryCounter++;
                     m_Semaphore.Release();

@@ -164,11 +164,11 @@ namespace UserCenter.Utils
         /// A null parameters argument becomes a new empty dictionary, so Parameters is never null;
         /// a dictionary that is passed in is stored as the same instance.
         /// </summary>
-        public CouponAppItem(string appId, string appName, string appDisplayName, string iconUriPath, string pfn, string procotol, Dictionary<string, string> parameters = null)
+        public CouponAppItem(string appId, string appName, string appDisplayName, string iconUriPath, string pfn, string protocol, Dictionary<string, string> parameters = null)
             : base(CouponCategory.CouponCategoryApp, appId, appName, appDisplayName, iconUriPath)
         {
             PFN = pfn;
-            Protocol = procotol;
+            Protocol = protocol;
 
             if (parameters == null)
             {
@@ -259,10 +259,10 @@ namespace UserCenter.Utils
         /// <param name="appName"></param>
         /// <param name="appDisplayName"></param>
         /// <param name="iconUriPath"></param>
-        /// <param name="procotol"></param>
-        public CouponNormalAppItem(string appId, string appName, string appDisplayName, string iconUriPath, string procotol, Dictionary<string, string> parameters = null) : base(CouponCategory.CouponCategoryNormal, appId, appName, appDisplayName, iconUriPath)
+        /// <param name="protocol"></param>
+        public CouponNormalAppItem(string appId, string appName, string appDisplayName, string iconUriPath, string protocol, Dictionary<string, string> parameters = null) : base(CouponCategory.CouponCategoryNormal, appId, appName, appDisplayName, iconUriPath)
         {
-            Protocol = procotol;
+            Protocol = protocol;
             if (parameters == null)
             {
                 Parameters = new Dictionary<string, string>();

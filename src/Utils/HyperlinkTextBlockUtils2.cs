@@ -15,16 +15,16 @@ namespace UserCenter.Utils
         /// <summary>
         /// To build the mutple hyperlinks with single TextBlock
         /// </summary>
-        public static void RelaceMultipleHyperLink(ref TextBlock textBlock, List<Hyperlink> hyperlinkList, string inputString, List<String> repalceStrList)
+        public static void RelaceMultipleHyperLink(ref TextBlock textBlock, List<Hyperlink> hyperlinkList, string inputString, List<String> replaceStrList)
         {
             try
             {
                 textBlock.Inlines.Clear();
                 string tempString = inputString;
 
-                for (int i = 0; i < repalceStrList.Count; i++)
+                for (int i = 0; i < replaceStrList.Count; i++)
                 {
-                    int replaceIndex = tempString.IndexOf(repalceStrList[i]);
+                    int replaceIndex = tempString.IndexOf(replaceStrList[i]);
                     if (replaceIndex >= 0)
                     {
                         string textBeforeLink = tempString.Substring(0, replaceIndex);
@@ -32,14 +32,14 @@ namespace UserCenter.Utils
 
                         foreach (Hyperlink link in hyperlinkList)
                         {
-                            if ((string)link.Tag == repalceStrList[i])
+                            if ((string)link.Tag == replaceStrList[i])
                             {
                                 textBlock.Inlines.Add(link);
                                 break;
                             }
                         }
 
-                        tempString = tempString.Substring(replaceIndex + repalceStrList[i].Length);
+                        tempString = tempString.Substring(replaceIndex + replaceStrList[i].Length);
                     }
                 }
 
